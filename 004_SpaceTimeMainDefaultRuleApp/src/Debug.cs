@@ -1,0 +1,63 @@
+using System.IO;  
+
+namespace SpaceTimeMain.DefaultRuleApp 
+{
+	/// <summary>
+	/// Static log shared across the process. It writes only while debug mode is on, and a log
+	/// writer must be set before turning debug mode on.
+	/// </summary>
+	public class Debug 
+	{
+		private static bool debugMode=false;
+		private static StreamWriter debuggingLog;
+
+		public static void setDebugMode(bool debugMode1) { debugMode = debugMode1; }
+		public static bool getDebugMode() { return (debugMode); }
+
+		public static void setDebuggingLog(StreamWriter debuggingLog1) { debuggingLog=debuggingLog1; }
+
+		public static StreamWriter getDebuggingLog() { return debuggingLog; }
+
+		/// <summary>
+		/// Has an empty body, so messages passed here are dropped.
+		/// </summary>
+		public static void ConsoleWriteLine(object msg) {
+		}
+
+		public static void WriteLine(object msg) {
+			// With debug mode on and no log set, this throws NullReferenceException.
+			if (debugMode) 
+				debuggingLog.WriteLine(msg);
+		}
+		
+		public static void WriteLine(string format, object arg0) {
+			if (debugMode) 
+				debuggingLog.WriteLine(format, arg0);
+		}
+
+		public static void WriteLine(string format, object arg0, object arg1) {
+			if (debugMode) 
+				debuggingLog.WriteLine(format, arg0, arg1);
+		}
+
+		public static void WriteLine(string format, object arg0, object arg1, object arg2) {
+			if (debugMode) 
+				debuggingLog.WriteLine(format, arg0, arg1, arg2);
+		}
+
+		public static void WriteLine(string format, object arg0, object arg1, object arg2, object arg3) {
+			if (debugMode) 
+				debuggingLog.WriteLine(format, arg0, arg1, arg2, arg3);
+		}
+
+
+		public static void Close() 
+		{
+			// Debug mode is checked rather than the writer, so a writer set while debug mode is
+			// off is never closed here.
+			if (debugMode)
+				debuggingLog.Close();
+		}
+	}
+
+}

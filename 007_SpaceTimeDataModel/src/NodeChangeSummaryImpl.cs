@@ -1,0 +1,9 @@
+namespace SpaceTime.DataModel {
+  /// <summary>
+  /// A concrete summary. PopChangeHistorySummary leaves a change array unassigned when that list is
+  /// empty.
+  /// </summary>
+  public class NodeChangeSummaryImpl : NodeChangeSummary {
+    public NodeChangeSummaryImpl() : base() {}
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace SpaceTime.DataModel.VendorOrders {
+    /// <summary>
+    /// Fields are filled by the caller after construction, as AllItemsAndCosts does.
+    /// </summary>
+    public class TupleImpl : Tuple {
+        public TupleImpl() {}
+    }
+}
