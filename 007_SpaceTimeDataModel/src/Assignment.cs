@@ -1,7 +1,4 @@
 using System;
-using ComputablePlfIfc;
-using UncertainMathIfc;
-using RemoteEngineMainIfc;
 using Ch.Elca.Iiop.Idl;
 
 namespace SpaceTime.DataModel

@@ -6,6 +6,7 @@ namespace SpaceTime.DataModel
 	/// <summary>
 	/// Summary description for CertainPlfImpl.
 	/// </summary>
+	[Serializable]
 	public class CertainPlfImpl : CertainPlf
 	{
         /// <summary>

@@ -3,6 +3,7 @@ namespace SpaceTime.DataModel {
     /// This is an Item implementation, found here for quick reference, see remote interface CORBA definition
     /// for more detailed information.
     /// </summary>
+    [System.Serializable]
     public class ItemImpl : Item {
         public ItemImpl() {}
 

@@ -3,6 +3,7 @@ namespace SpaceTime.DataModel {
   /// A concrete summary. PopChangeHistorySummary leaves a change array unassigned when that list is
   /// empty.
   /// </summary>
+  [System.Serializable]
   public class NodeChangeSummaryImpl : NodeChangeSummary {
     public NodeChangeSummaryImpl() : base() {}
   }

@@ -14,7 +14,7 @@ namespace SpaceTime.DataModel
     /// <summary>
     /// Joined to the working path, and plugin sources are resolved against its lib folder.
     /// </summary>
-    private const String CONFIG_FILE = @"\db\plugins.sys";
+    private const String CONFIG_FILE = "/db/plugins.sys";
 
     /// <summary>
     /// Does nothing when the config file is absent; a plugin that fails to load or is not a
@@ -29,7 +29,7 @@ namespace SpaceTime.DataModel
 
       for (int i=0; i<allPlugins.Count; i++) {
 	Tuple t = (Tuple) allPlugins[i];
-	String sourceName = da.WorkingPath + @"\lib\" + t._source;
+	String sourceName = da.WorkingPath + "/lib/" + t._source;
 	ChangeListener l = LoadPlugin(sourceName, t._className, da);
 	if (l != null) da.AddGlobalChangeListener(l);
       }

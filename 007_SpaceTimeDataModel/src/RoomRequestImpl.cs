@@ -3,6 +3,7 @@ using System;
 
 namespace SpaceTime.DataModel
 {
+  [Serializable]
   public class RoomRequestImpl : RoomRequest
   {
     /// <summary>

@@ -495,6 +495,7 @@ namespace SpaceTime.DataModel
   /// <summary>
   /// Package of information arriving from the scheduler in response to a RoomRequest
   /// </summary>
+  [Serializable]
   public class RoomReservationImpl : RoomReservation
   {
     public RoomReservationImpl()

@@ -1,7 +1,6 @@
 using System;
 namespace SpaceTime.DataModel;
 
-using datamodel;
 using Ch.Elca.Iiop.Idl;
 
 using s = System;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using UncertainMath;
 using Ch.Elca.Iiop;
 using Ch.Elca.Iiop.Marshalling;
 using Ch.Elca.Iiop.Idl;

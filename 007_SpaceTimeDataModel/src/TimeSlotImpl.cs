@@ -2,6 +2,7 @@ namespace SpaceTime.DataModel {
     /// <summary>
     /// The parameterised constructor leaves Room at its default value.
     /// </summary>
+    [System.Serializable]
     public class TimeSlotImpl : TimeSlot {
         public TimeSlotImpl() {
             m__sCost = 0;

@@ -5,6 +5,7 @@ namespace SpaceTime.DataModel
 	/// <summary>
 	/// Summary description for TupleImpl.
 	/// </summary>
+	[Serializable]
 	public class TupleImpl: Tuple
 	{
         /// <summary>

@@ -6,6 +6,7 @@ namespace SpaceTime.DataModel {
     /// This is an uncertain PLF implementation, found here for quick reference, see remote interface CORBA definition
     /// for more detailed information.
     /// </summary>
+    [Serializable]
     public class UncertainPlfImpl : UncertainPlf {
         /// <summary>
         /// Initializes an instance with empty members.

@@ -8,6 +8,7 @@ namespace SpaceTime.DataModel {
     /// UncertaintyDistributionData para will be used as an auxiliary data entity later during some actions such as User Preference
     /// for scheduling Tasks
     /// </summary>
+    [Serializable]
     public class UncertaintyDistributionDataImpl : UncertaintyDistributionData {
         public UncertaintyDistributionDataImpl() {}
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using UncertainMathIfc;
-using UncertainMath;
 using Ch.Elca.Iiop.Idl;
 
 namespace SpaceTime.DataModel
@@ -10,6 +8,7 @@ namespace SpaceTime.DataModel
     /// YUncertainPlfImpl is an implementation of the YUncertainPlf interface
     /// defined in SpaceTimeDataModel.idl 
     /// </summary>
+    [Serializable]
     public class YUncertainPlfImpl : YUncertainPlf
     {
         /// <summary>

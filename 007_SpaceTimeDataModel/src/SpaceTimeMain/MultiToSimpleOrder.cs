@@ -247,7 +247,7 @@ class MultiToSimpleOrder
                         // the service has not been set, but try to find it in the presentation
                         if (venId.ToLower() != "unknwon" && vm.GetVendor(venId) != null)
                         {
-                            TupleImpl[] venItems = (TupleImpl[])vm.GetVendor(venId).AllItemsAndCosts();
+                            SpaceTime.DataModel.VendorOrders.Tuple[] venItems = (SpaceTime.DataModel.VendorOrders.Tuple[])vm.GetVendor(venId).AllItemsAndCosts();
                             int venItemCall = venItems.Length;
                             int venItemCount = 0;
                             string[] venItemNames = new string[venItemCall];
@@ -313,7 +313,7 @@ class MultiToSimpleOrder
                         int noOfItems = 0;
                         if (vm.GetVendor(venId) != null)
                         {
-                            TupleImpl[] venItems = (TupleImpl[])vm.GetVendor(venId).AllItemsAndCosts();
+                            SpaceTime.DataModel.VendorOrders.Tuple[] venItems = (SpaceTime.DataModel.VendorOrders.Tuple[])vm.GetVendor(venId).AllItemsAndCosts();
                             noOfItems = venItems.Length;
                             bool[] isCorrect = new bool[noOfItems];
                             int found = 0;

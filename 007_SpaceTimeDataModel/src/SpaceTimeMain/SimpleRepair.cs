@@ -288,7 +288,7 @@ namespace SpaceTimeMain
           }
           else if (vendorId.ToLower() != "unknown" && vMan.GetVendor(vendorId) != null) {
 
-            TupleImpl[] tupleArr = (TupleImpl[])vMan.GetVendor(vendorId).AllItemsAndCosts();
+            SpaceTime.DataModel.VendorOrders.Tuple[] tupleArr = (SpaceTime.DataModel.VendorOrders.Tuple[])vMan.GetVendor(vendorId).AllItemsAndCosts();
             
             int tupleArrLength = tupleArr.Length;
             int itemCount=0;
@@ -360,7 +360,7 @@ namespace SpaceTimeMain
               int count1 = 0;
               if (vMan.GetVendor(vendorId)!=null) {
 
-                TupleImpl[] tupleArr1 = (TupleImpl[])vMan.GetVendor(vendorId).AllItemsAndCosts();
+                SpaceTime.DataModel.VendorOrders.Tuple[] tupleArr1 = (SpaceTime.DataModel.VendorOrders.Tuple[])vMan.GetVendor(vendorId).AllItemsAndCosts();
             
                 count1 = tupleArr1.Length;
                 bool[] supportThisService = new bool[count1];

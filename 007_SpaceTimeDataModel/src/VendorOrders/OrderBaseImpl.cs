@@ -3,6 +3,7 @@ namespace SpaceTime.DataModel.VendorOrders {
   /// The minimal order key, just event id and service. OrderChangeImpl uses this pair to look up
   /// full orders.
   /// </summary>
+  [System.Serializable]
   public class OrderBaseImpl : OrderBase {
     public OrderBaseImpl() : base() {}
     public OrderBaseImpl(string eventId, string service) : this() { 

@@ -2,6 +2,7 @@ namespace SpaceTime.DataModel.VendorOrders {
   /// <summary>
   /// A mutable order whose state lives in the inherited m__ fields.
   /// </summary>
+  [System.Serializable]
   public class OrderImpl : Order {
 
     public OrderImpl() {

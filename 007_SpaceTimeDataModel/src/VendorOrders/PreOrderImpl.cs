@@ -2,6 +2,7 @@ using System;
 
 namespace SpaceTime.DataModel.VendorOrders
 {
+  [Serializable]
   public class PreOrderImpl : PreOrder
   {
     public PreOrderImpl() {

@@ -2,6 +2,7 @@ using System;
 
 namespace SpaceTime.DataModel.VendorOrders
 {
+  [Serializable]
   public class ResourceFunctionImpl : ResourceFunction
   {
 

@@ -3,6 +3,7 @@ using System.Collections;
 
 namespace SpaceTime.DataModel.VendorOrders
 {
+  [Serializable]
   public class ResourceItemImpl : ResourceItem
   {
 

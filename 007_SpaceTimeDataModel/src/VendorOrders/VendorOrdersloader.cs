@@ -184,17 +184,17 @@ namespace SpaceTime.DataModel.VendorOrders
 		/// </summary>
 		public static void Backup(VendorsManager vm, OrdersManager om, string workingDir)
 		{
-			SaveCostFunction(vm).Save(workingDir+"\\save\\costFunction.ord");
-			SaveVendorsList(vm).Save(workingDir+"\\save\\vendors.ord");
-			SaveLowestCosts(vm).Save(workingDir+"\\save\\lowestCosts.ord");
-			SaveResourceFn(vm).Save(workingDir+"\\save\\resourceFn.ord");
-			SavePreorder(om).Save(workingDir+"\\save\\preOrder.ord");
-			SaveOrder(om, true).Save(workingDir+"\\save\\simpleOrders.ord");
+			SaveCostFunction(vm).Save(workingDir+"/save/costFunction.ord");
+			SaveVendorsList(vm).Save(workingDir+"/save/vendors.ord");
+			SaveLowestCosts(vm).Save(workingDir+"/save/lowestCosts.ord");
+			SaveResourceFn(vm).Save(workingDir+"/save/resourceFn.ord");
+			SavePreorder(om).Save(workingDir+"/save/preOrder.ord");
+			SaveOrder(om, true).Save(workingDir+"/save/simpleOrders.ord");
 			// Confirmed and unconfirmed orders go to separate files so they are restored into the
 			// matching set.
-			SaveOrder(om, false).Save(workingDir+"\\save\\bestOrders.ord");
-			SaveOrderChanges(om).Save(workingDir+"\\save\\orderChanges.ord");
-			SaveMultiOrder(om).Save(workingDir+"\\save\\multiOrders.ord");
+			SaveOrder(om, false).Save(workingDir+"/save/bestOrders.ord");
+			SaveOrderChanges(om).Save(workingDir+"/save/orderChanges.ord");
+			SaveMultiOrder(om).Save(workingDir+"/save/multiOrders.ord");
 		}
 
 		/// <summary>
@@ -203,7 +203,7 @@ namespace SpaceTime.DataModel.VendorOrders
 		/// </summary>
 		public static void Publish(VendorsManager vm, OrdersManager om, string workingDir)
 		{
-			SaveVendorsList(vm).Save(workingDir+"\\db\\vendors.ord");
+			SaveVendorsList(vm).Save(workingDir+"/db/vendors.ord");
 		}
 
 		/// <summary>
@@ -221,16 +221,16 @@ namespace SpaceTime.DataModel.VendorOrders
 			System.Xml.XmlDocument doc;	System.Xml.XmlTextReader reader;
 			// The order matters: costs, vendors and resource functions load before pre-orders and
 			// orders, matching the order Backup writes them.
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\costFunction.ord"); reader.XmlResolver=null; doc.Load(reader); LoadCostFunction(doc); reader.Close();
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\vendors.ord");      reader.XmlResolver=null; doc.Load(reader); LoadVendorsList(doc);  reader.Close();
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\lowestCosts.ord");  reader.XmlResolver=null; doc.Load(reader); LoadLowestCost(doc);   reader.Close();
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\resourceFn.ord");   reader.XmlResolver=null; doc.Load(reader); LoadResourceFn(doc);   reader.Close();
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\preOrder.ord");     reader.XmlResolver=null; doc.Load(reader); LoadPreorder(doc);     reader.Close();
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\simpleOrders.ord"); reader.XmlResolver=null; doc.Load(reader); LoadOrder(doc, true);   reader.Close();
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\bestOrders.ord");   reader.XmlResolver=null; doc.Load(reader); LoadOrder(doc, false);  reader.Close();
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\orderChanges.ord"); reader.XmlResolver=null; doc.Load(reader); LoadOrderChanges(doc); reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/costFunction.ord"); reader.XmlResolver=null; doc.Load(reader); LoadCostFunction(doc); reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/vendors.ord");      reader.XmlResolver=null; doc.Load(reader); LoadVendorsList(doc);  reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/lowestCosts.ord");  reader.XmlResolver=null; doc.Load(reader); LoadLowestCost(doc);   reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/resourceFn.ord");   reader.XmlResolver=null; doc.Load(reader); LoadResourceFn(doc);   reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/preOrder.ord");     reader.XmlResolver=null; doc.Load(reader); LoadPreorder(doc);     reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/simpleOrders.ord"); reader.XmlResolver=null; doc.Load(reader); LoadOrder(doc, true);   reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/bestOrders.ord");   reader.XmlResolver=null; doc.Load(reader); LoadOrder(doc, false);  reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/orderChanges.ord"); reader.XmlResolver=null; doc.Load(reader); LoadOrderChanges(doc); reader.Close();
 			// Multi-orders have no _loadStatus slot and are read only from the backup.
-			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"\\save\\multiOrders.ord");  reader.XmlResolver=null; doc.Load(reader); LoadMultiOrder(doc);  reader.Close();
+			doc = new System.Xml.XmlDocument(); reader=new XmlTextReader(dir+"/save/multiOrders.ord");  reader.XmlResolver=null; doc.Load(reader); LoadMultiOrder(doc);  reader.Close();
 		}
 			
 		#region Vendor orders save - load 

@@ -1,0 +1,167 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.CodeDom.Compiler;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using Ch.Elca.Iiop;
+using Microsoft.CSharp;
+using SpaceTime.DataModel;
+using SpaceTime.DataModel.VendorOrders;
+using Xunit;
+
+namespace SpaceTime.Tests
+{
+	public class DataModelTests
+	{
+		class Recorder : ChangeListener
+		{
+			public ArrayList Changes = new ArrayList();
+			public ArrayList GlobalScores = new ArrayList();
+			public void WorldStateNodeChanged(SpaceTimeNode node, NodeChangeSummary summary) { lock (Changes) Changes.Add(new object[] { node, summary }); }
+			public void WorldStateNodeAdded(SpaceTimeNode node) { }
+			public void WorldStateGlobalScoreUpdated(double score) { lock (GlobalScores) GlobalScores.Add(score); }
+			public void WorldStateNodeScoreUpdated(string nodeId, double score) { }
+		}
+
+		[Fact]
+		public void LoadsWorldWithNodesValuesVendorsAndOrderChanges()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			SpaceTimeNode room = da.GetNodeById("ConferenceA");
+			Assert.True(room.IsA("meetingroom") && room.IsA("room"));
+			Assert.Equal(4000, room.GetProperty("PerHourCost").MoneyValue);
+			Assert.Equal("Conference A", room.GetDisplayName());
+			Assert.Equal(SpaceTimePropertyImpl.STOREDDATA_PUD, da.GetNodeById("WilliamPennBallroom").GetProperty("PerHourCost").StoredDataType);
+			Assert.Equal(3, da.GetNodeById("Plenary1").GetProperty("startPref").GetCertainPlf().Size());
+			Assert.Equal(7200, da.GetNodeById("Plenary1").GetEdge("assignTo").GetProperty("assignedDuration").IntValue);
+			Assert.Null(da.GetNodeById("nowhere"));
+			Assert.Equal(4, da.GetRooms().Count());
+			Assert.Equal(5, da.GetRequests().Count());
+
+			Assert.Equal(3, da.GetVendorsManager().GetAllVendorIds().Length);
+			OrdersManager om = da.GetOrdersManager();
+			Assert.Equal(11, om.GetAllConfirmedOrderIds().Length);
+			Assert.Equal(1, om.CancellationsCount());
+			Assert.Equal("security", om.CancellationAt(0).GetOldOrder().Service);
+			// grass totalCurrentCost = rooms + vendors
+			SpaceTimeNode grass = da.GetNodeById("grass");
+			Assert.Equal(grass.GetProperty("currentRoomsCost").MoneyValue + grass.GetProperty("currentVendorsCost").MoneyValue,
+				grass.GetProperty("totalCurrentCost").MoneyValue);
+		}
+
+		[Fact]
+		public void ChangeReachesListenerWithSummary()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			Recorder r = new Recorder();
+			da.AddGlobalChangeListener(r);
+			SpaceTimeNode ev = da.GetNodeById("ExecComm");
+			ev.GetProperty("estimatedAttendance").SetIntValue(14);
+			Assert.Single(r.Changes);
+			object[] change = (object[])r.Changes[0];
+			Assert.Same(ev, change[0]);
+			NodeChangeSummary s = (NodeChangeSummary)change[1];
+			Assert.Equal("estimatedAttendance", s._propertiesChanged[0]._sourceId);
+		}
+
+		[Fact]
+		public void CostsAndBudgetFollowChanges()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			SpaceTimeNode grass = da.GetNodeById("grass");
+			int rooms = grass.GetProperty("currentRoomsCost").MoneyValue;
+			int total = grass.GetProperty("totalCurrentCost").MoneyValue;
+			// Plenary1: GrandBallroom at 20000 an hour, 7200 s -> 3600 s saves 20000
+			da.GetNodeById("Plenary1").GetEdge("assignTo").GetProperty("assignedDuration").SetIntValue(3600);
+			Assert.Equal(rooms - 20000, grass.GetProperty("currentRoomsCost").MoneyValue);
+			Assert.Equal(total - 20000, grass.GetProperty("totalCurrentCost").MoneyValue);
+			Assert.Equal(20000, da.GetNodeById("GrandBallroom").GetProperty("currentRoomCost").MoneyValue);
+			// ParlorD rate 3000 -> 5000 with 7200 s booked adds 4000
+			da.GetNodeById("ParlorD").GetProperty("PerHourCost").SetMoneyValue(5000);
+			Assert.Equal(rooms - 16000, grass.GetProperty("currentRoomsCost").MoneyValue);
+
+			grass.GetProperty("crisisBudget").SetMoneyValue(700000);
+			Assert.Equal(5200000, grass.GetProperty("totalBudget").MoneyValue);
+		}
+
+		[Fact]
+		public void BackupIsWrittenAfterChangesAndReadBack()
+		{
+			string world = WorldFolder.Copy();
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
+			da.GetVendorsManager().GetVendor("av1").SetItemCost("computerProjector", "7777");
+			da.GetNodeById("ExecComm").GetProperty("estimatedAttendance").SetIntValue(19);
+			Assert.True(WorldFolder.WaitFor(() => File.Exists(world + "/save/worldstate.stp") && !da.BackupRequired));
+
+			SpaceTimeDataAdapterImpl restored = SpaceTimeDataAdapterImpl.Load(world + "/save/worldstate.stp", world);
+			Assert.Equal("7777", restored.GetVendorsManager().GetVendor("av1").GetItemCost("computerProjector"));
+			Assert.Equal(19, restored.GetNodeById("ExecComm").GetProperty("estimatedAttendance").IntValue);
+			Assert.Equal(3, restored.GetNodeById("Plenary1").GetProperty("startPref").GetCertainPlf().Size());
+			Assert.Equal(da.GetOrdersManager().GetAllConfirmedOrderIds().Length, restored.GetOrdersManager().GetAllConfirmedOrderIds().Length);
+		}
+
+		[Fact]
+		public void ChangeMarksScoresStaleThroughScoreThread()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			Recorder r = new Recorder();
+			da.AddGlobalChangeListener(r);
+			SpaceTimeNodeImpl ev = (SpaceTimeNodeImpl)da.GetNodeById("PanelA1");
+			ev.Score = 0.5;
+			Assert.True(WorldFolder.WaitFor(() => !da.ScoreUpdateRequired));
+			lock (r.GlobalScores) r.GlobalScores.Clear();
+			ev.Score = 0.5;
+			ev.GetProperty("avWeight").SetIntValue(6);
+			Assert.True(WorldFolder.WaitFor(() => { lock (r.GlobalScores) return r.GlobalScores.Count > 0; }));
+			Assert.Equal(SpaceTimeNodeImpl.UNSCORED, ev.Score);
+		}
+
+		[Fact]
+		public void PluginFromPluginsFileIsRegistered()
+		{
+			string world = WorldFolder.Copy();
+			CompilerParameters p = new CompilerParameters(new string[] { typeof(SpaceTimeDataAdapter).Assembly.Location },
+				world + "/lib/Counter.dll");
+			CompilerResults res = new CSharpCodeProvider().CompileAssemblyFromSource(p,
+				"using SpaceTime.DataModel; public class Counter : ChangeListener {" +
+				" SpaceTimeDataAdapter _da; public Counter(SpaceTimeDataAdapter da) { _da = da; }" +
+				" public void WorldStateNodeChanged(SpaceTimeNode n, NodeChangeSummary s) { System.IO.File.WriteAllText(_da.WorkingPath + \"/temp/changed.txt\", n.Name); }" +
+				" public void WorldStateNodeAdded(SpaceTimeNode n) {} public void WorldStateGlobalScoreUpdated(double s) {}" +
+				" public void WorldStateNodeScoreUpdated(string id, double s) {} }");
+			Assert.False(res.Errors.HasErrors);
+			File.WriteAllText(world + "/db/plugins.sys", "<plugins><plugin source=\"Counter.dll\" className=\"Counter\"/></plugins>");
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
+			da.GetNodeById("ParlorD").GetProperty("TheaterCapacity").SetIntValue(40);
+			Assert.Equal("ParlorD", File.ReadAllText(world + "/temp/changed.txt"));
+		}
+
+		[Fact]
+		public void RemoteClientReadsAndConfirmsThroughIiopChannels()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			int port = 18000 + new Random().Next(1000);
+			IiopChannel server = new IiopChannel(port);
+			ChannelServices.RegisterChannel(server, false);
+			IiopClientChannel client = new IiopClientChannel();
+			ChannelServices.RegisterChannel(client, false);
+			try
+			{
+				RemotingServices.Marshal(da, "SpaceTimeDataModelTest");
+				SpaceTimeDataAdapter remote = (SpaceTimeDataAdapter)RemotingServices.Connect(typeof(SpaceTimeDataAdapter),
+					"iiop://localhost:" + port + "/SpaceTimeDataModelTest");
+				Assert.True(RemotingServices.IsTransparentProxy(remote));
+				Assert.Equal("Parlor D", remote.GetNodeById("ParlorD").GetDisplayName());
+				Order old = remote.GetOrdersManager().CancellationAt(0).GetOldOrder();
+				Assert.Equal("SponsorSocial", old.EventId);
+				Assert.Equal("av1", remote.GetVendorsManager().GetVendor("av1").Id);
+			}
+			finally
+			{
+				RemotingServices.Disconnect(da);
+				ChannelServices.UnregisterChannel(client);
+				ChannelServices.UnregisterChannel(server);
+			}
+		}
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using SpaceTime.DataModel;
+
+namespace SpaceTime.Tests
+{
+	/// <summary>A fresh copy of the repository's world/ folder for one test.</summary>
+	public static class WorldFolder
+	{
+		public static string Repository
+		{
+			get
+			{
+				string dir = AppDomain.CurrentDomain.BaseDirectory;
+				while (!Directory.Exists(Path.Combine(dir, "world")))
+					dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+				return dir;
+			}
+		}
+
+		public static string Copy()
+		{
+			string target = Path.Combine(Path.GetTempPath(), "world-" + Guid.NewGuid().ToString("N"));
+			CopyDir(Path.Combine(Repository, "world"), target);
+			return target;
+		}
+
+		private static void CopyDir(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string f in Directory.GetFiles(from))
+				File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+			foreach (string d in Directory.GetDirectories(from))
+				CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
+		}
+
+		public static SpaceTimeDataAdapterImpl Load(string world)
+		{
+			return SpaceTimeDataAdapterImpl.Load(world + "/db/worldstate.stp", world);
+		}
+
+		/// <summary>Waits up to ten seconds for a condition that a background thread makes true.</summary>
+		public static bool WaitFor(Func<bool> condition)
+		{
+			for (int i = 0; i < 100 && !condition(); i++)
+				System.Threading.Thread.Sleep(100);
+			return condition();
+		}
+	}
+}
