@@ -31,12 +31,16 @@ namespace SpaceTimeMain
 			this.modelFile = modelFile;
 			this.stpFile = stpFile;
 
-			da = SpaceTimeDataAdapterImpl.LoadStatic(stpFile,Environment.CurrentDirectory+"\\..");
+			da = SpaceTimeDataAdapterImpl.LoadStatic(stpFile,Environment.CurrentDirectory+"/..");
 			// A missing model file yields a fresh model with every weight 0 and no observations.
 			if(!File.Exists(modelFile))
 				generateBlankModel();
 			else
+			{
 				readModel();
+				loadSTP(stpFile);
+				loadRooms();
+			}
 		}
 
 

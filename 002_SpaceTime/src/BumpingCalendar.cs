@@ -39,6 +39,7 @@ namespace SpaceTime
 				room = doc.CreateElement("room");
 				slotList.AppendChild(room);
 				AddAttribute(doc, room, "id", key);
+				lastStart = -1;
 				// Iterate on entries (sorted by begin date)
 				long[] keys_bis = new long[r.entries.Count];
 				r.entries.Keys.CopyTo(keys_bis, 0);
@@ -47,9 +48,7 @@ namespace SpaceTime
 				{
 					CalendarEntry ce = r.entries[key_bis] as CalendarEntry;
 					// Consecutive keys of one entry share its tsStart, so comparing with the last
-					// written start emits each requestable entry once. lastStart is never reset
-					// between rooms, so a room whose first requestable entry starts where the
-					// previous room's last one did has that entry skipped.
+					// written start emits each requestable entry once.
 					if (ce.status == BCStatus.Requestable && ce.tsStart != lastStart) // duplicate entries
 					{
 						lastStart = ce.tsStart;
