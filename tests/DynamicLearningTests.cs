@@ -1,0 +1,74 @@
+using System.IO;
+using System.Xml;
+using DynamicLearning;
+using Xunit;
+
+namespace SpaceTime.Tests
+{
+	public class DynamicLearningTests
+	{
+		[Fact]
+		public void ProgramWritesLearnedValuesMatchingTheLeaves()
+		{
+			string world = WorldFolder.Copy();
+			DynamicLearning.DynamicLearning.Main(new string[] { world + "/db/worldstate.stp", "1", world + "/temp/learned.stp" });
+			XmlDocument doc = new XmlDocument();
+			doc.Load(world + "/temp/learned.stp");
+			// meeting rooms cost 3000 and 4000 an hour: one bin of the 3000..22000 grid holds both
+			XmlElement piece = (XmlElement)doc.SelectSingleNode("//node[@id='meetingroom']/p[@type='PerHourCost']/pud/piece");
+			Assert.Equal("1", piece.GetAttribute("prob"));
+			Assert.True(int.Parse(piece.GetAttribute("low")) <= 3000 && int.Parse(piece.GetAttribute("high")) >= 4000);
+			Assert.Equal(2, doc.SelectNodes("//node[@id='ballroom']/p[@type='ClassroomCapacity']/pud/piece").Count);
+		}
+
+		private static XmlElement Learn(string nodes)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml("<scenario><pdef id='x' type='int'/><node id='r'/>" + nodes + "</scenario>");
+			WorldState ws = WorldStateImpl.readWorldstate(doc.DocumentElement);
+			DynamicLearning.DynamicLearning dl = new DynamicLearning.DynamicLearning(ws);
+			dl.registerListener((LearnedValueListener)ws);
+			dl.learnInitialPUDs();
+			((WorldStateImpl)ws).flushUpdates(dl);
+			return doc.DocumentElement;
+		}
+
+		private static string Leaf(string id, string value)
+		{
+			return "<node id='" + id + "'><edge to='r' type='isa'/>" + (value == null ? "" : "<p type='x'>" + value + "</p>") + "</node>";
+		}
+
+		[Fact]
+		public void PieceIsSplitOverTheBinsItOverlaps()
+		{
+			ArrayPUD d = new ArrayPUD(1);
+			d.addPiece(3, 6, 1);
+			SparseArrayPUD s = new SparseArrayPUD(d.binFixedCountBins(0, 9, 2));
+			Assert.Equal(2, s.PieceCount);
+			Assert.Equal(0.5, s.getProb(0), 6);
+			Assert.Equal(1, s.getBinNum(1));
+		}
+
+		[Fact]
+		public void AbsentMassDecidesAgainstTheThresholds()
+		{
+			XmlElement mostlyAbsent = Learn(Leaf("a", "absent") + Leaf("b", "absent") + Leaf("c", "absent") + Leaf("d", "absent") + Leaf("e", "5"));
+			Assert.Equal("absent", mostlyAbsent.SelectSingleNode("node[@id='r']/p[@type='x']").InnerText);
+			XmlElement rarelyAbsent = Learn(Leaf("a", "absent") + Leaf("b", "5") + Leaf("c", "6") + Leaf("d", "5") + Leaf("e", "6"));
+			Assert.Null(rarelyAbsent.SelectSingleNode("node[@id='r']//piece[@nominal]"));
+			XmlElement halfAbsent = Learn(Leaf("a", "absent") + Leaf("b", "5"));
+			Assert.Equal("0.5", ((XmlElement)halfAbsent.SelectSingleNode("node[@id='r']//piece[@nominal='absent']")).GetAttribute("prob"));
+		}
+
+		[Fact]
+		public void InheritedValueCountsWithTheInheritWeight()
+		{
+			XmlElement s = Learn("<node id='c'><edge to='r' type='isa'/><p type='x'>0</p></node>"
+				+ "<node id='a'><edge to='c' type='isa'/><p type='x'>9</p></node><node id='b'><edge to='c' type='isa'/></node>");
+			XmlNodeList pieces = s.SelectNodes("node[@id='c']/p[@type='x']/pud/piece");
+			Assert.Equal(2, pieces.Count);
+			// b inherits 0 from c with weight 0.2, a holds 9 with weight 1
+			Assert.Equal(0.2 / 1.2, double.Parse(((XmlElement)pieces[0]).GetAttribute("prob")), 5);
+		}
+	}
+}
