@@ -18,7 +18,7 @@ namespace SpaceTime.Tests
 			XmlElement piece = (XmlElement)doc.SelectSingleNode("//node[@id='meetingroom']/p[@type='PerHourCost']/pud/piece");
 			Assert.Equal("1", piece.GetAttribute("prob"));
 			Assert.True(int.Parse(piece.GetAttribute("low")) <= 3000 && int.Parse(piece.GetAttribute("high")) >= 4000);
-			Assert.Equal(2, doc.SelectNodes("//node[@id='ballroom']/p[@type='ClassroomCapacity']/pud/piece").Count);
+			Assert.Equal(2, doc.SelectNodes("//node[@id='ballroom']/p[@type='TheaterCapacity']/pud/piece").Count);
 		}
 
 		private static XmlElement Learn(string nodes)
