@@ -31,9 +31,8 @@ namespace SpaceTime.DataModel
         public static double Distance(FeatureVector v1, FeatureVector v2)
         {
             double dist = 0;
-            // Starts at index 1, so the first coordinate is never compared. Both vectors must be
-            // at least as long as v1.
-            for (int i = 1; i < v1._vector.Length; i++)
+            // Both vectors must be at least as long as v1.
+            for (int i = 0; i < v1._vector.Length; i++)
             {
                 dist += (v1._vector[i] - v2._vector[i]) * (v1._vector[i] - v2._vector[i]);
             }

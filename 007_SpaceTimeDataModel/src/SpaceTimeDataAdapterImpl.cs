@@ -17,6 +17,7 @@ namespace SpaceTime.DataModel
 		private static readonly string CONFERENCE_NODE = "grass";
 		private static readonly string VENDOR_ORDERS_CONFIG = "/db/vendorOrders.xml";
 		private static readonly int SCORE_UPDATE_DELAY = 1000;
+		private static readonly int ORDER_REQUEST_FREQUENCY = 1000;
 
 		private string _workingPath;
 		private ParametersImpl _parameters;
@@ -39,6 +40,8 @@ namespace SpaceTime.DataModel
 		private string _vendorElicitorOutput;
 		private bool _vendorOrdersPlaced;
 		private bool _vendorOrdersConfirmed;
+		private AutomatedOrdering _automatedOrdering;
+		private RoomRequestorImpl _roomRequestor;
 
 		private SpaceTimeDataAdapterImpl(string workingPath)
 		{
@@ -76,6 +79,13 @@ namespace SpaceTime.DataModel
 			Parameters p = da.GetParameters();
 			StartThread(new ThreadStart(new BackupUpdater(da, p.backupFreq, p.backupDelay).Run));
 			StartThread(new ThreadStart(new ScoreUpdater(da, SCORE_UPDATE_DELAY).Run));
+			da._roomRequestor = new RoomRequestorImpl(da);
+			// With "none" the changes are accepted as a whole by hand (vendorOrdersUI).
+			if (!"none".Equals(p.autoOrdering))
+			{
+				da._automatedOrdering = new AutomatedOrdering(da, ORDER_REQUEST_FREQUENCY);
+				da._automatedOrdering.ProcessAllOrderChanges();
+			}
 			return da;
 		}
 
@@ -792,6 +802,19 @@ namespace SpaceTime.DataModel
 		public bool VendorOrdersConfirmed
 		{
 			get { return _vendorOrdersConfirmed; }
+		}
+
+		/// <summary>Sends the order changes to the vendors; null when autoOrdering is none.</summary>
+		public AutomatedOrdering AutomatedOrdering
+		{
+			get { return _automatedOrdering; }
+		}
+
+		/// <summary>Room requests and reservations exchanged with the scheduler, which reaches it remotely
+		/// (the data model server publishes it as RoomRequestor).</summary>
+		public RoomRequestor RoomRequestor
+		{
+			get { return _roomRequestor; }
 		}
 
 		#endregion

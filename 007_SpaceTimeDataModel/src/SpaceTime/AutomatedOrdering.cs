@@ -374,7 +374,7 @@ namespace SpaceTime {
 			FillConfirmOrCancel(nvc, quoteID, vendorID, eventSource);
 			
 			string url = BuildURLfromNVC(urlBase, nvc);
-			webClient.OpenRead(url);
+			webClient.OpenRead(url).Close();
 		}
 
 		// handler for incoming email messages

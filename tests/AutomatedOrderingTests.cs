@@ -1,0 +1,48 @@
+using System.IO;
+using QuoteService;
+using SpaceTime.DataModel;
+using SpaceTime.DataModel.VendorOrders;
+using Xunit;
+
+namespace SpaceTime.Tests
+{
+	public class AutomatedOrderingTests
+	{
+		[Fact]
+		public void OrderChangesGoToQuoteServiceHighestUtilityFirstAndMailConfirms()
+		{
+			// The scheduling engine's pending orders for the placement and the modification, kept in
+			// save/; the world is then loaded with automated ordering on (App.config: the proxy).
+			string world = WorldFolder.Copy();
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
+			da.GetOrdersManager().AddOrder(new OrderImpl("PanelA1", "security", 2, "security", "uniformed", 6000, "ParlorD", 1773666000, 3600));
+			da.GetOrdersManager().AddOrder(new OrderImpl("Workshop1a", "av", 2, "av1", "computerProjector", 7500, "ConferenceA", 1773655200, 5400));
+			da.SaveBackup();
+			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("autoOrdering,none", "autoOrdering,web"));
+			QuoteServer quotes = new QuoteServer(28080);
+			try
+			{
+				SpaceTimeDataAdapterImpl auto = WorldFolder.Load(world);
+				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 5));
+				// placement 2.5 (security: quote id read from the page and confirmed), modification
+				// 1.5 (cancel, then place), cancellation 0.8
+				Assert.Matches("^TestHarnessServlet\\?requestType=security&.*eventTitle=Panel\\+A1&eventLocation=Parlor\\+D.*numberSecurityStaff=2&securityClothing=Uniformed.* -> security1$", (string)quotes.Calls[0]);
+				Assert.Matches("^QuoteAcceptedServlet\\?.*eventSource=SecurityAcceptQuote.jsp&vendorID=security&quoteID=security1&uniqueID=1$", (string)quotes.Calls[1]);
+				Assert.Matches("^QuoteCancelServlet\\?.*eventSource=CMUAVAcceptQuote.jsp&vendorID=AV1&quoteID=audioVisual1005&uniqueID=1005$", (string)quotes.Calls[2]);
+				Assert.Matches("^TestHarnessServlet\\?requestType=audioVisual&.*AV1=Yes.*compProj=Yes&quantCompProj=2.* -> audioVisual2$", (string)quotes.Calls[3]);
+				Assert.Matches("^QuoteCancelServlet\\?.*vendorID=security&quoteID=security1008&", (string)quotes.Calls[4]);
+
+				// the mail system hands on the vendor's mail with the link that confirms audioVisual2
+				auto.AutomatedOrdering.EnableConfirming();
+				auto.AutomatedOrdering.EmailArrived("<mail>Please confirm: http://quotes.example:8080/myapp/webForms/AV/CMUAVQuote.jsp?eventSource=CMUAVAcceptQuote.jsp&amp;uniqueID=2</mail>");
+				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 6));
+				Assert.Matches("^QuoteAcceptedServlet\\?.*vendorID=AV1&quoteID=audioVisual2&uniqueID=2$", (string)quotes.Calls[5]);
+				Assert.True(auto.VendorOrdersConfirmed);
+			}
+			finally
+			{
+				quotes.Stop();
+			}
+		}
+	}
+}
