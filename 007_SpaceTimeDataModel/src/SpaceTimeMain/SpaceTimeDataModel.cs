@@ -1,0 +1,26 @@
+using System;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Threading;
+using Ch.Elca.Iiop;
+using SpaceTime.DataModel;
+
+namespace SpaceTimeMain
+{
+  /// <summary>
+  /// The data model server: loads the world folder given as argument and publishes it for the
+  /// other programs at iiop://localhost:8087/SpaceTimeDataModel until the process is stopped.
+  /// </summary>
+  class SpaceTimeDataModel
+  {
+    [STAThread]
+    static void Main(string[] args)
+    {
+      SpaceTimeDataAdapterImpl dAdapt = SpaceTimeDataAdapterImpl.Load(args[0] + "/db/worldstate.stp", args[0]);
+      ChannelServices.RegisterChannel(new IiopChannel(8087), false);
+      RemotingServices.Marshal(dAdapt, "SpaceTimeDataModel");
+      Console.WriteLine("SpaceTimeDataModel: " + args[0] + " published at iiop://localhost:8087/SpaceTimeDataModel");
+      Thread.Sleep(Timeout.Infinite);
+    }
+  }
+}
