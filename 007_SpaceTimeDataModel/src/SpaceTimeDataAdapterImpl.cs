@@ -42,7 +42,8 @@ namespace SpaceTime.DataModel
 
 		private SpaceTimeDataAdapterImpl(string workingPath)
 		{
-			_workingPath = workingPath;
+			// Made absolute: the XML readers take a relative "D:/..." as a drive path, not a folder.
+			_workingPath = Path.GetFullPath(workingPath);
 		}
 
 		public override object InitializeLifetimeService()

@@ -96,7 +96,7 @@ class MultiToSimpleOrder
                     for (int j = 0; j < eCount; j++) isMatching[j] = true;
                     for (int j = 0; j < eCount; j++)
                     {
-                        string room = getEventRoom(dAdapt, ((string)events.GetAt(j)));
+                        string room = getEventRoom(dAdapt, (events.GetAt(j).ToString()));
                         if (room == "grass")
                             isMatching[j] = false;
                         else
@@ -104,11 +104,11 @@ class MultiToSimpleOrder
                             if (roomId.ToLower() != "unknown")
                                 if (roomId != room)
                                     isMatching[j] = false;
-                            int event_dur = getEventDuration(dAdapt, ((string)events.GetAt(j)));
+                            int event_dur = getEventDuration(dAdapt, (events.GetAt(j).ToString()));
                             if (dur >= 0)
                                 if (dur != event_dur)
                                     isMatching[j] = false;
-                            long event_start = getEventStart(dAdapt, ((string)events.GetAt(j)));
+                            long event_start = getEventStart(dAdapt, (events.GetAt(j).ToString()));
                             if (start > 0)
                                 if (start != event_start)
                                     isMatching[j] = false;
@@ -133,7 +133,7 @@ class MultiToSimpleOrder
                                 // A zero "<service>Weight" on the event node rules the event out
                                 // for any unit's service. This filter runs only when more than one
                                 // candidate is left, so a lone match is never discarded by it.
-                                SpaceTimeProperty pr = ((dAdapt.GetNodeById((string)requests.GetAt(matchedRequests[i])).GetProperty(theService + "Weight")));
+                                SpaceTimeProperty pr = ((dAdapt.GetNodeById(requests.GetAt(matchedRequests[i]).ToString()).GetProperty(theService + "Weight")));
                                 int serv_p = pr.IntValue;
                                 if (serv_p == 0)
                                     isMatching[(int)(matchedRequests[i])] = false;
@@ -152,7 +152,7 @@ class MultiToSimpleOrder
                     {
                         // The event is fixed only when exactly one candidate survives; zero or
                         // several leave it "unknown".
-                        evId = mo.EventId = ((string)events.GetAt(matchedRequests[0]));
+                        evId = mo.EventId = (events.GetAt(matchedRequests[0]).ToString());
                     }
                 }
 			}
@@ -175,11 +175,11 @@ class MultiToSimpleOrder
                     bool startIdentical = true;
                     if (moCount > 0)
                     {
-                        string localRoom = getEventRoom(dAdapt, (string)events.GetAt(matchedRequests[0]));
+                        string localRoom = getEventRoom(dAdapt, events.GetAt(matchedRequests[0]).ToString());
                         if (localRoom != "grass")
                         {
-                            long localStart = getEventStart(dAdapt, (string)events.GetAt(matchedRequests[0]));
-                            int localDur = getEventDuration(dAdapt, (string)events.GetAt(matchedRequests[0]));
+                            long localStart = getEventStart(dAdapt, events.GetAt(matchedRequests[0]).ToString());
+                            int localDur = getEventDuration(dAdapt, events.GetAt(matchedRequests[0]).ToString());
 
                             if (localRoom.ToLower() == "unknown")
                                 durIdentical = false;
@@ -189,22 +189,22 @@ class MultiToSimpleOrder
                             // candidate has the same room and duration as the first.
                             for (int i = 1; durIdentical && i < moCount; i++)
                             {
-                                if (localRoom != getEventRoom(dAdapt, (string)events.GetAt(matchedRequests[i])))
+                                if (localRoom != getEventRoom(dAdapt, events.GetAt(matchedRequests[i]).ToString()))
                                     durIdentical = false;
-                                if (localDur != getEventDuration(dAdapt, (string)events.GetAt(matchedRequests[i])))
+                                if (localDur != getEventDuration(dAdapt, events.GetAt(matchedRequests[i]).ToString()))
                                     durIdentical = false;
                             }
                             if (durIdentical)
-                                dur = mo.Duration = getEventDuration(dAdapt, (string)events.GetAt(matchedRequests[0]));
+                                dur = mo.Duration = getEventDuration(dAdapt, events.GetAt(matchedRequests[0]).ToString());
                             for (int i = 1; startIdentical && i < moCount; i++)
                             {
-                                if (localStart != getEventStart(dAdapt, (string)events.GetAt(matchedRequests[i])))
+                                if (localStart != getEventStart(dAdapt, events.GetAt(matchedRequests[i]).ToString()))
                                     startIdentical = false;
-                                if (localDur != getEventDuration(dAdapt, (string)events.GetAt(matchedRequests[i])))
+                                if (localDur != getEventDuration(dAdapt, events.GetAt(matchedRequests[i]).ToString()))
                                     startIdentical = false;
                             }
                             if (startIdentical)
-                                dur = mo.Duration = getEventDuration(dAdapt, (string)events.GetAt(matchedRequests[0]));
+                                dur = mo.Duration = getEventDuration(dAdapt, events.GetAt(matchedRequests[0]).ToString());
                         }
                     }
                 }
@@ -212,7 +212,7 @@ class MultiToSimpleOrder
 
 
 			// er is al gezocht op een specifieke event room, en het is gevonden
-            if (evId != "")
+            if (evId.ToLower() != "unknown")
             {
                 if (getEventRoom(dAdapt, evId) != "grass")
                 {
@@ -380,7 +380,7 @@ class MultiToSimpleOrder
             {
                 bool good = false;
                 if (venId.ToLower() != "unknown")
-                    if (cost != -1)
+                    if (cost == -1)
                         good = true;
 
                 for (int i = 0; i < mo.Size(); i++)
