@@ -12,6 +12,7 @@ using Xunit;
 
 namespace SpaceTime.Tests
 {
+	[Collection("Remoting")]
 	public class DataModelTests
 	{
 		class Recorder : ChangeListener
@@ -41,7 +42,8 @@ namespace SpaceTime.Tests
 
 			Assert.Equal(3, da.GetVendorsManager().GetAllVendorIds().Length);
 			OrdersManager om = da.GetOrdersManager();
-			Assert.Equal(11, om.GetAllConfirmedOrderIds().Length);
+			// 11 orders and the 2 split from the multiorder
+			Assert.Equal(13, om.GetAllConfirmedOrderIds().Length);
 			Assert.Equal(1, om.CancellationsCount());
 			Assert.Equal("security", om.CancellationAt(0).GetOldOrder().Service);
 			// grass totalCurrentCost = rooms + vendors

@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Windows.Forms;
+using System.Xml;
+using Ch.Elca.Iiop;
+using SpaceTime.DataModel;
+using SpaceTime.DataModel.VendorOrders;
+using vendorOrdersUI;
+using Xunit;
+
+namespace SpaceTime.Tests
+{
+	[Collection("Remoting")]
+	public class VendorOrdersTests
+	{
+		/// <summary>Publishes the world the way the data model server does, at the address Form1 connects to.</summary>
+		static void Served(SpaceTimeDataAdapterImpl da, Action run)
+		{
+			IiopChannel server = new IiopChannel(8087);
+			ChannelServices.RegisterChannel(server, false);
+			try
+			{
+				RemotingServices.Marshal(da, "SpaceTimeDataModel");
+				run();
+			}
+			finally
+			{
+				RemotingServices.Disconnect(da);
+				ChannelServices.UnregisterChannel(server);
+			}
+		}
+
+		static Panel Rows(Form1 form)
+		{
+			return form.Controls.OfType<Panel>().Single();
+		}
+
+		static Order Confirmed(OrdersManager om, string externalId)
+		{
+			return om.GetConfirmedOrder(om.GetIdByExternalId(externalId)[0]);
+		}
+
+		static void Run(string type, string method, params object[] args)
+		{
+			typeof(SpaceTimeDataAdapterImpl).Assembly.GetType("SpaceTimeMain." + type).GetMethod(method).Invoke(null, args);
+		}
+
+		[Fact]
+		public void ReviewWindowListsChangesFromServerAndAcceptsAll()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			OrdersManager om = da.GetOrdersManager();
+			long[] pending = om.GetAllOrderIds();
+			Served(da, () =>
+			{
+				using (Form1 form = new Form1())
+				{
+					Control[] rows = Rows(form).Controls.Cast<Control>().ToArray();
+					Assert.Equal(new[] { "add", "modify", "cancel" }, rows.OfType<Label>().Select(l => l.Text));
+					string[] text = rows.OfType<RichTextBox>().Select(r => r.Text.Replace("\n", " ")).ToArray();
+					Assert.Equal("Add an order for Uniformed guard from Campus Security. The new order is for Panel A1 in Parlor D on 3/16/2026 from 13:00 to 14:00. The number to order is 2 and the cost is $60.", text[0].Trim());
+					Assert.Contains("Computer projector from CMU Audio Visual. The new order is for Workshop 1a in Conference A on 3/16/2026 from 10:00 to 11:30. The number to order is 2.", text[1]);
+					Assert.Contains("Plain clothes guard from Campus Security. The order is for Sponsor Social in William Penn Ballroom on 3/16/2026 from 18:00 to 21:00.", text[2]);
+					Assert.Empty(Rows(form).Controls.OfType<CheckBox>());
+
+					Label accept = form.Controls.OfType<Label>().Single(l => l.Text == "Accept All Changes");
+					typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(accept, new object[] { EventArgs.Empty });
+				}
+			});
+			// the pending orders (the new schedule) replaced the confirmed ones on the server
+			Assert.Empty(om.GetAllOrderIds());
+			Order[] confirmed = om.GetAllConfirmedOrderIds().Select(id => om.GetConfirmedOrder(id)).ToArray();
+			Assert.Equal(pending.Length, confirmed.Length);
+			Assert.Contains(confirmed, o => o.EventId == "PanelA1" && o.Service == "security");
+			Assert.DoesNotContain(confirmed, o => o.EventId == "SponsorSocial" && o.Service == "security");
+		}
+
+		[Fact]
+		public void CheckAllTicksEveryRowWhenOrdersAreNotConfirmedAsAWhole()
+		{
+			string world = WorldFolder.Copy();
+			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("autoOrdering,none", "autoOrdering,full"));
+			Served(WorldFolder.Load(world), () =>
+			{
+				using (Form1 form = new Form1("partial"))
+				{
+					form.Controls.OfType<CheckBox>().Single(c => c.Text == "Check All").Checked = true;
+					CheckBox[] boxes = Rows(form).Controls.OfType<CheckBox>().ToArray();
+					Assert.Equal(3, boxes.Length);
+					Assert.All(boxes, b => Assert.True(b.Checked));
+				}
+			});
+		}
+
+		[Fact]
+		public void ReviewWindowWithoutServerShowsNoChanges()
+		{
+			using (Form1 form = new Form1())
+				Assert.Equal("No recommended changes", Rows(form).Controls[0].Text);
+		}
+
+		[Theory]
+		[InlineData("xmlVendorQuestionDisplay", "vendorQuestions.xml", "What does Maximal Catering charge for one Small buffet lunch?")]
+		[InlineData("xmlRoomQuestionsDisplay", "roomQuestions.xml", "How many people does Conference A seat theater style?")]
+		public void QuestionFileShowsOnePanelPerQuestion(string mode, string file, string first)
+		{
+			using (Form1 form = new Form1(mode, Path.Combine(WorldFolder.Repository, "tests", file)))
+			{
+				RichTextBox[] questions = Rows(form).Controls.OfType<RichTextBox>().ToArray();
+				Assert.Equal(2, questions.Length);
+				Assert.Equal(first, questions[0].Text);
+			}
+		}
+
+		[Fact]
+		public void ConfirmedOrderIsRepairedAndCountedThenCompletedFromTheWorld()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			OrdersManager om = da.GetOrdersManager();
+			Order o = Confirmed(om, "1011");
+			// confirming filled the vendor (the only one selling the item) and the cost (30 x 1800)
+			Assert.Equal("catering1", o.VendorId);
+			Assert.Equal(54000, o.Cost);
+			SpaceTimeNode grass = da.GetNodeById("grass");
+			Assert.Equal(om.GetAllConfirmedOrderIds().Sum(id => om.GetConfirmedOrder(id).Cost), grass.GetProperty("currentVendorsCost").MoneyValue);
+			Assert.Equal("unknown", o.EventId);
+
+			// SimpleRepair's run: the one event in the order's room that uses catering
+			Run("SimpleRepair", "repairSimple", da, true, o.Id);
+			Assert.Equal("ExecComm", o.EventId);
+			Assert.Equal(1773651600, o.StartTime);
+			Assert.Equal(3600, o.Duration);
+		}
+
+		[Fact]
+		public void MultiorderIsRepairedAndSplitIntoDerivedOrders()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			OrdersManager om = da.GetOrdersManager();
+			Multiorder m = om.GetMultiorder(om.GetAllMultiorderIds().Single());
+			Assert.Equal("catering1", m.VendorId);
+			Assert.Equal(150 * 1800 + 150 * 600, m.Cost);
+			Assert.Equal(new[] { 90000, 270000 }, om.GetIdByExternalId("1012").Select(id => om.GetConfirmedOrder(id).Cost).OrderBy(c => c));
+
+			// MultiToSimpleOrder's run
+			Run("MultiToSimpleOrder", "repairMulti", da, true, -1L);
+			Run("MultiToSimpleOrder", "convertToSimple", da, -1L);
+			Assert.Equal("SponsorSocial", m.EventId);
+			Assert.Equal(1773684000, m.StartTime);
+			Assert.Equal(10800, m.Duration);
+			Order[] split = om.GetIdByExternalId("1012").Select(id => om.GetConfirmedOrder(id)).Where(o => o.EventId == "SponsorSocial").ToArray();
+			Assert.Equal(new[] { "drinksPastry", "smallBuffetLunch" }, split.Select(o => o.ItemId).OrderBy(i => i));
+			Assert.All(split, o => Assert.Equal(10800, o.Duration));
+		}
+
+		[Fact]
+		public void PublishWritesTheVendorCatalogueToDb()
+		{
+			string world = WorldFolder.Copy();
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
+			da.GetVendorsManager().GetVendor("av1").SetItemCost("wirelessMic", "950");
+			VendorOrdersLoader.Publish(da.GetVendorsManager(), da.GetOrdersManager(), world);
+			XmlDocument doc = new XmlDocument();
+			doc.Load(world + "/db/vendors.ord");
+			Assert.Equal("950", doc.SelectSingleNode("//vendor[id='av1']/items/item[id='wirelessMic']/cost").InnerText);
+		}
+	}
+}
