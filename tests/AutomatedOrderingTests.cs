@@ -11,13 +11,9 @@ namespace SpaceTime.Tests
 		[Fact]
 		public void OrderChangesGoToQuoteServiceHighestUtilityFirstAndMailConfirms()
 		{
-			// The scheduling engine's pending orders for the placement and the modification, kept in
-			// save/; the world is then loaded with automated ordering on (App.config: the proxy).
+			// The world's save/ holds the scheduling engine's pending orders for the placement and the
+			// modification; it is loaded with automated ordering on (App.config: the proxy).
 			string world = WorldFolder.Copy();
-			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
-			da.GetOrdersManager().AddOrder(new OrderImpl("PanelA1", "security", 2, "security", "uniformed", 6000, "ParlorD", 1773666000, 3600));
-			da.GetOrdersManager().AddOrder(new OrderImpl("Workshop1a", "av", 2, "av1", "computerProjector", 7500, "ConferenceA", 1773655200, 5400));
-			da.SaveBackup();
 			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("autoOrdering,none", "autoOrdering,web"));
 			QuoteServer quotes = new QuoteServer(28080);
 			try

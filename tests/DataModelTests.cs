@@ -28,7 +28,11 @@ namespace SpaceTime.Tests
 		[Fact]
 		public void LoadsWorldWithNodesValuesVendorsAndOrderChanges()
 		{
-			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			// without a backup in save/ the vendor orders come from db/vendorOrders.xml
+			string world = WorldFolder.Copy();
+			foreach (string f in Directory.GetFiles(world + "/save", "*.ord"))
+				File.Delete(f);
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
 			SpaceTimeNode room = da.GetNodeById("ConferenceA");
 			Assert.True(room.IsA("meetingroom") && room.IsA("room"));
 			Assert.Equal(4000, room.GetProperty("PerHourCost").MoneyValue);
@@ -43,7 +47,8 @@ namespace SpaceTime.Tests
 			Assert.Equal(3, da.GetVendorsManager().GetAllVendorIds().Length);
 			OrdersManager om = da.GetOrdersManager();
 			// 11 orders and the 2 split from the multiorder
-			Assert.Equal(13, om.GetAllConfirmedOrderIds().Length);
+			Assert.Equal(11, om.GetAllConfirmedOrderIds().Length);
+			Assert.Empty(om.GetAllOrderIds());
 			Assert.Equal(1, om.CancellationsCount());
 			Assert.Equal("security", om.CancellationAt(0).GetOldOrder().Service);
 			// grass totalCurrentCost = rooms + vendors

@@ -82,9 +82,9 @@ namespace SpaceTime.Tests
 		[Fact]
 		public void CheckAllTicksEveryRowWhenOrdersAreNotConfirmedAsAWhole()
 		{
-			string world = WorldFolder.Copy();
-			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("autoOrdering,none", "autoOrdering,full"));
-			Served(WorldFolder.Load(world), () =>
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			da.GetParameters().SetParameter("autoOrdering", "full");
+			Served(da, () =>
 			{
 				using (Form1 form = new Form1("partial"))
 				{
