@@ -88,8 +88,9 @@ namespace OrderElicitation
                 if (!questionAnswerer.Answered) 
                 {
                     // Either we're done with QuestionAnswerer, or this is
-                    // the initial call.
-                    ServiceTypeElicitorGUI.noQuestions();
+                    // the initial call. A suppressed GUI shows no message either.
+                    if (!questionAnswerer.suppressGUI)
+                        ServiceTypeElicitorGUI.noQuestions();
                 }
                 else
                 {
@@ -130,7 +131,7 @@ namespace OrderElicitation
                     gui.show();
                 }
             }
-            else
+            else if (questionAnswerer == null || !questionAnswerer.suppressGUI)
             {
                 STEGUI.ServiceTypeElicitorGUI.noQuestions();
             }

@@ -27,9 +27,9 @@ namespace OrderElicitation
 			
 			foreach (XmlElement q in questions)
 			{
-				// Each q element is expected to hold an a element; without one, answer is null and
-				// reading its attribute throws.
+				// A q element without an a element (an availability question) is skipped.
 				answer = (XmlElement) q.GetElementsByTagName("a").Item(0);
+				if (answer == null) continue;
 				// If question was person wants ot order servic, then ...
 				if (answer.GetAttribute("answerTypeRef").Equals("nonleafService") || answer.GetAttribute("answerTypeRef").Equals("leafService"))
 				{

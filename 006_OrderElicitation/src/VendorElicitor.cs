@@ -34,9 +34,9 @@ namespace OrderElicitation
 
 				XmlNodeList answers = question.GetElementsByTagName("a");
 				XmlElement firstAnswer = (XmlElement)answers.Item(0);
-				// Only the first answer's type is checked, so a question with no "a" elements
-				// fails here on a null element.
-				if (firstAnswer.GetAttribute("answerTypeRef").Equals("nonleafService"))
+				// Only the first answer's type is checked; a question with no "a" elements (an
+				// availability question) has nothing to interpret.
+				if (firstAnswer == null || firstAnswer.GetAttribute("answerTypeRef").Equals("nonleafService"))
 					continue;
 				
 				ArrayList itemIds = new ArrayList();

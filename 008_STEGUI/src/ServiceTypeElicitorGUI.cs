@@ -300,9 +300,9 @@ namespace STEGUI
                 }
                 else
                 {
-                    // Each question needs at least one "a" child; only the first one decides
-                    // whether the question counts as answered.
-                    if (child.SelectNodes ("a")[0].InnerText != "")
+                    // Only the first "a" child decides whether the question counts as answered; a
+                    // question with none (an availability question) counts as unanswered.
+                    if (child.SelectNodes ("a").Count > 0 && child.SelectNodes ("a")[0].InnerText != "")
                         questionsAnswered++;
                 }
 			}
@@ -466,8 +466,9 @@ namespace STEGUI
 					if (thisAnswerNode.InnerText != "")
 					{
 						// Cost is stored in hundredths. For example, a stored 1234 is shown as
-						// 12.34.
-						txtAns.Text = answerType=="cost" ? String.Format ("{0}", (double.Parse (thisAnswerNode.InnerText) / 100)) : thisAnswerNode.InnerText;
+						// 12.34; a cost that is no number, such as "absent", is shown as it is.
+						double cost;
+						txtAns.Text = answerType=="cost" && double.TryParse (thisAnswerNode.InnerText, out cost) ? String.Format ("{0}", (cost / 100)) : thisAnswerNode.InnerText;
 					}
 				} break;
 				case "fixedItem":
