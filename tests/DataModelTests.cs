@@ -58,8 +58,8 @@ namespace SpaceTime.Tests
 			da.AddGlobalChangeListener(r);
 			SpaceTimeNode ev = da.GetNodeById("ExecComm");
 			ev.GetProperty("estimatedAttendance").SetIntValue(14);
-			Assert.Single(r.Changes);
-			object[] change = (object[])r.Changes[0];
+			// The world's default rules write minCapacity too; the notification of the change itself comes last.
+			object[] change = (object[])r.Changes[r.Changes.Count - 1];
 			Assert.Same(ev, change[0]);
 			NodeChangeSummary s = (NodeChangeSummary)change[1];
 			Assert.Equal("estimatedAttendance", s._propertiesChanged[0]._sourceId);

@@ -203,7 +203,7 @@ namespace SpaceTimeMain
                 defaults = null;
                 // Both the node and the conference node are the "grass" node, so property and
                 // conferenceProperty preconditions read the same node.
-                if (checkApplicability(currRule, null, worldData.GetNodeById("grass"), ref currPriority,
+                if (checkApplicability(currRule, worldData.GetNodeById("grass"), worldData.GetNodeById("grass"), ref currPriority,
                     ruleType, validVarsOnlyForRule, specifiedVarsOnlyForRule, modifiedPropNamesOnlyForRule, ref defaults))
                 {
                     if (defaults != null)
@@ -215,10 +215,11 @@ namespace SpaceTimeMain
                             validVarsOnlyForRule, specifiedVarsOnlyForRule, ruleType)[0];
                         if (result != null)
                         {
-                            // Each success overwrites ruleEffect. The value kept is from the last
-                            // rule to succeed in this downward walk.
+                            // The walk goes down from the highest priority, so the first rule to
+                            // succeed is the one applied.
                             ruleEffect = result;
                             highestPriority = currPriority;
+                            break;
                         }
                     }
                 }
@@ -702,7 +703,8 @@ namespace SpaceTimeMain
                         // m_defaultInheritedPriority when lowering the rule priority.
                         if (propertyPriority == m_maxPriority + 1 && !node.Name.Equals(node.GetProperty(propertyName).OwnerNode.Name))
                             propertyPriority = m_defaultInheritedPriority;
-                        if (propertyPriority < appPriorityInputRef)
+                        // A value with no priority set (-1) does not lower the rule's priority.
+                        if (propertyPriority != SpaceTimePropertyImpl.PRIORITY_UNDEFINED && propertyPriority < appPriorityInputRef)
                         {
                             appPriorityInputRef = propertyPriority;
                         }
@@ -1365,6 +1367,8 @@ namespace SpaceTimeMain
             CompilerParameters cp1 = new CompilerParameters();
             cp1.GenerateExecutable = false;
             cp1.GenerateInMemory = true;
+            // The functions may call the library's own helpers (SpaceTime.Utilities).
+            cp1.ReferencedAssemblies.Add(typeof(SpaceTime.Utilities.MathUtilities).Assembly.Location);
 
             // Do the compilation
             CompilerResults cr = cmp.CompileAssemblyFromFile(cp1, fileNameInput);

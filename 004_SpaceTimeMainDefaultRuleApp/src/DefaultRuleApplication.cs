@@ -10,10 +10,8 @@ using SpaceTime.DataModel;
 using SpaceTimeMain.DefaultRuleApp.WorldObjects;
 using SpaceTimeMain.DefaultRuleApp.DynamicLearningAdapter;
 
-using SpaceTimeMain.DefaultRuleApp.Function;
 using SpaceTimeMain.DefaultRuleApp.Def;
 using SpaceTimeMain.DefaultRuleApp.Rule;
-using SpaceTimeMain.DefaultRuleApp.HeuristicFunction;
 using SpaceTimeMain.DefaultRuleApp.Variables;
 
 
@@ -107,8 +105,9 @@ namespace SpaceTimeMain.DefaultRuleApp
 
 						// A change on grass can alter inputs for every room and request, so their
 						// rules that read the changed property are queued and applied too, not
-						// just the rules of grass itself.
-						IEnumerator worldObjectList = objectMap.Values.GetEnumerator();
+						// just the rules of grass itself. A copy is walked, because the first
+						// applyRules call loads the world objects into objectMap.
+						IEnumerator worldObjectList = new ArrayList(objectMap.Values).GetEnumerator();
 
 						while(worldObjectList.MoveNext())
 						{
@@ -237,8 +236,9 @@ namespace SpaceTimeMain.DefaultRuleApp
 			if(debugMode)
 			{
 				// The debug directory under WorkingPath must already exist. FileMode.Create
-				// truncates an earlier log.
-				debugFS = new FileStream(worldStateDataInput.WorkingPath + "\\debug\\fastRules.txt", FileMode.Create, FileAccess.Write);
+				// truncates an earlier log. Shared, so that a second world loaded from the same
+				// folder can open it too.
+				debugFS = new FileStream(worldStateDataInput.WorkingPath + "/debug/fastRules.txt", FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
 				Debug.setDebuggingLog(new System.IO.StreamWriter(debugFS));
 			}
 			
@@ -300,19 +300,19 @@ namespace SpaceTimeMain.DefaultRuleApp
 		public void loadRules(SpaceTimeDataAdapter worldStateDataInput)
 		{
 			if(applyableEventRules)
-				loadEventRules(worldStateDataInput.WorkingPath + "\\db\\event.rul");
+				loadEventRules(worldStateDataInput.WorkingPath + "/db/event.rul");
 
 			if(applyableRoomRules)
-				loadRoomRules(worldStateDataInput.WorkingPath + "\\db\\room.rul");
+				loadRoomRules(worldStateDataInput.WorkingPath + "/db/room.rul");
 
 			if(applyableBumpingRules)
-				loadBumpingRules(worldStateDataInput.WorkingPath + "\\db\\bumpFunction.cmr");
+				loadBumpingRules(worldStateDataInput.WorkingPath + "/db/bumpFunction.cmr");
 
 			if(applyableCostRules)
-				loadCostRules(worldStateDataInput.WorkingPath + "\\db\\costFunction.ord");
+				loadCostRules(worldStateDataInput.WorkingPath + "/db/costFunction.ord");
 
 			if(applyableGlobalRules)
-				loadGlobalRules(worldStateDataInput.WorkingPath +"\\db\\global.rul");
+				loadGlobalRules(worldStateDataInput.WorkingPath +"/db/global.rul");
 
 		}
 
@@ -981,6 +981,8 @@ namespace SpaceTimeMain.DefaultRuleApp
 			// Compiled in memory only; nothing is written to disk. Errors from compiling are
 			// gathered into one exception message below.
 			cp.GenerateInMemory   =  true;
+			// The functions may call the library's own helpers (SpaceTime.Utilities).
+			cp.ReferencedAssemblies.Add(typeof(SpaceTime.Utilities.MathUtilities).Assembly.Location);
 
 			// Invoke compilation.
 			CompilerResults cr = compiler.CompileAssemblyFromFile(cp,fileNameInput);

@@ -86,8 +86,8 @@ namespace SpaceTime.DataModel
 
             for(int i = 0; i < plf.Size(); i++)
             {
-                probs.Add(plf.GetProbAt(i));
-                plfs.Add(plf.GetFunctionAt(i));
+                probs.Add((float)plf.GetProbAt(i));
+                plfs.Add(Convert(plf.GetFunctionAt(i)));
             }
             // Probabilities and functions stay paired by index.
             return new UncertainPlfImpl(probs, plfs);
@@ -98,8 +98,8 @@ namespace SpaceTime.DataModel
             UncertainPLFunctionW upc = new UncertainPLFunctionW();
             for(int i = 0; i < plf.Size(); i++)
             {
-                CertainPlf cic = plf.GetItem(i);
-                CertainPLFunctionW cplf = MathObjectConverter.Convert(cic);
+                YUncertainPlf cic = plf.GetItem(i);
+                yUncertainPLFunctionW cplf = MathObjectConverter.Convert(cic);
                 double prob = plf.GetItemProb(i);
                 upc.AddPLF(cplf, prob);
             }

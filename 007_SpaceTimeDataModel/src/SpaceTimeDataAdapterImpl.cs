@@ -17,6 +17,7 @@ namespace SpaceTime.DataModel
 		private static readonly string CONFERENCE_NODE = "grass";
 		private static readonly string VENDOR_ORDERS_CONFIG = "/db/vendorOrders.xml";
 		private static readonly int SCORE_UPDATE_DELAY = 1000;
+		private static readonly string RULE_FUNCTIONS = "/db/RuleFunctions.cs";
 
 		private string _workingPath;
 		private ParametersImpl _parameters;
@@ -37,6 +38,7 @@ namespace SpaceTime.DataModel
 		private bool _roomsRequested;
 		private bool _roomsRequestWorldChanged;
 		private string _vendorElicitorOutput;
+		private SpaceTimeMain.DefaultRuleApp.DefaultRuleApplication _defaultRuleApplication;
 		private bool _vendorOrdersPlaced;
 		private bool _vendorOrdersConfirmed;
 
@@ -66,6 +68,12 @@ namespace SpaceTime.DataModel
 				loader = new VendorOrdersLoader(workingPath + VENDOR_ORDERS_CONFIG, da);
 			loader.InitializationFinished();
 
+			Parameters p = da.GetParameters();
+			// The rule engine registers itself as a change listener. It comes first, so that a node's
+			// defaults are written before the costs calculator works out that node's change.
+			if (bool.Parse(p.defaultRules))
+				da._defaultRuleApplication = new SpaceTimeMain.DefaultRuleApp.DefaultRuleApplication(da,
+					workingPath + RULE_FUNCTIONS, "RuleFunctions", "SpaceTimeMain");
 			CostsCalculator costs = new CostsCalculator(da);
 			costs.Init();
 			da.AddGlobalChangeListener(costs);
@@ -73,7 +81,6 @@ namespace SpaceTime.DataModel
 			da.AddGlobalChangeListener(new ScoreUpdateListener());
 			PluginListeners.RegisterPlugins(da);
 
-			Parameters p = da.GetParameters();
 			StartThread(new ThreadStart(new BackupUpdater(da, p.backupFreq, p.backupDelay).Run));
 			StartThread(new ThreadStart(new ScoreUpdater(da, SCORE_UPDATE_DELAY).Run));
 			return da;
@@ -622,14 +629,20 @@ namespace SpaceTime.DataModel
 
 		public void ApplyDefaultRulesToNode(SpaceTimeNode node)
 		{
+			if (_defaultRuleApplication != null)
+				_defaultRuleApplication.applyRules(node, this);
 		}
 
 		public void LoadRoomDefaultRules(string ruleFile)
 		{
+			_defaultRuleApplication.loadRoomRules(ruleFile);
+			_defaultRuleApplication.initRoomRules();
 		}
 
 		public void LoadEventDefaultRules(string ruleFile)
 		{
+			_defaultRuleApplication.loadEventRules(ruleFile);
+			_defaultRuleApplication.initEventRules();
 		}
 
 		public void SetBumpingPenaltyFunction(CertainPlf plf)

@@ -1,11 +1,8 @@
 using System;
-using SpaceTime.Engine;
-using SpaceTime.StateLearning;
 using System.Xml.XPath;
 using System.CodeDom;
 using Microsoft.CSharp;
 using System.CodeDom.Compiler;
-using SpaceTime.Meta;
 
 namespace DefaultRuleApplication
 {

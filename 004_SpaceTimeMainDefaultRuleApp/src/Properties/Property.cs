@@ -4,9 +4,7 @@ using System.Xml;
 
 using SpaceTime.DataModel;
 
-using SpaceTimeMain.DefaultRuleApp.Parser;
 using SpaceTimeMain.DefaultRuleApp.Rule;
-using SpaceTimeMain.DefaultRuleApp.Interval;
 
 
 namespace SpaceTimeMain.DefaultRuleApp.Properties

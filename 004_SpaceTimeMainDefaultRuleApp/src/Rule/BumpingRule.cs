@@ -2,8 +2,6 @@ using System.Collections;
 using System.Xml;
 
 using SpaceTime.DataModel;
-using SpaceTimeMain.DefaultRuleApp.CommonBehavior;
-using SpaceTimeMain.DefaultRuleApp.Parser;
 using SpaceTimeMain.DefaultRuleApp.Def;
 using SpaceTimeMain.DefaultRuleApp.WorldObjects;
 using SpaceTimeMain.DefaultRuleApp.Properties;

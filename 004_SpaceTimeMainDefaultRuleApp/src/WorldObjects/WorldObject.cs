@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using SpaceTime.DataModel;
 using SpaceTimeMain.DefaultRuleApp.DynamicLearningAdapter;
-using SpaceTime.StateLearning;
-using SpaceTime.DataExchange;
-using SpaceTime.Persistence;
 using System.Collections.Generic;
 using SpaceTimeMain.DefaultRuleApp.Rule;
 

@@ -1,0 +1,1 @@
+../../004_SpaceTimeMainDefaultRuleApp/src/SpaceTimeMain/RuleFunctions.cs
