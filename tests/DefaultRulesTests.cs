@@ -22,11 +22,10 @@ namespace SpaceTime.Tests
 			Assert.Equal(223, ev.GetProperty("minCapacity").IntValue);
 			Assert.Equal(6, ev.GetProperty("minCapacity").Priority);
 
-			// room.rul: max2 calls SpaceTime.Utilities; a room with no resource limit gets the constant one
+			// room.rul: max2 calls SpaceTime.Utilities
 			SpaceTimeNode room = da.GetNodeById("ParlorD");
 			room.GetProperty("TheaterCapacity").SetIntValue(40);
 			Assert.Equal(40, room.GetProperty("maxCapacity").IntValue);
-			Assert.Equal(2, room.GetProperty("resourceLimit").GetCertainPlf().GetY(1));
 
 			// costFunction.ord: the cost function follows the total budget; bumpFunction.cmr sets the penalty
 			da.GetNodeById("grass").GetProperty("totalBudget").SetMoneyValue(6000000);

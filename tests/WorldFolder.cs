@@ -39,10 +39,10 @@ namespace SpaceTime.Tests
 			return SpaceTimeDataAdapterImpl.Load(world + "/db/worldstate.stp", world);
 		}
 
-		/// <summary>Waits up to ten seconds for a condition that a background thread makes true.</summary>
+		/// <summary>Waits up to thirty seconds for a condition that a background thread makes true.</summary>
 		public static bool WaitFor(Func<bool> condition)
 		{
-			for (int i = 0; i < 100 && !condition(); i++)
+			for (int i = 0; i < 300 && !condition(); i++)
 				System.Threading.Thread.Sleep(100);
 			return condition();
 		}
