@@ -100,6 +100,7 @@ namespace SpaceTime.Tests
 			da.GetVendorsManager().GetVendor("av1").SetItemCost("computerProjector", "7777");
 			da.GetNodeById("ExecComm").GetProperty("estimatedAttendance").SetIntValue(19);
 			Assert.True(WorldFolder.WaitFor(() => File.Exists(world + "/save/worldstate.stp") && !da.BackupRequired));
+			lock (da) { }	// the backup is written under the adapter's lock
 
 			SpaceTimeDataAdapterImpl restored = SpaceTimeDataAdapterImpl.Load(world + "/save/worldstate.stp", world);
 			Assert.Equal("7777", restored.GetVendorsManager().GetVendor("av1").GetItemCost("computerProjector"));

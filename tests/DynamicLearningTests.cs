@@ -21,6 +21,21 @@ namespace SpaceTime.Tests
 			Assert.Equal(2, doc.SelectNodes("//node[@id='ballroom']/p[@type='TheaterCapacity']/pud/piece").Count);
 		}
 
+		[Fact]
+		public void LearnerOnTheLiveWorldWritesBackWhatAChangeTeaches()
+		{
+			string world = WorldFolder.Copy();
+			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("defaultLearner,false", "defaultLearner,true"));
+			SpaceTime.DataModel.SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
+			SpaceTime.DataModel.SpaceTimeNode meetingrooms = da.GetNodeById("meetingroom");
+			// ConferenceA and ParlorD seat 50 and 35 in theater style: one learned bin holds both
+			Assert.Equal(1, meetingrooms.GetProperty("TheaterCapacity").GetUncertaintyData().Size());
+			da.GetNodeById("ParlorD").GetProperty("TheaterCapacity").SetIntValue(480);
+			SpaceTime.DataModel.UncertaintyDistributionData learned = meetingrooms.GetProperty("TheaterCapacity").GetUncertaintyData();
+			Assert.Equal(2, learned.Size());
+			Assert.True(learned.GetMax() >= 480);
+		}
+
 		private static XmlElement Learn(string nodes)
 		{
 			XmlDocument doc = new XmlDocument();

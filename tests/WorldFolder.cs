@@ -2,11 +2,21 @@ using System;
 using System.IO;
 using SpaceTime.DataModel;
 
+// The tests share the process's current folder, environment, remoting channels and display.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SpaceTime.Tests
 {
 	/// <summary>A fresh copy of the repository's world/ folder for one test.</summary>
 	public static class WorldFolder
 	{
+		// Windows Forms opens its display once per process: done here, before any world loaded by a
+		// test starts its background threads (whose garbage collections can break the connect).
+		static WorldFolder()
+		{
+			System.Windows.Forms.SystemInformation.DoubleClickTime.ToString();
+		}
+
 		public static string Repository
 		{
 			get

@@ -78,6 +78,17 @@ namespace SpaceTime.DataModel
 			if (bool.Parse(p.defaultRules))
 				da._defaultRuleApplication = new SpaceTimeMain.DefaultRuleApp.DefaultRuleApplication(da,
 					workingPath + RULE_FUNCTIONS, "RuleFunctions", "SpaceTimeMain");
+			// The learner learns from the world as loaded, writes what it learned, then follows changes.
+			if (da._defaultRuleApplication != null && p.defaultLearner)
+			{
+				IntegratedDynamicLearning.WorldStateAdapter ws = new IntegratedDynamicLearning.WorldStateAdapter(da);
+				IntegratedDynamicLearning.IntegratedDynamicLearning learner = new IntegratedDynamicLearning.IntegratedDynamicLearning(ws);
+				learner.registerListener(ws);
+				learner.learnInitialPUDs();
+				ws.flushUpdates(learner);
+				da._defaultRuleApplication.AddApplicabilityChangeListener(learner);
+				da.AddGlobalChangeListener(learner);
+			}
 			CostsCalculator costs = new CostsCalculator(da);
 			costs.Init();
 			da.AddGlobalChangeListener(costs);

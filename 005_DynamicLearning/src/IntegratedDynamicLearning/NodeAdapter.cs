@@ -12,7 +12,7 @@ namespace IntegratedDynamicLearning {
     /// </summary>
     public NodeAdapter(WorldStateAdapter ws, SpaceTimeNode stn) {
       this.stn = stn;
-      if(stn.Parent.Name!=null) {
+      if(stn.Parent!=null) {
         String parName = stn.Parent.Name;
         DynamicLearning.Node parNode = (DynamicLearning.Node)ws.nodes[parName];
         if(parNode == null) {

@@ -71,8 +71,8 @@ namespace IntegratedDynamicLearning {
       }
       // Rule files are saved and reloaded only when at least one rule effect changed.
       if(ruleCount > 0) {
-        String roomRuleFileName = adapter.WorkingPath + "\\temp\\room1.rul";
-        String eventRuleFileName = adapter.WorkingPath + "\\temp\\event1.rul";
+        String roomRuleFileName = adapter.WorkingPath + "/temp/room1.rul";
+        String eventRuleFileName = adapter.WorkingPath + "/temp/event1.rul";
 
         if(ruleLists["room"] != null) {
           ((DynamicLearning.RuleList)ruleLists["room"]).doc.Save(roomRuleFileName);
