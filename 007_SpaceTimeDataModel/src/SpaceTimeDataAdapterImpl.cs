@@ -66,10 +66,10 @@ namespace SpaceTime.DataModel
 			da._vendorsManager = new VendorsManagerImpl(da);
 			da._ordersManager = new OrdersManagerImpl(da);
 			VendorOrdersLoader loader;
-			if (File.Exists(workingPath + "/save/multiOrders.ord"))
+			if (File.Exists(da.WorkingPath + "/save/multiOrders.ord"))
 				loader = new VendorOrdersLoader(da);
 			else
-				loader = new VendorOrdersLoader(workingPath + VENDOR_ORDERS_CONFIG, da);
+				loader = new VendorOrdersLoader(da.WorkingPath + VENDOR_ORDERS_CONFIG, da);
 			loader.InitializationFinished();
 
 			Parameters p = da.GetParameters();
@@ -77,7 +77,7 @@ namespace SpaceTime.DataModel
 			// defaults are written before the costs calculator works out that node's change.
 			if (bool.Parse(p.defaultRules))
 				da._defaultRuleApplication = new SpaceTimeMain.DefaultRuleApp.DefaultRuleApplication(da,
-					workingPath + RULE_FUNCTIONS, "RuleFunctions", "SpaceTimeMain");
+					da.WorkingPath + RULE_FUNCTIONS, "RuleFunctions", "SpaceTimeMain");
 			// The learner learns from the world as loaded, writes what it learned, then follows changes.
 			if (da._defaultRuleApplication != null && p.defaultLearner)
 			{
@@ -122,7 +122,7 @@ namespace SpaceTime.DataModel
 		public static SpaceTimeDataAdapterImpl LoadStatic(string stpFile, string workingPath)
 		{
 			SpaceTimeDataAdapterImpl da = new SpaceTimeDataAdapterImpl(workingPath);
-			da._parameters = new ParametersImpl(workingPath);
+			da._parameters = new ParametersImpl(da.WorkingPath);
 			XmlDocument doc = new XmlDocument();
 			doc.XmlResolver = null;
 			doc.Load(stpFile);
