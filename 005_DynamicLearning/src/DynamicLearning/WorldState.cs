@@ -16,6 +16,19 @@ namespace DynamicLearning {
     public Hashtable learnBinCount = new Hashtable();
     public Hashtable updatedNodes = new Hashtable();
     public abstract ArrayList Leafs {get;}
+
+    /// <summary>
+    /// Records each node and property once, so flushUpdates writes each value back once.
+    /// </summary>
+    public void learnedPropertyValue(Node n, String propName) {
+      ArrayList updatedProps = (ArrayList)updatedNodes[n];
+      if(updatedProps == null) {
+        updatedProps = new ArrayList(); updatedNodes[n] = updatedProps;
+      }
+      if(!updatedProps.Contains(propName)) {
+        updatedProps.Add(propName);
+      }
+    }
    
     /// <summary>
     /// Nodes with these names are skipped when the hierarchy is built.

@@ -77,14 +77,6 @@ namespace DynamicLearning {
       }
     }
 
-    public void learnedPropertyValue(Node n, String propName) {
-      ArrayList updatedProps = (ArrayList)updatedNodes[n];
-      if(updatedProps == null) {
-        updatedProps = new ArrayList(); updatedNodes[n] = updatedProps;
-      }
-      if(!updatedProps.Contains(propName)) updatedProps.Add(propName);
-    }
-
     /// <summary>
     /// Writes each learned distribution as the value of the node's &lt;p&gt; of that property.
     /// </summary>

@@ -11,18 +11,6 @@ namespace IntegratedDynamicLearning {
     private SpaceTimeDataAdapter adapter = null;
 
     /// <summary>
-    /// Records each node and property once, so flushUpdates writes each value back once.
-    /// </summary>
-    public void learnedPropertyValue(Node n, String propName) {
-      ArrayList updatedProps = (ArrayList)updatedNodes[n];
-      if(updatedProps == null) {
-        updatedProps = new ArrayList(); updatedNodes[n] = updatedProps;
-      }
-      if(!updatedProps.Contains(propName)) {
-        updatedProps.Add(propName);
-      }
-    }
-    /// <summary>
     /// Writes every learned distribution back to its source: node properties into the data model,
     /// rule effects into their XML rule documents, which are then reloaded from a temporary file.
     /// Clears the pending set at the end.
