@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using Ch.Elca.Iiop;
@@ -98,31 +99,36 @@ namespace SpaceTime.Tests
 			string world = WorldFolder.Copy();
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
 			da.GetVendorsManager().GetVendor("av1").SetItemCost("computerProjector", "7777");
+			((VendorsManagerImpl)da.GetVendorsManager()).ItemsHierarchy.supportsService("avItem", "catering", ServiceSupport.No);
 			da.GetNodeById("ExecComm").GetProperty("estimatedAttendance").SetIntValue(19);
 			Assert.True(WorldFolder.WaitFor(() => File.Exists(world + "/save/worldstate.stp") && !da.BackupRequired));
 			lock (da) { }	// the backup is written under the adapter's lock
 
 			SpaceTimeDataAdapterImpl restored = SpaceTimeDataAdapterImpl.Load(world + "/save/worldstate.stp", world);
 			Assert.Equal("7777", restored.GetVendorsManager().GetVendor("av1").GetItemCost("computerProjector"));
+			Assert.Equal(ServiceSupport.No, ((VendorsManagerImpl)restored.GetVendorsManager()).ItemsHierarchy.supportsService("avItem", "catering"));
+			Assert.Equal(ServiceSupport.Yes, ((VendorsManagerImpl)restored.GetVendorsManager()).ItemsHierarchy.supportsService("avItem", "av"));
 			Assert.Equal(19, restored.GetNodeById("ExecComm").GetProperty("estimatedAttendance").IntValue);
 			Assert.Equal(3, restored.GetNodeById("Plenary1").GetProperty("startPref").GetCertainPlf().Size());
 			Assert.Equal(da.GetOrdersManager().GetAllConfirmedOrderIds().Length, restored.GetOrdersManager().GetAllConfirmedOrderIds().Length);
 		}
 
 		[Fact]
-		public void ChangeMarksScoresStaleThroughScoreThread()
+		public void ChangesAfterRescoreReachEveryListenerAndScoresStay()
 		{
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
 			Recorder r = new Recorder();
 			da.AddGlobalChangeListener(r);
-			SpaceTimeNodeImpl ev = (SpaceTimeNodeImpl)da.GetNodeById("PanelA1");
+			SpaceTimeNodeImpl ev = (SpaceTimeNodeImpl)da.GetNodeById("Plenary1");
 			ev.Score = 0.5;
-			Assert.True(WorldFolder.WaitFor(() => !da.ScoreUpdateRequired));
-			lock (r.GlobalScores) r.GlobalScores.Clear();
-			ev.Score = 0.5;
-			ev.GetProperty("avWeight").SetIntValue(6);
+			da.GetNodeById("ExecComm").GetProperty("estimatedAttendance").SetIntValue(14);
 			Assert.True(WorldFolder.WaitFor(() => { lock (r.GlobalScores) return r.GlobalScores.Count > 0; }));
-			Assert.Equal(SpaceTimeNodeImpl.UNSCORED, ev.Score);
+			// Plenary1: GrandBallroom at 20000 an hour, 7200 s -> 9000 s adds 10000
+			SpaceTimeNode grass = da.GetNodeById("grass");
+			int rooms = grass.GetProperty("currentRoomsCost").MoneyValue;
+			ev.GetEdge("assignTo").GetProperty("assignedDuration").SetIntValue(9000);
+			Assert.Equal(rooms + 10000, grass.GetProperty("currentRoomsCost").MoneyValue);
+			Assert.Equal(0.5, ev.Score);
 		}
 
 		[Fact]
@@ -145,30 +151,28 @@ namespace SpaceTime.Tests
 		}
 
 		[Fact]
-		public void RemoteClientReadsAndConfirmsThroughIiopChannels()
+		public void ServerResumesFromBackedUpWorldState()
 		{
-			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
-			int port = 18000 + new Random().Next(1000);
-			IiopChannel server = new IiopChannel(port);
-			ChannelServices.RegisterChannel(server, false);
+			string world = WorldFolder.Copy();
+			File.WriteAllText(world + "/save/worldstate.stp", File.ReadAllText(world + "/db/worldstate.stp")
+				.Replace("<p type=\"TheaterCapacity\">35</p>", "<p type=\"TheaterCapacity\">41</p>"));
+			ProcessStartInfo start = new ProcessStartInfo("mono", WorldFolder.Repository + "/programs/SpaceTimeDataModel/bin/Debug/net48/SpaceTimeDataModel.exe " + world);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
 			IiopClientChannel client = new IiopClientChannel();
 			ChannelServices.RegisterChannel(client, false);
+			Process server = Process.Start(start);
 			try
 			{
-				RemotingServices.Marshal(da, "SpaceTimeDataModelTest");
+				Assert.Contains("published", server.StandardOutput.ReadLine());
 				SpaceTimeDataAdapter remote = (SpaceTimeDataAdapter)RemotingServices.Connect(typeof(SpaceTimeDataAdapter),
-					"iiop://localhost:" + port + "/SpaceTimeDataModelTest");
-				Assert.True(RemotingServices.IsTransparentProxy(remote));
-				Assert.Equal("Parlor D", remote.GetNodeById("ParlorD").GetDisplayName());
-				Order old = remote.GetOrdersManager().CancellationAt(0).GetOldOrder();
-				Assert.Equal("SponsorSocial", old.EventId);
-				Assert.Equal("av1", remote.GetVendorsManager().GetVendor("av1").Id);
+					"iiop://localhost:8087/SpaceTimeDataModel");
+				Assert.Equal(41, remote.GetNodeById("ParlorD").GetProperty("TheaterCapacity").IntValue);
 			}
 			finally
 			{
-				RemotingServices.Disconnect(da);
+				server.Kill();
 				ChannelServices.UnregisterChannel(client);
-				ChannelServices.UnregisterChannel(server);
 			}
 		}
 	}

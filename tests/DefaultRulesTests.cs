@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using SpaceTime.DataModel;
 using Xunit;
 
@@ -9,7 +10,8 @@ namespace SpaceTime.Tests
 		[Fact]
 		public void WorldRulesSetDefaultsAndFunctionsAsTheWorldChanges()
 		{
-			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			string world = WorldFolder.Copy();
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
 			SpaceTimeNode ev = da.GetNodeById("ExecComm");
 			// event.rul: capValThree(45) = ceil(49.5) = 50, compiled from db/RuleFunctions.cs
 			ev.GetProperty("estimatedAttendance").SetIntValue(45);
@@ -33,6 +35,10 @@ namespace SpaceTime.Tests
 			Assert.Equal(6000000, cost.GetX(1));
 			Assert.Equal(12000000, cost.GetX(2));
 			Assert.Equal(-5, da.BumpingPenaltyFunction.GetY(2));
+
+			// the engine's log holds each line as it is written
+			using (StreamReader log = new StreamReader(new FileStream(world + "/debug/fastRules.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+				Assert.Contains("minCapacity", log.ReadToEnd());
 		}
 
 		static string Run(string program, string args)

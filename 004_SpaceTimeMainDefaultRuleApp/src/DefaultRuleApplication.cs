@@ -239,7 +239,7 @@ namespace SpaceTimeMain.DefaultRuleApp
 				// truncates an earlier log. Shared, so that a second world loaded from the same
 				// folder can open it too.
 				debugFS = new FileStream(worldStateDataInput.WorkingPath + "/debug/fastRules.txt", FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-				Debug.setDebuggingLog(new System.IO.StreamWriter(debugFS));
+				Debug.setDebuggingLog(new System.IO.StreamWriter(debugFS) { AutoFlush = true });
 			}
 			
 			// Grass must exist before the rules load, because every extractRule call receives it.
@@ -251,12 +251,6 @@ namespace SpaceTimeMain.DefaultRuleApp
 			worldStateDataInput.AddGlobalChangeListener(this);
 		}
 
-		~DefaultRuleApplication()
-		{
-			// Closes the shared debug log when the finalizer runs, which happens at a time the
-			// garbage collector decides.
-			Debug.Close();
-		}
 		public void loadGrassObject(SpaceTimeDataAdapter worldStateDataInput)
 		{
 			SpaceTimeNode node = worldStateDataInput.GetNodeById("grass");

@@ -698,24 +698,11 @@ namespace SpaceTime.DataModel
 		}
 
 		/// <summary>
-		/// The scheduling engine that scores nodes is outside; this marks every score stale for it
-		/// without the flush notifying listeners, then reports the last known global score.
+		/// The scheduling engine that scores nodes is outside and sets their scores itself; this
+		/// reports the last known global score to every listener.
 		/// </summary>
 		public void UpdateScore()
 		{
-			lock (this)
-			{
-				_updateSuppressed = true;
-				try
-				{
-					foreach (SpaceTimeNode root in _roots)
-						root.FlushAllScores();
-				}
-				finally
-				{
-					_updateSuppressed = false;
-				}
-			}
 			foreach (ChangeListener l in (ArrayList)_listeners.Clone())
 				l.WorldStateGlobalScoreUpdated(_lastOptScore);
 		}

@@ -350,6 +350,9 @@ namespace SpaceTime.DataModel.VendorOrders
 							((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).rootType = itemType;
 						else
 							((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).hierarchy.Add(itemType, parent);
+						foreach(XmlElement pred in child.GetElementsByTagName(XMLELEM_SERVICE_PRED))
+							((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).supportsService(itemType, pred.GetAttribute(XMLATTR_SERVICE_TYPE),
+								(ServiceSupport)Enum.Parse(typeof(ServiceSupport), pred.InnerText.Trim()));
 					}
 
 				// Unlike the vendor loop, this cast requires every child of itemsList to be an
