@@ -193,19 +193,40 @@ namespace Numeric_PUDW
 			return result;
 		}
 
-		/// <summary>The product of independent values, each pair of pieces spanning its corner products.</summary>
+		/// <summary>
+		/// The product of independent values: each pair of pieces is cut into Split parts of equal
+		/// width each (a pair with a certain value is uniform already and stays whole), and each pair
+		/// of parts gives a piece centred on the product of their centres (so the mean is the product
+		/// of the means), as wide as fits within the pair's corner products.
+		/// </summary>
 		public static RealPUDW operator *(RealPUDW a, RealPUDW b)
 		{
 			RealPUDW result = new RealPUDW();
 			for (int i = 0; i < a.Size(); i++)
 				for (int j = 0; j < b.Size(); j++)
 				{
-					double[] c = { a.GetLowerBound(i) * b.GetLowerBound(j), a.GetLowerBound(i) * b.GetUpperBound(j),
-						a.GetUpperBound(i) * b.GetLowerBound(j), a.GetUpperBound(i) * b.GetUpperBound(j) };
-					result.AddPiece(a.GetProb(i) * b.GetProb(j), Math.Min(Math.Min(c[0], c[1]), Math.Min(c[2], c[3])),
-						Math.Max(Math.Max(c[0], c[1]), Math.Max(c[2], c[3])));
+					int n = a.GetLowerBound(i) == a.GetUpperBound(i) || b.GetLowerBound(j) == b.GetUpperBound(j) ? 1 : Split;
+					for (int s = 0; s < n; s++)
+						for (int t = 0; t < n; t++)
+						{
+							double aLow = a.PartBound(i, s, n), aHigh = a.PartBound(i, s + 1, n);
+							double bLow = b.PartBound(j, t, n), bHigh = b.PartBound(j, t + 1, n);
+							double[] c = { aLow * bLow, aLow * bHigh, aHigh * bLow, aHigh * bHigh };
+							double centre = (aLow + aHigh) * (bLow + bHigh) / 4;
+							double r = Math.Min(centre - Math.Min(Math.Min(c[0], c[1]), Math.Min(c[2], c[3])),
+								Math.Max(Math.Max(c[0], c[1]), Math.Max(c[2], c[3])) - centre);
+							result.AddPiece(a.GetProb(i) * b.GetProb(j) / (n * n), centre - r, centre + r);
+						}
 				}
 			return result;
+		}
+
+		private const int Split = 4;
+
+		/// <summary>The lower bound of part s of piece i cut into n parts (s == n: its upper bound).</summary>
+		private double PartBound(int i, int s, int n)
+		{
+			return GetLowerBound(i) + (GetUpperBound(i) - GetLowerBound(i)) * s / n;
 		}
 	}
 

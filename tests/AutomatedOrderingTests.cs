@@ -15,24 +15,28 @@ namespace SpaceTime.Tests
 			// modification; it is loaded with automated ordering on (App.config: the proxy).
 			string world = WorldFolder.Copy();
 			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("autoOrdering,none", "autoOrdering,web"));
+			// the scheduler also asks for ExecComm's lunch (30 in save/bestOrders.ord), at the lowest utility
+			File.WriteAllText(world + "/save/orderChanges.ord", File.ReadAllText(world + "/save/orderChanges.ord").Replace("</placements>",
+				"<placement utility=\"0.5\"><eventID>ExecComm</eventID><service>catering</service></placement></placements>"));
 			QuoteServer quotes = new QuoteServer(28080);
 			try
 			{
 				SpaceTimeDataAdapterImpl auto = WorldFolder.Load(world);
-				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 5));
+				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 6));
 				// placement 2.5 (security: quote id read from the page and confirmed), modification
-				// 1.5 (cancel, then place), cancellation 0.8
+				// 1.5 (cancel, then place), cancellation 0.8, placement 0.5
 				Assert.Matches("^TestHarnessServlet\\?requestType=security&.*eventTitle=Panel\\+A1&eventLocation=Parlor\\+D.*numberSecurityStaff=2&securityClothing=Uniformed.* -> security1$", (string)quotes.Calls[0]);
 				Assert.Matches("^QuoteAcceptedServlet\\?.*eventSource=SecurityAcceptQuote.jsp&vendorID=security&quoteID=security1&uniqueID=1$", (string)quotes.Calls[1]);
 				Assert.Matches("^QuoteCancelServlet\\?.*eventSource=CMUAVAcceptQuote.jsp&vendorID=AV1&quoteID=audioVisual1005&uniqueID=1005$", (string)quotes.Calls[2]);
 				Assert.Matches("^TestHarnessServlet\\?requestType=audioVisual&.*AV1=Yes.*compProj=Yes&quantCompProj=2.* -> audioVisual2$", (string)quotes.Calls[3]);
 				Assert.Matches("^QuoteCancelServlet\\?.*vendorID=security&quoteID=security1008&", (string)quotes.Calls[4]);
+				Assert.Matches("^TestHarnessServlet\\?requestType=catering&.*&quantMeals=30&", (string)quotes.Calls[5]);
 
 				// the mail system hands on the vendor's mail with the link that confirms audioVisual2
 				auto.AutomatedOrdering.EnableConfirming();
 				auto.AutomatedOrdering.EmailArrived("<mail>Please confirm: http://quotes.example:8080/myapp/webForms/AV/CMUAVQuote.jsp?eventSource=CMUAVAcceptQuote.jsp&amp;uniqueID=2</mail>");
-				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 6));
-				Assert.Matches("^QuoteAcceptedServlet\\?.*vendorID=AV1&quoteID=audioVisual2&uniqueID=2$", (string)quotes.Calls[5]);
+				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 7));
+				Assert.Matches("^QuoteAcceptedServlet\\?.*vendorID=AV1&quoteID=audioVisual2&uniqueID=2$", (string)quotes.Calls[6]);
 				Assert.True(auto.VendorOrdersConfirmed);
 			}
 			finally

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.IO;
 using System.Xml;
 using SpaceTime.DataModel;
 using SpaceTime.DataModel.VendorOrders;
@@ -39,6 +40,24 @@ namespace SpaceTime.Tests
 
 			Assert.True(dra.applyEventRules(da, Rules(), new ArrayList { "ExecComm" }));
 			Assert.Equal(18, da.GetNodeById("ExecComm").GetProperty("minCapacity").IntValue);
+		}
+
+		[Fact]
+		public void ProductOfTwoUncertainValuesHasTheProductOfTheirMeans()
+		{
+			// William Penn Ballroom: PerHourCost half 15000-18000, half 18000-22000 (mean 18250); seats 10-20 (mean 15)
+			string world = WorldFolder.Copy();
+			File.WriteAllText(world + "/db/worldstate.stp", File.ReadAllText(world + "/db/worldstate.stp").Replace(
+				"<p type=\"ClassroomCapacity\">180</p>", "<p type=\"ClassroomCapacity\"><pud><piece prob=\"1\" low=\"10\" high=\"20\"/></pud></p>"));
+			SpaceTimeDataAdapterImpl da = SpaceTimeDataAdapterImpl.LoadStatic(world + "/db/worldstate.stp", world);
+			XmlDocument rules = new XmlDocument();
+			rules.LoadXml("<rules><rule id='seatHourCost' type='room'><p type='priority'>3</p>" +
+				"<p type='variables'><x name='ClassroomCapacity'/><x name='PerHourCost'/></p><p type='defaults'><x type='currentRoomCost'>" +
+				"<computation id='c1'><v1>ClassroomCapacity</v1><v2>PerHourCost</v2></computation><value>c1</value></x></p></rule></rules>");
+			Assert.True(Engine(da, world).applyRoomRules(da, rules.DocumentElement, new ArrayList { "WilliamPennBallroom" }));
+			UncertaintyDistributionData cost = da.GetNodeById("WilliamPennBallroom").GetProperty("currentRoomCost").GetUncertaintyData();
+			Assert.InRange(cost.GetAverage(), 15 * 18250 * 0.99, 15 * 18250 * 1.01);
+			Assert.True(cost.GetMin() >= 150000 && cost.GetMax() <= 440000);
 		}
 
 		[Fact]

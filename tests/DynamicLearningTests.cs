@@ -11,7 +11,13 @@ namespace SpaceTime.Tests
 		public void ProgramWritesLearnedValuesMatchingTheLeaves()
 		{
 			string world = WorldFolder.Copy();
+			// Parlor D's projectors absent: the meeting rooms' learned value is half absent
+			File.WriteAllText(world + "/db/worldstate.stp", File.ReadAllText(world + "/db/worldstate.stp")
+				.Replace("<p type=\"projectors\">1</p>\n    <p type=\"PerHourCost\">3000</p>", "<p type=\"projectors\">absent</p>\n    <p type=\"PerHourCost\">3000</p>"));
 			DynamicLearning.DynamicLearning.Main(new string[] { world + "/db/worldstate.stp", "1", world + "/temp/learned.stp" });
+			// the program's own output read again gives the same learned values
+			DynamicLearning.DynamicLearning.Main(new string[] { world + "/temp/learned.stp", "1", world + "/temp/learned2.stp" });
+			Assert.Equal(File.ReadAllText(world + "/temp/learned.stp"), File.ReadAllText(world + "/temp/learned2.stp"));
 			XmlDocument doc = new XmlDocument();
 			doc.Load(world + "/temp/learned.stp");
 			// meeting rooms cost 3000 and 4000 an hour: one bin of the 3000..22000 grid holds both
@@ -19,6 +25,7 @@ namespace SpaceTime.Tests
 			Assert.Equal("1", piece.GetAttribute("prob"));
 			Assert.True(int.Parse(piece.GetAttribute("low")) <= 3000 && int.Parse(piece.GetAttribute("high")) >= 4000);
 			Assert.Equal(2, doc.SelectNodes("//node[@id='ballroom']/p[@type='TheaterCapacity']/pud/piece").Count);
+			Assert.Equal("0.5", ((XmlElement)doc.SelectSingleNode("//node[@id='meetingroom']/p[@type='projectors']/pud/piece[@nominal='absent']")).GetAttribute("prob"));
 		}
 
 		[Fact]

@@ -76,7 +76,8 @@ namespace SpaceTime.Tests
 			}
 			VendorsManagerImpl vm = (VendorsManagerImpl)da.GetVendorsManager();
 			Vendor eastside = vm.GetVendorByStrippedName("Eastside Caterers");
-			Assert.Equal("1700", eastside.GetItemCost("smallBuffetLunch"));
+			Assert.Equal("1700", eastside.GetItemCost("smallBuffetLunchRegular"));
+			Assert.Equal("550", eastside.GetItemCost("drinksPastryRegular"));
 			Assert.Equal("absent", eastside.GetItemCost("uniformed"));
 			Assert.Equal(ServiceSupport.Yes, vm.ItemsHierarchy.supportsService("foodItem", "catering"));
 			Assert.Equal(ServiceSupport.No, vm.ItemsHierarchy.supportsService("foodItem", "av"));
@@ -90,10 +91,10 @@ namespace SpaceTime.Tests
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
 			XmlDocument d = new XmlDocument();
 			d.LoadXml("<qanda>" +
-				"<q><questionText>Find out whether<span class='vendor_id' value='av1'/> offers<span class='item_id' value='reception'/></questionText></q>" +
+				"<q><questionText>Find out whether<span class='vendor_id' value='av1'/> offers<span class='item_id' value='receptionRegular'/></questionText></q>" +
 				"<q><questionText>Price from<span class='vendor_id' value='security'/><span class='item_id' value='computerProjector'/><span class='item_id' value='wirelessMic'/></questionText>" +
 				"<a answerTypeRef='fixedItem'/><a answerTypeRef='cost'>900</a><a answerTypeRef='fixedItem'/><a answerTypeRef='cost'/></q>" +
-				"<q><questionText>New vendor for<span class='item_id' value='smallBuffetLunch'/><span class='item_id' value='reception'/></questionText>" +
+				"<q><questionText>New vendor for<span class='item_id' value='smallBuffetLunchRegular'/><span class='item_id' value='receptionRegular'/></questionText>" +
 				"<a answerTypeRef='fixedItem'/><a answerTypeRef='freetext'>Fresh Foods</a><a answerTypeRef='cost'>1500</a>" +
 				"<a answerTypeRef='fixedItem'/><a answerTypeRef='freetext'/><a answerTypeRef='cost'/></q>" +
 				"<q><questionText>Missing vendors?</questionText><a answerTypeRef='freetext'>Night Watch</a></q>" +
@@ -104,8 +105,8 @@ namespace SpaceTime.Tests
 			Assert.Equal("900", vm.GetCost("security", "computerProjector"));
 			Assert.Equal("absent", vm.GetCost("security", "wirelessMic"));
 			Vendor fresh = vm.GetVendorByStrippedName("Fresh Foods");
-			Assert.Equal("1500", fresh.GetItemCost("smallBuffetLunch"));
-			Assert.Equal("unknown", fresh.GetItemCost("reception"));
+			Assert.Equal("1500", fresh.GetItemCost("smallBuffetLunchRegular"));
+			Assert.Equal("unknown", fresh.GetItemCost("receptionRegular"));
 			Assert.NotNull(vm.GetVendorByStrippedName("Night Watch"));
 			Assert.Contains("uniformed", vm.GetItemsForService("av"));
 			Assert.Contains("plainClothes", vm.GetItemsForService("av"));

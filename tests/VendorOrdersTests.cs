@@ -153,7 +153,7 @@ namespace SpaceTime.Tests
 			Assert.Equal(1773684000, m.StartTime);
 			Assert.Equal(10800, m.Duration);
 			Order[] split = om.GetIdByExternalId("1012").Select(id => om.GetConfirmedOrder(id)).Where(o => o.EventId == "SponsorSocial").ToArray();
-			Assert.Equal(new[] { "drinksPastry", "smallBuffetLunch" }, split.Select(o => o.ItemId).OrderBy(i => i));
+			Assert.Equal(new[] { "drinksPastryRegular", "smallBuffetLunchRegular" }, split.Select(o => o.ItemId).OrderBy(i => i));
 			Assert.All(split, o => Assert.Equal(10800, o.Duration));
 		}
 

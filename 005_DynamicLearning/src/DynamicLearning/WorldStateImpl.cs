@@ -19,7 +19,7 @@ namespace DynamicLearning {
 
       /// <summary>
       /// obj is the node's element; its &lt;p type=propName&gt; holds an int, unknown, absent or a
-      /// &lt;pud&gt; with integer bounds.
+      /// &lt;pud&gt; with integer bounds (a nominal="absent" piece adds to the absent probability).
       /// </summary>
       public override ArrayPUD parseArrayPUDFromObject(String propName, Object obj) {
         XmlNode p = ((XmlElement)obj).SelectSingleNode("p[@type='"+propName+"']");
@@ -29,7 +29,8 @@ namespace DynamicLearning {
           XmlNodeList pieces = pud.SelectNodes("piece");
           ArrayPUD d = new ArrayPUD(pieces.Count);
           foreach(XmlElement piece in pieces)
-            d.addPiece(int.Parse(piece.GetAttribute("low")), int.Parse(piece.GetAttribute("high")),
+            if(piece.GetAttribute("nominal") == "absent") d.absentProb += float.Parse(piece.GetAttribute("prob"));
+            else d.addPiece(int.Parse(piece.GetAttribute("low")), int.Parse(piece.GetAttribute("high")),
                 float.Parse(piece.GetAttribute("prob")));
           return d;
         }
