@@ -98,7 +98,7 @@ namespace SpaceTime.Tests
 		{
 			string world = WorldFolder.Copy();
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
-			da.GetVendorsManager().GetVendor("av1").SetItemCost("computerProjector", "7777");
+			((VendorImpl)da.GetVendorsManager().GetVendor("av1")).SetItemCost("computerProjector", "7777");
 			((VendorsManagerImpl)da.GetVendorsManager()).ItemsHierarchy.supportsService("avItem", "catering", ServiceSupport.No);
 			da.GetNodeById("ExecComm").GetProperty("estimatedAttendance").SetIntValue(19);
 			Assert.True(WorldFolder.WaitFor(() => File.Exists(world + "/save/worldstate.stp") && !da.BackupRequired));

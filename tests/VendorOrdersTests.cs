@@ -41,7 +41,7 @@ namespace SpaceTime.Tests
 
 		static Order Confirmed(OrdersManager om, string externalId)
 		{
-			return om.GetConfirmedOrder(om.GetIdByExternalId(externalId)[0]);
+			return om.GetConfirmedOrder(((OrdersManagerImpl)om).GetIdByExternalId(externalId)[0]);
 		}
 
 		static void Run(string type, string method, params object[] args)
@@ -83,7 +83,7 @@ namespace SpaceTime.Tests
 		public void CheckAllTicksEveryRowWhenOrdersAreNotConfirmedAsAWhole()
 		{
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
-			da.GetParameters().SetParameter("autoOrdering", "full");
+			((ParametersImpl)da.GetParameters()).SetParameter("autoOrdering", "full");
 			Served(da, () =>
 			{
 				using (Form1 form = new Form1("partial"))
@@ -140,7 +140,7 @@ namespace SpaceTime.Tests
 		public void MultiorderIsRepairedAndSplitIntoDerivedOrders()
 		{
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
-			OrdersManager om = da.GetOrdersManager();
+			OrdersManagerImpl om = (OrdersManagerImpl)da.GetOrdersManager();
 			Multiorder m = om.GetMultiorder(om.GetAllMultiorderIds().Single());
 			Assert.Equal("catering1", m.VendorId);
 			Assert.Equal(150 * 1800 + 150 * 600, m.Cost);
@@ -162,7 +162,7 @@ namespace SpaceTime.Tests
 		{
 			string world = WorldFolder.Copy();
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
-			da.GetVendorsManager().GetVendor("av1").SetItemCost("wirelessMic", "950");
+			((VendorImpl)da.GetVendorsManager().GetVendor("av1")).SetItemCost("wirelessMic", "950");
 			VendorOrdersLoader.Publish(da.GetVendorsManager(), da.GetOrdersManager(), world);
 			XmlDocument doc = new XmlDocument();
 			doc.Load(world + "/db/vendors.ord");

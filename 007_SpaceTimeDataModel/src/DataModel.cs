@@ -45,56 +45,21 @@ namespace SpaceTime.DataModel
 		string Name { get; }
 		SpaceTimeNode Parent { get; }
 		SpaceTimeEdge ParentEdge { get; set; }
-		bool Active { get; set; }
-		bool ActiveAttrAbsent { get; }
-		bool DefaultRulesAllowed { get; set; }
-		double Score { get; set; }
-		string ShownInGUI { get; set; }
 
 		SpaceTimeDataAdapter GetAdapter();
 		string GetDisplayName();
 		bool IsA(string name);
-		void CalcMaxCapacity();
-
-		void SuppressUpdate();
-		void ResumeUpdate();
-		void NotifyChange();
-		void NotifyChange(int changeType, string sourceId, bool optHintRequired);
-
-		int TimeSlotsCount();
-		TimeSlot TimeSlotAt(int index);
-		void UpdateTimeSlot(TimeSlot ts);
 
 		void AddChild(SpaceTimeNode child);
-		void AddChildAt(SpaceTimeNode child, int index);
-		void RemoveChild(string childName);
-		SpaceTimeNode FindChild(string childName);
 		int GetChildrenCount();
 		SpaceTimeNode GetChild(int index);
-		SpaceTimeNode GetRootParent();
-		int GetParentIndex();
-		void Release();
 
-		DMArrayList GetUnassociatedPropertyNames();
 		DMArrayList GetPropertyNames();
-		int GetLocalPropertyCount();
-		SpaceTimeProperty GetLocalProperty(int index);
 		SpaceTimeProperty GetProperty(string name);
-		SpaceTimeProperty GetPropertyHelper(string name);
 		void AddProperty(SpaceTimeProperty property);
-		void RemoveLocalProperty(string type);
-		void ResetDefaultProperties();
 		void ApplyDefaultRules();
 
-		int GetEdgeCount();
-		SpaceTimeEdge GetEdgeAt(int index);
 		SpaceTimeEdge GetEdge(string edgeType);
-		SpaceTimeEdge GetEdgeHelper(string edgeType);
-		SpaceTimeProperty GetEdgeProperty(string edgeType, string propertyType);
-		SpaceTimeProperty GetEdgePropertyHelper(string edgeType, string propertyType);
-		void AddEdgeProperty(string edgeType, SpaceTimeProperty edgeProperty);
-		void AddEdge(SpaceTimeEdge edge);
-		void RemoveEdge(string edgeType);
 
 		void FlushAllScores();
 	}
@@ -105,14 +70,12 @@ namespace SpaceTime.DataModel
 	public interface SpaceTimeEdge
 	{
 		string Type { get; set; }
-		SpaceTimeNode OwnerNode { get; set; }
 		string Target { get; set; }
 
 		void AddProperty(SpaceTimeProperty property);
 		int GetPropertyCount();
 		SpaceTimeProperty GetPropertyAt(int index);
 		SpaceTimeProperty GetProperty(string type);
-		SpaceTimeProperty GetPropertyHelper(string type);
 	}
 
 	/// <summary>
@@ -121,26 +84,15 @@ namespace SpaceTime.DataModel
 	public interface SpaceTimeProperty
 	{
 		SpaceTimeNode OwnerNode { get; set; }
-		string OwnerEdgeType { set; }
-		int OwnerType { get; set; }
 		string PropertyType { get; set; }
 		int Priority { get; set; }
 		bool IsDefault { get; set; }
-		bool IsDerived { get; set; }
-
-		string Label { get; }
-		string Category { get; }
-		string ServiceCategory { get; }
-		bool IsHidden { get; }
-		bool IsEditable { get; }
-		string[] GetAllowedValues();
 
 		int DataType { get; }
 		int StoredDataType { get; }
 		int IntValue { get; }
 		int MoneyValue { get; }
 		string StringValue { get; }
-		bool ContainsValue();
 
 		void SetIntValue(int value);
 		void SetMoneyValue(int value);
@@ -152,12 +104,8 @@ namespace SpaceTime.DataModel
 
 		UncertaintyDistributionData GetUncertaintyData();
 		CertainPlf GetCertainPlf();
-		YUncertainPlf GetYUncertainPlf();
-		UncertainPlf GetUncertainPlf();
 		PropertyValue GetValue();
 		PropertyValue GetOriginalValue();
-		void InitializeOriginalValue();
-		void FlushOriginalValue();
 	}
 
 	/// <summary>
@@ -181,84 +129,19 @@ namespace SpaceTime.DataModel
 	/// </summary>
 	public interface Parameters
 	{
-		double movingPenaltyValue { get; }
 		bool debugModeOn { get; }
-		bool standAloneModeOn { get; }
-		bool trainingMode { get; set; }
-		bool conditionalAllocate { get; }
-		bool heuristicElicit { get; }
-		bool searchElicit { get; }
-		double minSearchUtil { get; }
-		double highSearchUtil { get; }
-		int fastQuestEvalNum { get; }
-		double fastImpTime { get; }
-		double fastQuestEvalTime { get; }
-		double fastUtilRatio { get; }
-		int batchQuestEvalNum { get; }
-		double batchImpTime { get; }
-		double batchQuestEvalTime { get; }
-		double batchUtilRatio { get; }
-		bool auxElicit { get; }
-		double minHeuristicUtil { get; }
-		int noQuestions { get; }
-		bool askHiddenQuestions { get; }
-		double accEventScore { get; }
-		int noAlternativeSchedules { get; }
-		double optTime { get; }
-		int optSteps { get; }
-		double maximumScoreLoss { get; }
-		double maximalEventLoss { get; }
-		double minimalEventImprovement { get; }
-		int startTimeGran { get; }
-		int durationGran { get; }
-		int curScheduleWeight { get; }
-		double partialOptTime { get; }
-		DMHashTable roomPropSignificances { get; }
 		string defaultRules { get; }
 		int inheritedPriorityVal { get; }
-		int frictTime { get; }
-		double maximalPrefLoss { get; }
-		double maximalStartLoss { get; }
-		double minUnlockGains { get; }
-		double minimumEventGain { get; }
-		int minScore { get; }
 		bool defaultLearner { get; }
-		double fracAbsentValues { get; }
-		double fracPresentValues { get; }
-		bool vendorOptimizer { get; }
-		int resourceFuncGranularity { get; }
 		int defaultRuleGranularity { get; }
-		bool trainServices { get; }
-		bool testServices { get; }
-		int learnedPudGranularity { get; }
 		string vendorUrl { get; }
-		int roomCostPriority { get; }
-		bool roomCostElicitor { get; }
 		int maxPriority { get; }
-		string baChangesPath { get; }
 		bool vendorElicitor { get; }
-		int maxSentenceList { get; }
-		bool weightScaling { get; }
-		string cmRadar { get; }
-		double minExpectedGain { get; }
-		int numRoomRequests { get; }
-		double serviceScore { get; }
 		int backupFreq { get; }
 		int backupDelay { get; }
-		double weightInheritedValues { get; }
-		int learnedHistoGranularity { get; }
-		bool auxiliaryLearner { get; }
 		bool serviceTypeElicitor { get; }
-		bool cmRadarCheck { get; }
 		string autoOrdering { get; }
 		int maxList { get; }
-
-		string GetParameter(string name);
-		void SetParameter(string name, string value);
-		string ComposeTrainingString();
-		string ComposeTestingString();
-		string ComposeInactiveString();
-		void ReadFromFile(string filename);
 	}
 
 	public interface SpaceTimeNodePropertyDef
@@ -270,7 +153,6 @@ namespace SpaceTime.DataModel
 		bool IsHidden { get; }
 		string IsEditable { get; }
 		string ServiceCategory { get; }
-		bool IsConference();
 		string[] GetAllowedValues();
 		bool IsAllowedValue(string val);
 	}
@@ -293,17 +175,13 @@ namespace SpaceTime.DataModel
 	public interface RoomRequestor
 	{
 		bool RequestRooms(string[] eventIds, double[] expectedGains);
-		bool RequestRooms2(ArrayList requests);
 		RoomRequest[] GetRoomRequests();
 		ArrayList GetReservations();
-		void EraseReservations();
 		void SubmitRoomReservation(RoomReservation reservation);
-		CertainPlf MergeAvailability(CertainPlf plf, double start, double end);
 	}
 
 	public interface DMArrayList
 	{
-		void Add(object value);
 		int Count();
 		object GetAt(int index);
 		DMEnumerator GetEnumerator();
@@ -318,9 +196,6 @@ namespace SpaceTime.DataModel
 	public interface DMHashTable
 	{
 		void Add(object key, object val);
-		int Count();
-		object GetObj(object key);
-		bool ContainsKey(object key);
 	}
 
 	/// <summary>
@@ -329,7 +204,6 @@ namespace SpaceTime.DataModel
 	public interface ChangeListener
 	{
 		void WorldStateNodeChanged(SpaceTimeNode node, NodeChangeSummary summary);
-		void WorldStateNodeAdded(SpaceTimeNode node);
 		void WorldStateGlobalScoreUpdated(double score);
 		void WorldStateNodeScoreUpdated(string nodeId, double score);
 	}

@@ -40,7 +40,6 @@ namespace SpaceTime.DataModel
 		private bool _roomsRequestWorldChanged;
 		private string _vendorElicitorOutput;
 		private SpaceTimeMain.DefaultRuleApp.DefaultRuleApplication _defaultRuleApplication;
-		private bool _vendorOrdersPlaced;
 		private bool _vendorOrdersConfirmed;
 		private AutomatedOrdering _automatedOrdering;
 		private RoomRequestorImpl _roomRequestor;
@@ -798,17 +797,11 @@ namespace SpaceTime.DataModel
 
 		public void NotifyVendorOrdersPlaced()
 		{
-			_vendorOrdersPlaced = true;
 		}
 
 		public void NotifyVendorOrdersConfirmed()
 		{
 			_vendorOrdersConfirmed = true;
-		}
-
-		public bool VendorOrdersPlaced
-		{
-			get { return _vendorOrdersPlaced; }
 		}
 
 		public bool VendorOrdersConfirmed

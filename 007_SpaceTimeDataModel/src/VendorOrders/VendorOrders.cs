@@ -105,42 +105,24 @@ namespace SpaceTime.DataModel.VendorOrders
 
 	public interface OrdersManager
 	{
-		void AddPreOrder(PreOrder po);
 		int PreOrdersCount();
 		PreOrder PreOrderAt(int index);
-		void ClearPreOrders();
 
-		long AddOrder(Order o);
-		void ClearOrders();
 		long[] GetAllOrderIds();
 		Order GetOrder(long id);
 
-		void ClearConfirmedOrders();
-		long AddDerivedOrder(Order o, long multiorderId);
-		long AddConfirmedOrder(Order o);
-		void ConfirmAllOrders();
-		void RemoveConfirmedOrderByExternalId(string id);
 		long[] GetAllConfirmedOrderIds();
 		Order GetConfirmedOrder(long id);
-		long[] GetIdByExternalId(string id);
 
-		void ClearOrderChanges();
-		void AddPlacement(OrderChange oc);
 		int PlacementsCount();
 		OrderChange PlacementAt(int index);
-		void AddCancellation(OrderChange oc);
 		int CancellationsCount();
 		OrderChange CancellationAt(int index);
-		void AddModification(OrderChange oc);
 		int ModificationsCount();
 		OrderChange ModificationAt(int index);
-		OrderChange CreateOrderChange(double utility, OrderBase oldOrder, OrderBase newOrder);
 
 		Multiorder GetMultiorder(long id);
-		void RemoveMultiorder(long id);
 		long[] GetAllMultiorderIds();
-		Multiorder CreateMultiorder(string eventId, string vendorId, int cost, string roomId, long startTime, int duration, string externId, string URL);
-		void AddMultiorder(Multiorder mo);
 	}
 
 	/// <summary>
@@ -160,7 +142,6 @@ namespace SpaceTime.DataModel.VendorOrders
 		int Size();
 		MultiorderUnit GetUnitAt(int index);
 		void AddUnit(MultiorderUnit unit);
-		void AddUnit2(string service, string itemId, int itemCount);
 
 		string EventId { get; set; }
 		string VendorId { get; set; }
@@ -186,8 +167,6 @@ namespace SpaceTime.DataModel.VendorOrders
 		string Id { get; }
 		string Label { get; }
 		string GetItemCost(string itemId);
-		bool SetItemCost(string itemId, string cost);
-		bool AddItem(string itemId, string cost);
 		Tuple[] AllItemsAndCosts();
 	}
 
@@ -197,27 +176,18 @@ namespace SpaceTime.DataModel.VendorOrders
 		void SetCostFunction(CertainPlf costFunction);
 		double GetCostFunctionWeight();
 		int GetCostFunctionPriority();
-		void SetCostFunctionPriority(int costFunctionPriority);
 		bool IsVendorListComplete();
 
-		string AddVendor(string id, string label, string[] items, string[] costs);
 		Vendor GetVendor(string id);
 		Vendor GetVendorByStrippedName(string name);
 		string[] GetAllVendorIds();
 		string[] GetAllResourceItemIds();
-		void RemoveVendorById(string id);
-		void RemoveVendorByStrippedName(string name);
 
-		void AddResourceItem(ResourceItem item);
 		ResourceItem GetResourceItem(string id);
-		DMEnumerator GetResourceItemsEnum();
 
 		string GetLowestCost(string itemId);
-		bool SetLowestCost(string itemId, string cost);
 
-		void AddResourceFunction(ResourceFunction fn);
 		int ResourceFunctionCount();
-		void ClearResourceFunctions();
 		ResourceFunction ResourceFunctionAt(int index);
 
 		string[] GetItemsForService(string service);
