@@ -1,4 +1,3 @@
-using System.IO;
 using QuoteService;
 using SpaceTime.DataModel;
 using SpaceTime.DataModel.VendorOrders;
@@ -14,10 +13,10 @@ namespace SpaceTime.Tests
 			// The world's save/ holds the scheduling engine's pending orders for the placement and the
 			// modification; it is loaded with automated ordering on (App.config: the proxy).
 			string world = WorldFolder.Copy();
-			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("autoOrdering,none", "autoOrdering,web"));
+			WorldFolder.Edit(world + "/db/params.txt", "autoOrdering,none", "autoOrdering,web");
 			// the scheduler also asks for ExecComm's lunch (30 in save/bestOrders.ord), at the lowest utility
-			File.WriteAllText(world + "/save/orderChanges.ord", File.ReadAllText(world + "/save/orderChanges.ord").Replace("</placements>",
-				"<placement utility=\"0.5\"><eventID>ExecComm</eventID><service>catering</service></placement></placements>"));
+			WorldFolder.Edit(world + "/save/orderChanges.ord", "</placements>",
+				"<placement utility=\"0.5\"><eventID>ExecComm</eventID><service>catering</service></placement></placements>");
 			QuoteServer quotes = new QuoteServer(28080);
 			try
 			{

@@ -156,12 +156,9 @@ namespace SpaceTime.Tests
 			string world = WorldFolder.Copy();
 			File.WriteAllText(world + "/save/worldstate.stp", File.ReadAllText(world + "/db/worldstate.stp")
 				.Replace("<p type=\"TheaterCapacity\">35</p>", "<p type=\"TheaterCapacity\">41</p>"));
-			ProcessStartInfo start = new ProcessStartInfo("mono", WorldFolder.Repository + "/programs/SpaceTimeDataModel/bin/Debug/net48/SpaceTimeDataModel.exe " + world);
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
 			IiopClientChannel client = new IiopClientChannel();
 			ChannelServices.RegisterChannel(client, false);
-			Process server = Process.Start(start);
+			Process server = WorldFolder.StartProgram("SpaceTimeDataModel", world);
 			try
 			{
 				Assert.Contains("published", server.StandardOutput.ReadLine());

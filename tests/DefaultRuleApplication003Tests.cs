@@ -1,5 +1,4 @@
 using System.Collections;
-using System.IO;
 using System.Xml;
 using SpaceTime.DataModel;
 using SpaceTime.DataModel.VendorOrders;
@@ -47,8 +46,8 @@ namespace SpaceTime.Tests
 		{
 			// William Penn Ballroom: PerHourCost half 15000-18000, half 18000-22000 (mean 18250); seats 10-20 (mean 15)
 			string world = WorldFolder.Copy();
-			File.WriteAllText(world + "/db/worldstate.stp", File.ReadAllText(world + "/db/worldstate.stp").Replace(
-				"<p type=\"ClassroomCapacity\">180</p>", "<p type=\"ClassroomCapacity\"><pud><piece prob=\"1\" low=\"10\" high=\"20\"/></pud></p>"));
+			WorldFolder.Edit(world + "/db/worldstate.stp",
+				"<p type=\"ClassroomCapacity\">180</p>", "<p type=\"ClassroomCapacity\"><pud><piece prob=\"1\" low=\"10\" high=\"20\"/></pud></p>");
 			SpaceTimeDataAdapterImpl da = SpaceTimeDataAdapterImpl.LoadStatic(world + "/db/worldstate.stp", world);
 			XmlDocument rules = new XmlDocument();
 			rules.LoadXml("<rules><rule id='seatHourCost' type='room'><p type='priority'>3</p>" +

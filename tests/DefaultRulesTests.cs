@@ -43,10 +43,7 @@ namespace SpaceTime.Tests
 
 		static string Run(string program, string args)
 		{
-			ProcessStartInfo start = new ProcessStartInfo("mono", WorldFolder.Repository + "/programs/" + program + "/bin/Debug/net48/" + program + ".exe " + args);
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			Process p = Process.Start(start);
+			Process p = WorldFolder.StartProgram(program, args);
 			string output = p.StandardOutput.ReadToEnd();
 			p.WaitForExit();
 			Assert.Equal(0, p.ExitCode);

@@ -12,8 +12,8 @@ namespace SpaceTime.Tests
 		{
 			string world = WorldFolder.Copy();
 			// Parlor D's projectors absent: the meeting rooms' learned value is half absent
-			File.WriteAllText(world + "/db/worldstate.stp", File.ReadAllText(world + "/db/worldstate.stp")
-				.Replace("<p type=\"projectors\">1</p>\n    <p type=\"PerHourCost\">3000</p>", "<p type=\"projectors\">absent</p>\n    <p type=\"PerHourCost\">3000</p>"));
+			WorldFolder.Edit(world + "/db/worldstate.stp",
+				"<p type=\"projectors\">1</p>\n    <p type=\"PerHourCost\">3000</p>", "<p type=\"projectors\">absent</p>\n    <p type=\"PerHourCost\">3000</p>");
 			DynamicLearning.DynamicLearning.Main(new string[] { world + "/db/worldstate.stp", "1", world + "/temp/learned.stp" });
 			// the program's own output read again gives the same learned values
 			DynamicLearning.DynamicLearning.Main(new string[] { world + "/temp/learned.stp", "1", world + "/temp/learned2.stp" });
@@ -32,7 +32,7 @@ namespace SpaceTime.Tests
 		public void LearnerOnTheLiveWorldWritesBackWhatAChangeTeaches()
 		{
 			string world = WorldFolder.Copy();
-			File.WriteAllText(world + "/db/params.txt", File.ReadAllText(world + "/db/params.txt").Replace("defaultLearner,false", "defaultLearner,true"));
+			WorldFolder.Edit(world + "/db/params.txt", "defaultLearner,false", "defaultLearner,true");
 			SpaceTime.DataModel.SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
 			SpaceTime.DataModel.SpaceTimeNode meetingrooms = da.GetNodeById("meetingroom");
 			// ConferenceA and ParlorD seat 50 and 35 in theater style: one learned bin holds both

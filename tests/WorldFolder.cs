@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using SpaceTime.DataModel;
 
@@ -42,6 +43,21 @@ namespace SpaceTime.Tests
 				File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
 			foreach (string d in Directory.GetDirectories(from))
 				CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
+		}
+
+		/// <summary>Replaces text in a file of a world copy, e.g. a parameter in db/params.txt.</summary>
+		public static void Edit(string file, string oldText, string newText)
+		{
+			File.WriteAllText(file, File.ReadAllText(file).Replace(oldText, newText));
+		}
+
+		/// <summary>Starts a program built under programs/ with Mono, its output redirected.</summary>
+		public static Process StartProgram(string program, string args)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("mono", Repository + "/programs/" + program + "/bin/Debug/net48/" + program + ".exe " + args);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			return Process.Start(start);
 		}
 
 		public static SpaceTimeDataAdapterImpl Load(string world)
