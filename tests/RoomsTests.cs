@@ -30,7 +30,7 @@ namespace SpaceTime.Tests
 		public void RoomRequestAndReservationsChangeTheWorld()
 		{
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
-			RoomRequestor rr = da.RoomRequestor;
+			RoomRequestorImpl rr = (RoomRequestorImpl)da.RoomRequestor;
 			// ExecComm has no requested duration: two requests, two replies expected
 			Assert.True(rr.RequestRooms(new string[] { "Plenary1", "ExecComm", "PanelA1" }, new double[] { 3, 1, 2 }));
 			Assert.True(da.RoomsRequested);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using Ch.Elca.Iiop.Idl;
 
 namespace SpaceTime.DataModel 
@@ -174,10 +173,6 @@ namespace SpaceTime.DataModel
 	/// </summary>
 	public interface RoomRequestor
 	{
-		bool RequestRooms(string[] eventIds, double[] expectedGains);
-		RoomRequest[] GetRoomRequests();
-		ArrayList GetReservations();
-		void SubmitRoomReservation(RoomReservation reservation);
 	}
 
 	public interface DMArrayList
