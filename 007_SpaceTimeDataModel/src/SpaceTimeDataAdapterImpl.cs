@@ -527,10 +527,7 @@ namespace SpaceTime.DataModel
 		/// </summary>
 		public DMArrayList GetRooms()
 		{
-			ArrayList rooms = new ArrayList();
-			SpaceTimeNode room = GetNodeById("room");
-			if (room != null && room.GetChildrenCount() > 0)
-				AddLeaves(room, rooms);
+			ArrayList rooms = LeavesBelow("room");
 			DMArrayList requests = GetRequests();
 			for (int i = 0; i < requests.Count(); i++)
 			{
@@ -553,11 +550,19 @@ namespace SpaceTime.DataModel
 		/// </summary>
 		public DMArrayList GetRequests()
 		{
-			ArrayList requests = new ArrayList();
-			SpaceTimeNode request = GetNodeById("request");
-			if (request != null && request.GetChildrenCount() > 0)
-				AddLeaves(request, requests);
-			return new DMArrayListImpl(requests);
+			return new DMArrayListImpl(LeavesBelow("request"));
+		}
+
+		/// <summary>
+		/// The leaves under the node of that id; none when it has no children.
+		/// </summary>
+		private ArrayList LeavesBelow(string id)
+		{
+			ArrayList leaves = new ArrayList();
+			SpaceTimeNode node = GetNodeById(id);
+			if (node != null && node.GetChildrenCount() > 0)
+				AddLeaves(node, leaves);
+			return leaves;
 		}
 
 		public int PdefCount()

@@ -87,11 +87,7 @@ namespace DynamicLearning {
         if(e == null) continue;
         foreach(String propName in (ArrayList)updatedNodes[n]) {
           XmlElement p = (XmlElement)e.SelectSingleNode("p[@type='"+propName+"']");
-          if(p == null) {
-            p = doc.CreateElement("p");
-            p.SetAttribute("type", propName);
-            e.AppendChild(p);
-          }
+          if(p == null) p = (XmlElement)e.AppendChild(doc.CreateElement("p"));
           PUD learned = dl.getLearnedPUD(n.NodeName, propName);
           p.RemoveAll();
           p.SetAttribute("type", propName);
