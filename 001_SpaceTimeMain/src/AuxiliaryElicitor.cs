@@ -81,25 +81,30 @@ namespace SpaceTimeMain
 			ArrayList ret = new ArrayList();
 			ModelEntry me = new ModelEntry();
 
-			while((line=srm.ReadLine()) != null)
+			try
 			{
-				if(line.IndexOf("[") != - 1)
+				while((line=srm.ReadLine()) != null)
 				{
-					// Input lines look like "[a][b][c][d][e]..."; dropping "[" and splitting on
-					// "]" gives s[0]=a, so fields are taken from s[1] onward. A bracketed line
-					// with fewer than five fields throws IndexOutOfRangeException.
-					string[] s = line.Trim().Replace("[","").Split(']');
-					me = new ModelEntry();
-					me.propertyName = s[1];
-					me.roomName = s[2];
-					me.assignment = s[3];
-					me.weight = double.Parse(s[4]);
+					if(line.IndexOf("[") != - 1)
+					{
+						// Input lines look like "[a][b][c][d][e]..."; dropping "[" and splitting on
+						// "]" gives s[0]=a, so fields are taken from s[1] onward. A bracketed line
+						// with fewer than five fields throws IndexOutOfRangeException.
+						string[] s = line.Trim().Replace("[","").Split(']');
+						me = new ModelEntry();
+						me.propertyName = s[1];
+						me.roomName = s[2];
+						me.assignment = s[3];
+						me.weight = double.Parse(s[4]);
 
-					ret.Add(me);
+						ret.Add(me);
+					}
 				}
 			}
-
-			srm.Close();
+			finally
+			{
+				srm.Close();
+			}
 			return ret;
 		}
 
@@ -159,22 +164,28 @@ namespace SpaceTimeMain
 			ModelEntry me = new ModelEntry();
 			String input;
 
-			while((input=sr.ReadLine()) != null)
+			try
 			{
-				String[] s= input.Split(',');
-				me = new ModelEntry();
-				me.roomName = s[0];
-				me.roomType = s[1];
-				me.propertyName = s[2];
-				me.weight = double.Parse(s[3]);
-				me.numberObserved = int.Parse(s[4]);
+				while((input=sr.ReadLine()) != null)
+				{
+					String[] s= input.Split(',');
+					me = new ModelEntry();
+					me.roomName = s[0];
+					me.roomType = s[1];
+					me.propertyName = s[2];
+					me.weight = double.Parse(s[3]);
+					me.numberObserved = int.Parse(s[4]);
 
-				// Each line must hold five comma-separated fields in the order written by
-				// ModelEntry.toString; a repeated room/property pair throws.
-				modelHash.Add(me.roomName+"_"+me.propertyName,model.Count);
-				model.Add(me);
+					// Each line must hold five comma-separated fields in the order written by
+					// ModelEntry.toString; a repeated room/property pair throws.
+					modelHash.Add(me.roomName+"_"+me.propertyName,model.Count);
+					model.Add(me);
+				}
 			}
-			sr.Close();
+			finally
+			{
+				sr.Close();
+			}
 		}
 
 		public void writeModel()

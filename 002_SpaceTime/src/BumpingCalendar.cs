@@ -103,7 +103,7 @@ namespace SpaceTime
 		
 		public ArrayList processRoomRequests(string bumpOptOutput)
 		{
-			ArrayList sr = new ArrayList();
+			ArrayList sr = new ArrayList(), pending = new ArrayList();
 			XmlDocument doc = new XmlDocument();
 			doc.Load(bumpOptOutput);
 
@@ -116,13 +116,14 @@ namespace SpaceTime
 				string evt = slot.Attributes["event"].Value;
 				Room r = rooms[roomID] as Room;
 				// An unknown room, or a slot that is missing or not Requestable, discards every
-				// request built so far. Slots already marked Pending stay Pending.
-				if (r == null) { return new ArrayList(); }
+				// request built so far, and the slots this file marked Pending are Requestable again.
+				if (r == null) { foreach (CalendarEntry p in pending) p.status = BCStatus.Requestable; return new ArrayList(); }
 				// tsStart must be a step start, meaning a multiple of 900 away from an entry's
 				// start, or the lookup finds nothing.
 				CalendarEntry ce = r.entries[tsStart] as CalendarEntry;
-				if (ce == null || ce.status != BCStatus.Requestable) { return new ArrayList(); }
+				if (ce == null || ce.status != BCStatus.Requestable) { foreach (CalendarEntry p in pending) p.status = BCStatus.Requestable; return new ArrayList(); }
 				ce.status = BCStatus.Pending;
+				pending.Add(ce);
 				CertainPlf match = new CertainPlfImpl();
 				match.AddPoint(tsStart, 1d);
 				match.AddPoint(tsStart, 1d);
