@@ -15,8 +15,8 @@ namespace SpaceTime.Tests
 			WorldFolder.Edit(world + "/db/worldstate.stp",
 				"<p type=\"projectors\">1</p>\n    <p type=\"PerHourCost\">3000</p>", "<p type=\"projectors\">absent</p>\n    <p type=\"PerHourCost\">3000</p>");
 			DynamicLearning.DynamicLearning.Main(new string[] { world + "/db/worldstate.stp", "1", world + "/temp/learned.stp" });
-			// the program's own output read again gives the same learned values
-			DynamicLearning.DynamicLearning.Main(new string[] { world + "/temp/learned.stp", "1", world + "/temp/learned2.stp" });
+			// the program's own output read again gives the same learned values; one pass when no count is given
+			DynamicLearning.DynamicLearning.Main(new string[] { world + "/temp/learned.stp", world + "/temp/learned2.stp" });
 			Assert.Equal(File.ReadAllText(world + "/temp/learned.stp"), File.ReadAllText(world + "/temp/learned2.stp"));
 			XmlDocument doc = new XmlDocument();
 			doc.Load(world + "/temp/learned.stp");
@@ -43,7 +43,7 @@ namespace SpaceTime.Tests
 			Assert.True(learned.GetMax() >= 480);
 		}
 
-		private static XmlElement Learn(string nodes)
+		private static XmlElement Learn(string nodes, System.Action<DynamicLearning.DynamicLearning, WorldState> change = null)
 		{
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml("<scenario><pdef id='x' type='int'/><node id='r'/>" + nodes + "</scenario>");
@@ -51,6 +51,7 @@ namespace SpaceTime.Tests
 			DynamicLearning.DynamicLearning dl = new DynamicLearning.DynamicLearning(ws);
 			dl.registerListener((LearnedValueListener)ws);
 			dl.learnInitialPUDs();
+			if (change != null) change(dl, ws);
 			((WorldStateImpl)ws).flushUpdates(dl);
 			return doc.DocumentElement;
 		}
@@ -85,12 +86,18 @@ namespace SpaceTime.Tests
 		[Fact]
 		public void InheritedValueCountsWithTheInheritWeight()
 		{
-			XmlElement s = Learn("<node id='c'><edge to='r' type='isa'/><p type='x'>0</p></node>"
-				+ "<node id='a'><edge to='c' type='isa'/><p type='x'>9</p></node><node id='b'><edge to='c' type='isa'/></node>");
+			string nodes = "<node id='c'><edge to='r' type='isa'/><p type='x'>0</p></node>"
+				+ "<node id='a'><edge to='c' type='isa'/><p type='x'>9</p></node><node id='b'><edge to='c' type='isa'/></node>";
+			XmlElement s = Learn(nodes);
 			XmlNodeList pieces = s.SelectNodes("node[@id='c']/p[@type='x']/pud/piece");
 			Assert.Equal(2, pieces.Count);
 			// b inherits 0 from c with weight 0.2, a holds 9 with weight 1
 			Assert.Equal(0.2 / 1.2, double.Parse(((XmlElement)pieces[0]).GetAttribute("prob")), 5);
+			// a's own 9 removed: a inherits 0 as b does, and nothing of the 9 is left
+			s = Learn(nodes, (dl, ws) => dl.removeIntrinsicPropertyValue((Node)ws.nodes["a"], "x"));
+			pieces = s.SelectNodes("node[@id='c']/p[@type='x']/pud/piece");
+			Assert.Equal(1, pieces.Count);
+			Assert.Equal("0", ((XmlElement)pieces[0]).GetAttribute("low"));
 		}
 	}
 }

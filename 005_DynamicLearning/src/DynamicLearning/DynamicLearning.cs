@@ -157,8 +157,8 @@ namespace DynamicLearning {
         curRoot = (Node)curRoot.Ancestors[0];
         d1 = (ArrayPUD)curRoot.RawProps[propName];
       }
-      n.RawProps[propName] = null;
-      updateInheritedPropertyValue(n, propName, d0, d1);             
+      updateIntrinsicPropertyValue(n, propName, d0, null);
+      updateInheritedPropertyValue(n, propName, null, d1);             
     }
 
     /// <summary>
@@ -360,7 +360,7 @@ namespace DynamicLearning {
       Console.Error.WriteLine("BIN: "+d.toXml().OuterXml);
 
       int numIters = 1;
-      if(args.Length>1) numIters = int.Parse(args[1]);
+      if(args.Length>2) numIters = int.Parse(args[1]);
       while(numIters>0) {
         DynamicLearning dl = new DynamicLearning(ws, new TrivialSmoother());
         dl.registerListener((LearnedValueListener)ws);
@@ -368,7 +368,7 @@ namespace DynamicLearning {
         ((WorldStateImpl)ws).flushUpdates(dl);
         numIters--;
       }
-      ((WorldStateImpl)ws).doc.Save(args[2]);
+      ((WorldStateImpl)ws).doc.Save(args[args.Length>2 ? 2 : 1]);
     }
   }
 }

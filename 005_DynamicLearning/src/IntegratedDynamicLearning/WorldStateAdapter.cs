@@ -82,7 +82,7 @@ namespace IntegratedDynamicLearning {
 
     /// <summary>
     /// Registers every property definition with an empty learning range, then builds room and
-    /// request nodes. Any failure is only logged, leaving a partly built world state.
+    /// request nodes. A failure is logged and thrown on, so no partly built world state is used.
     /// </summary>
     public WorldStateAdapter(SpaceTimeDataAdapter adapter) {
       try {
@@ -121,6 +121,7 @@ namespace IntegratedDynamicLearning {
 
       } catch(Exception ex) {
         Console.Error.WriteLine("WSA: "+ex);
+        throw;
       }
     }
     /// <summary>
