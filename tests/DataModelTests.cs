@@ -5,6 +5,8 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using Ch.Elca.Iiop;
 using Microsoft.CSharp;
 using SpaceTime.DataModel;
@@ -171,6 +173,39 @@ namespace SpaceTime.Tests
 				server.Kill();
 				ChannelServices.UnregisterChannel(client);
 			}
+		}
+
+		/// <summary>A node object of another class than SpaceTimeNodeImpl; every call returns null.</summary>
+		class OtherNode : RealProxy
+		{
+			public OtherNode() : base(typeof(SpaceTimeNode)) { }
+			public override IMessage Invoke(IMessage msg) { return new ReturnMessage(null, null, 0, null, (IMethodCallMessage)msg); }
+		}
+
+		[Fact]
+		public void EdgeChangesOfARequestAddedLaterAndOfAnotherNodeObject()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			SpaceTimeNode grass = da.GetNodeById("grass");
+			int rooms = grass.GetProperty("currentRoomsCost").MoneyValue;
+			// a request added after the load, booked into ParlorD (3000 an hour) for 3600 s, then moved to ConferenceA (4000)
+			SpaceTimeNodeImpl talk = new SpaceTimeNodeImpl(da, "LateTalk");
+			da.GetNodeById("request").AddChild(talk);
+			SpaceTimeEdgeImpl booking = new SpaceTimeEdgeImpl("ParlorD", "assignTo");
+			SpaceTimeProperty duration = da.CreateProperty("assignedDuration");
+			duration.SetIntValue(3600);
+			booking.AddProperty(duration);
+			talk.AddEdge(booking);
+			Assert.Equal(rooms + 3000, grass.GetProperty("currentRoomsCost").MoneyValue);
+			booking.Target = "ConferenceA";
+			Assert.Equal(rooms + 4000, grass.GetProperty("currentRoomsCost").MoneyValue);
+
+			SpaceTimeEdgeImpl edge = new SpaceTimeEdgeImpl("ParlorD", "assignTo");
+			edge.OwnerNode = (SpaceTimeNode)new OtherNode().GetTransparentProxy();
+			edge.Type = "fixTo";
+			edge.Target = "ConferenceA";
+			Assert.Equal("fixTo", edge.Type);
+			Assert.Equal("ConferenceA", edge.Target);
 		}
 	}
 }

@@ -168,5 +168,38 @@ namespace SpaceTime.Tests
 			doc.Load(world + "/db/vendors.ord");
 			Assert.Equal("950", doc.SelectSingleNode("//vendor[id='av1']/items/item[id='wirelessMic']/cost").InnerText);
 		}
+
+		[Fact]
+		public void RemovingOrClearingConfirmedOrdersUpdatesTheCosts()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			OrdersManagerImpl om = (OrdersManagerImpl)da.GetOrdersManager();
+			SpaceTimeNode grass = da.GetNodeById("grass");
+			int vendors = grass.GetProperty("currentVendorsCost").MoneyValue;
+			int total = grass.GetProperty("totalCurrentCost").MoneyValue;
+			int cost = Confirmed(om, "1008").Cost;
+			om.RemoveConfirmedOrderByExternalId("1008");
+			Assert.Equal(vendors - cost, grass.GetProperty("currentVendorsCost").MoneyValue);
+			Assert.Equal(total - cost, grass.GetProperty("totalCurrentCost").MoneyValue);
+			// confirming all with no pending orders leaves no confirmed order to pay for
+			om.ClearOrders();
+			om.ConfirmAllOrders();
+			Assert.Equal(0, grass.GetProperty("currentVendorsCost").MoneyValue);
+		}
+
+		[Fact]
+		public void CancellationOfAnOrderInARoomNotInTheWorldIsListed()
+		{
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			((OrderImpl)da.GetOrdersManager().CancellationAt(0).GetOldOrder()).SetRoomId("Annex");
+			Served(da, () =>
+			{
+				using (Form1 form = new Form1())
+				{
+					string[] text = Rows(form).Controls.OfType<RichTextBox>().Select(r => r.Text.Replace("\n", " ")).ToArray();
+					Assert.Contains(text, t => t.Contains("Plain clothes guard from Campus Security. The order is for Sponsor Social in Unknown on 3/16/2026"));
+				}
+			});
+		}
 	}
 }

@@ -58,8 +58,8 @@ namespace SpaceTime.DataModel
         }
 
         /// <summary>
-        /// Must run before any change events, because handlers cast lookups of _rooms and _events
-        /// without null checks.
+        /// Must run before any change events, because handlers cast lookups of _rooms without null
+        /// checks.
         /// </summary>
         public void Init()
         {
@@ -207,8 +207,13 @@ namespace SpaceTime.DataModel
             string name = node.Name;
             string room = GetRoom(node);
             int duration = GetDuration(node);
-            // Throws when the request was not present at Init.
+            // A request added after Init starts unbooked, so its first booking counts in full.
             Event ev = (Event)_events[name];
+            if (ev == null)
+            {
+                ev = new Event();
+                _events.Add(name, ev);
+            }
             // A booking in the same room updates only by the duration change. A move takes the old
             // duration off the old room and adds the new one to the new room.
             if (ev.room != null && ev.room.Equals(room))

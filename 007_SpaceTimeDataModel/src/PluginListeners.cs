@@ -54,8 +54,7 @@ namespace SpaceTime.DataModel
       XmlTextReader xmlReader = new XmlTextReader(configFile);
       // External entities and DTD references in the config are not resolved.
       xmlReader.XmlResolver = null;
-      doc.Load(xmlReader);
-      xmlReader.Close();
+      try { doc.Load(xmlReader); } finally { xmlReader.Close(); }
       
       // Expects a root element named plugins; a node without source or className attributes makes
       // the lookup fail.

@@ -337,6 +337,15 @@ namespace SpaceTime.DataModel
 	    room.AddProperty(newProp);
 	  }
 	}
+	else if (prop == null)
+	{
+	  SpaceTimeProperty newProp = _dAdapt.CreateProperty(name);
+	  if (newProp.DataType == CertainDataType.CERTAIN_MONEY)
+	    newProp.SetMoneyValue(val);
+	  else
+	    newProp.SetIntValue(val);
+	  room.AddProperty(newProp);
+	}
       }
     }
 

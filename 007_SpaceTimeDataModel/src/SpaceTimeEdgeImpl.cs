@@ -128,8 +128,8 @@ public class SpaceTimeEdgeImpl : MarshalByRefObject, SpaceTimeEdge, IIdlEntity
 	 */
 	private void NotifyChange()
 	{
-		// Edges not yet attached to a node change silently; no history is written.
-		if (_ownerNode != null)
-			((SpaceTimeNodeImpl)_ownerNode).NotifyChange(SpaceTimeNodeImpl.EDGE_MODIFIED, _edgeType, false);
+		// Edges not attached to a SpaceTimeNodeImpl change silently; no history is written.
+		if (OwnerNodeImpl != null)
+			OwnerNodeImpl.NotifyChange(SpaceTimeNodeImpl.EDGE_MODIFIED, _edgeType, false);
 	}
 }

@@ -348,8 +348,11 @@ namespace vendorOrdersUI {
 				ResourceItem ri = vendorMan.GetResourceItem(o.ItemId);
 				string serviceName = "service";
 				if(ri != null) serviceName = ri.Name;
+				string roomName = "Unknown";
+				if(dAdapt.GetNodeById(o.RoomId) != null)
+					roomName = dAdapt.GetNodeById(o.RoomId).GetDisplayName();
 				//					reason,	       vendor,      	 room                           item         count    cost	   utility             date                                              name of event  URL
-				VendorChange vc = new VendorChange(ChangeType.cancel, vName, dAdapt.GetNodeById(o.RoomId).GetDisplayName(), serviceName, o.Count, o.Cost, oc.Utility, theDate.Month + "/" + theDate.Day + "/" + theDate.Year, o.StartTime, o.Duration, eventName, o.URL);
+				VendorChange vc = new VendorChange(ChangeType.cancel, vName, roomName, serviceName, o.Count, o.Cost, oc.Utility, theDate.Month + "/" + theDate.Day + "/" + theDate.Year, o.StartTime, o.Duration, eventName, o.URL);
 				theList.Add(vc);
 			}
 			
@@ -377,8 +380,11 @@ namespace vendorOrdersUI {
 					ResourceItem ri = vendorMan.GetResourceItem(oldOrder.ItemId);	
 					string serviceName = "Unknown";
 					if(ri != null) serviceName = ri.Name;	
+					string roomName = "Unknown";
+					if(dAdapt.GetNodeById(newOrder.RoomId) != null)
+						roomName = dAdapt.GetNodeById(newOrder.RoomId).GetDisplayName();
 					//					reason,	       vendor,      	 room                           item         count    cost	   utility             date                                             name of event
-					VendorChange vc = new VendorChange(ChangeType.modify, vName, vName2, dAdapt.GetNodeById(newOrder.RoomId).GetDisplayName(), serviceName, newOrder.Count, newOrder.Cost, oc.Utility, theDate.Month + "/" + theDate.Day + "/" + theDate.Year, newOrder.StartTime, newOrder.Duration, eventName, newOrder.URL);
+					VendorChange vc = new VendorChange(ChangeType.modify, vName, vName2, roomName, serviceName, newOrder.Count, newOrder.Cost, oc.Utility, theDate.Month + "/" + theDate.Day + "/" + theDate.Year, newOrder.StartTime, newOrder.Duration, eventName, newOrder.URL);
 					theList.Add(vc);
 				}	
 				catch { }
@@ -400,8 +406,11 @@ namespace vendorOrdersUI {
 					ResourceItem ri = vendorMan.GetResourceItem(newOrder.ItemId);
 					string serviceName = "service";
 					if(ri != null) serviceName = ri.Name;
+					string roomName = "Unknown";
+					if(dAdapt.GetNodeById(newOrder.RoomId) != null)
+						roomName = dAdapt.GetNodeById(newOrder.RoomId).GetDisplayName();
 					//					reason,	       vendor,      	 room                           item         count    cost	   utility             date                                              name of event  URL  
-					VendorChange vc = new VendorChange(ChangeType.add, vName, dAdapt.GetNodeById(newOrder.RoomId).GetDisplayName(), serviceName, newOrder.Count, newOrder.Cost, oc.Utility, theDate.Month + "/" + theDate.Day + "/" + theDate.Year, newOrder.StartTime, newOrder.Duration, eventName, newOrder.URL);
+					VendorChange vc = new VendorChange(ChangeType.add, vName, roomName, serviceName, newOrder.Count, newOrder.Cost, oc.Utility, theDate.Month + "/" + theDate.Day + "/" + theDate.Year, newOrder.StartTime, newOrder.Duration, eventName, newOrder.URL);
 					theList.Add(vc);
 				}
 				catch { }

@@ -73,7 +73,8 @@ namespace SpaceTime.DataModel.VendorOrders {
 
     /// <summary>
     /// Walks up past Maybe ancestors. Sometimes, or reaching the root, gives Maybe. Recursion may
-    /// query the same keys again. An unknown type with no parent throws on null.
+    /// query the same keys again. An unknown type, or a chain that ends before the root, gives
+    /// Maybe.
     /// </summary>
     public ServiceSupport supportsService(string itemType,
 									  string serviceType) 
@@ -89,10 +90,12 @@ namespace SpaceTime.DataModel.VendorOrders {
 		    //not a root node, continue to supports service
 		    string parentType = this.getParentType(itemType);
 		    // Each step calls supportsService again, which repeats the whole ancestor walk.
-		    while((!parentType.Equals(RootItemType)) &&
+		    while(parentType != null && (!parentType.Equals(RootItemType)) &&
 			    ((this.supportsService(parentType, serviceType)) == ServiceSupport.Maybe)) {
 			    parentType = this.getParentType(parentType);
 			    }
+		    // The chain ended without reaching the root: no information.
+		    if(parentType == null) return ServiceSupport.Maybe;
 		    ServiceSupport supports = supportsService(parentType, serviceType);
 		    if(!parentType.Equals(RootItemType) && 
 			    (supports!= ServiceSupport.Maybe) && 

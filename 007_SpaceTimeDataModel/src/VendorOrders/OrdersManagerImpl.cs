@@ -129,6 +129,8 @@ namespace SpaceTime.DataModel.VendorOrders {
     public void ClearConfirmedOrders() {
       _confirmedOrders.Clear();
       OrdersDataChanged();
+      UpdateCurrentVendorsCost();
+      ((SpaceTimeDataAdapterImpl) _dAdapt).UpdateCurrentTotalCost();
     }
 
 
@@ -207,6 +209,8 @@ namespace SpaceTime.DataModel.VendorOrders {
 	if (id.Equals(o.ExternalId)) {
 	  _confirmedOrders.Remove(o.Id);
 	  OrdersDataChanged();
+	  UpdateCurrentVendorsCost();
+	  ((SpaceTimeDataAdapterImpl) _dAdapt).UpdateCurrentTotalCost();
 	  return;
 	}
     }

@@ -108,7 +108,7 @@ namespace SpaceTime.DataModel.VendorOrders
 				reader.XmlResolver = null;
 				XmlDocument     doc    = new System.Xml.XmlDocument();
 			
-				doc.Load(reader);
+				try { doc.Load(reader); } finally { reader.Close(); }
 				XmlNode filesNode = doc.SelectSingleNode(XMLELEM_FILES);
 			
 				// Children with any other name, such as comments or whitespace, are skipped.
@@ -145,7 +145,7 @@ namespace SpaceTime.DataModel.VendorOrders
 				XmlTextReader reader=new XmlTextReader(filename); 
 				reader.XmlResolver = null;
 				XmlDocument   doc=new XmlDocument();
-				doc.Load(reader);
+				try { doc.Load(reader); } finally { reader.Close(); }
 				// Each id matches at most one branch; an id not in FILE_IDS loads nothing and
 				// leaves every status slot unchanged.
 				if(FILE_IDS[COST_FUNCTION].Equals(id))  LoadCostFunction(doc);
@@ -158,7 +158,6 @@ namespace SpaceTime.DataModel.VendorOrders
 				if(FILE_IDS[ORDER_CHANGES].Equals(id))  LoadOrderChanges(doc);
 				// On failure the catch below reports the file and the matching status slot stays
 				// false, which CheckLoadStatus then lists.
-				reader.Close();
 			}
 			catch(System.Exception e)
 			{
