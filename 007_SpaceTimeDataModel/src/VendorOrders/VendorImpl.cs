@@ -122,6 +122,10 @@ namespace SpaceTime.DataModel.VendorOrders {
             _listeners.Add(listener);
         }
 
+        public void RemoveChangeListener(VendorChangeListener listener) {
+            _listeners.Remove(listener);
+        }
+
         /// <summary>
         /// Listeners are called in the order they were added; duplicates are called once for each
         /// registration.

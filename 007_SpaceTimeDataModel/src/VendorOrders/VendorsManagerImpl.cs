@@ -259,16 +259,13 @@ namespace SpaceTime.DataModel.VendorOrders
 	    if (o != null)
 	    {
 		string name = GetStrippedName(((Vendor)o).Label);
+		((VendorImpl)o).RemoveChangeListener(this);
 		_labelToIdMap.Remove(name);
 		_vendors.Remove(id);
 		VendorsDataChanged();
 	    }
 	}
 
-        /// <summary>
-        /// This removes only the map entries; unlike AddVendor, it leaves the vendor's change
-        /// listener registered.
-        /// </summary>
         public void RemoveVendorByStrippedName(string name)
         {
             name = GetStrippedName(name);
@@ -276,6 +273,7 @@ namespace SpaceTime.DataModel.VendorOrders
 
             if (o != null)
             {
+                ((VendorImpl)_vendors[(string)o]).RemoveChangeListener(this);
                 _labelToIdMap.Remove(name);
                 _vendors.Remove((string)o);
                 VendorsDataChanged();
