@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using OrderElicitation;
@@ -50,7 +52,7 @@ namespace SpaceTime.Tests
 			Assert.Equal("1500;", Answers(d, "Box lunch regular from"));
 			Assert.Equal(";;;;Eastside Caterers;550;;;;;;;", Answers(d, "Drinks pastry regular"));
 			Assert.Equal(";", Answers(d, "not yet in the system"));
-			Assert.Equal("", Answers(d, "offers at least one of the products"));
+			Assert.Equal(";;", Answers(d, "offers at least one of the products"));
 			Assert.Equal("absent;absent;3500;absent;", Answers(d, "the items below from Campus Security"));
 		}
 
@@ -112,6 +114,47 @@ namespace SpaceTime.Tests
 			Assert.Contains("plainClothes", vm.GetItemsForService("av"));
 		}
 
+		[Fact]
+		public void VendorsFileFunctionsReadUnderACommaCultureAndItemsNoVendorCarriesOfferNoService()
+		{
+			XmlDocument plf = new XmlDocument();
+			plf.LoadXml("<plf><v1>0</v1><v2>0</v2><v1>2.5</v1><v2>0.75</v2></plf>");
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				CertainPlfInfo f = OrderElicitation.XmlAdapter.CertainPlf.parseXML(plf.DocumentElement);
+				Assert.Equal(2.5, f.getX(1));
+				Assert.Equal(0.75, f.getY(1));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, "<vendorsAndItems><vendorsList><vendor><id>av1</id><label>AV</label><items>" +
+				"<item><id>appleLaptop</id><cost>9000</cost></item></items></vendor></vendorsList><itemsList>" +
+				"<item isa='laptop'><id>appleLaptop</id><label>Apple laptop</label><services><service>av</service></services></item>" +
+				"</itemsList></vendorsAndItems>");
+			Vendors vendors = new Vendors(file, null);
+			Assert.Equal(YesNoMaybeSometimesUnknown.Sometimes, vendors.supportsService("laptop", "av"));
+			Assert.Equal(YesNoMaybeSometimesUnknown.No, vendors.supportsService("pcLaptop", "av"));
+		}
+
+		[Fact]
+		public void QuestionsAboutABundleAreRankedByThePriceOfTheItems()
+		{
+			string world = WorldFolder.Copy();
+			WorldFolder.Edit(world + "/save/resourceFn.ord", "</functions>", "<function><eventID>Plenary1</eventID><service>hospitality</service>" +
+				"<scorePlf><plf><v1>0</v1><v2>0</v2><v1>2</v1><v2>10</v2></plf></scorePlf>" +
+				"<costPlf><plf><v1>0</v1><v2>0</v2><v1>2</v1><v2>9000</v2></plf></costPlf></function></functions>");
+			XmlDocument d = new ServiceTypeElicitor().getQuestions(new VendorsManagerAdapter(WorldFolder.Load(world)), 50);
+			Func<string, double> score = type => double.Parse(((XmlElement)d.SelectSingleNode("//q[questionText/span[@class='item_type']='" +
+				type + "' and questionText/span[@class='service']='hospitality']")).GetAttribute("score"));
+			// Food items cost from 6 dollars, guards from 30.
+			Assert.True(score("foodItem") > score("guard"));
+		}
+
 		static object Field(object o, string name)
 		{
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -144,6 +187,50 @@ namespace SpaceTime.Tests
 			d.Load(file);
 			Assert.Equal("Acme AV;1250;", Answers(d, "New vendor"));
 			Assert.Equal("YES;", Answers(d, "guard"));
+		}
+
+		[Fact]
+		public void QuestionWindowKeepsStoredAnswersOffTheListAndSavesTheChosenVendor()
+		{
+			XmlDocument d = new XmlDocument();
+			d.LoadXml("<qanda><answerType id='nonleafService'><enumeration value='YES'/><enumeration value='NO'/></answerType>" +
+				"<answerType id='vendorName'><enumeration value='Acme'/><enumeration value='Eastside Caterers'/></answerType>" +
+				"<q><questionText>Does guard support av?</questionText><a answerTypeRef='nonleafService'>UNKNOWN</a>" +
+				"<a><answerType><enumeration value='1'/><enumeration value='2'/></answerType>3</a></q>" +
+				"<q><questionText>Vendor?</questionText><a answerTypeRef='vendorName'>Night Watch</a><a answerTypeRef='vendorName'/></q>" +
+				"<q><questionText>Rated vendor?</questionText><a answerTypeRef='rating'/><a answerTypeRef='freetext'/><a answerTypeRef='cost'/></q></qanda>");
+			ServiceTypeElicitorGUI gui = new ServiceTypeElicitorGUI();
+			gui.load(d);
+			Panel answers = (Panel)Field(gui, "pnlControls");
+			Click(gui, "btnNext_Click");
+			Assert.Equal("Night Watch", answers.Controls[2].Text);
+			((ListBox)answers.Controls[1]).SelectedIndex = 1;
+			ListBox second = (ListBox)answers.Controls[4];
+			second.SelectedIndex = second.Items.Count - 1;
+			// The window's note on the unsupported answer type is closed as it opens.
+			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
+			closer.Interval = 200;
+			closer.Tick += delegate
+			{
+				foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
+					if (f != gui) f.Close();
+			};
+			closer.Start();
+			try
+			{
+				Click(gui, "btnNext_Click");
+			}
+			finally
+			{
+				closer.Stop();
+			}
+			answers.Controls[2].Text = "Night Watch";
+			answers.Controls[4].Text = "12";
+			Click(gui, "btnClose_Click");
+			Assert.Equal("UNKNOWN", d.SelectSingleNode("//q[1]/a[1]").InnerText);
+			Assert.Equal("3", d.SelectSingleNode("//q[1]/a[2]").LastChild.InnerText);
+			Assert.Equal("Acme;;", Answers(d, "Vendor?"));
+			Assert.Equal(";Night Watch;1200;", Answers(d, "Rated vendor?"));
 		}
 
 		[Fact]

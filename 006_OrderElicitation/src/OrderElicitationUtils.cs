@@ -146,9 +146,13 @@ namespace OrderElicitation
                the user has answered all questions. */
             if (questionAnswerer != null && questionAnswerer.suppressGUI)
             {
-                /* if we answered any questions, try some more */
+                /* if we answered any questions, try some more; the last
+                 * round sends the done notification */
                 if (questionAnswerer.Answered)
+                {
                     runVendorElicitor(dAdapt, outputFile);
+                    return;
+                }
                 else
                 {
                     /* done */

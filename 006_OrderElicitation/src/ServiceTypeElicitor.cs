@@ -134,10 +134,12 @@ namespace OrderElicitation
 							// rval.
 							xq = (XmlElement) serviceQuestions[xq.InnerText];
 							double currentScore = (double) scoreTable[xq];
-							// compute the value for this service reservation.
+							// compute the value for this service reservation: the cost of buying
+							// this resource's quantity against buying none, as no item offers the
+							// bundle yet.
 							double firstQuantity = (quantityIndex * pStarForResource);
 							double xwzgCost = vi.CostFunction.getYatX(firstQuantity);
-							double areqhqhCost = (quantityIndex * pStarForResource);
+							double areqhqhCost = 0;
 							double thirdQuantity = frontierPoint;
 							double aefgCost = vi.CostFunction.getYatX(areqhqhCost);
 							double valueForThisService = xwzgCost - aefgCost;

@@ -592,8 +592,8 @@ namespace OrderElicitation
 		}
 		
 		/// <summary>
-		/// Lists items from itemOffset, at most itemLength of them, stopping at the list end; it
-		/// adds no answer elements.
+		/// Lists items from itemOffset, at most itemLength of them, stopping at the list end, each
+		/// with a cost answer.
 		/// </summary>
 		private XmlElement generateUnknownAvailabilityQuestion(
 			VendorInfo vendor,
@@ -619,6 +619,20 @@ namespace OrderElicitation
 				ResourceItemInfo item = (ResourceItemInfo)indefiniteItems[plci +
 					itemOffset];
 				OrderElicitationUtils.appendItemDisplay(item, qtext, doc);
+
+				// With several items, each cost answer follows a fixedItem naming it, the pairing
+				// interpretAnswers reads; a single item has its cost answer alone.
+				XmlElement a;
+				if (Math.Min(itemLength, indefiniteItems.Count - itemOffset) > 1) {
+					a = doc.CreateElement("a");
+					a.SetAttribute("answerTypeRef", "fixedItem");
+					a.SetAttribute("label", "Item Name");
+					a.AppendChild(doc.CreateTextNode(item.Name));
+					q.AppendChild(a);
+				}
+				a = doc.CreateElement("a");
+				a.SetAttribute("answerTypeRef", "cost");
+				q.AppendChild(a);
 			}
 
 			q.SetAttribute("score", score.ToString());
@@ -633,9 +647,9 @@ namespace OrderElicitation
 			XmlDocument doc,
 			int itemOffset, int itemLength)
 		{
-			// A page of one item uses the single-cost form, so interpretAnswers sees no item spans
-			// pattern of name and cost pairs.
-			if (itemLength == 1) {
+			// A page of one item (also the last page of a longer list) uses the single-cost form,
+			// so interpretAnswers sees no item spans pattern of name and cost pairs.
+			if (Math.Min(itemLength, items.Count - itemOffset) == 1) {
 				ResourceItemInfo item = (ResourceItemInfo)items[itemOffset];
 				return generateUnknownQuestion(item,
 					vendor,

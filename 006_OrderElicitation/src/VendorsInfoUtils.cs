@@ -124,8 +124,11 @@ namespace OrderElicitation
 			return rt;
 		}
 		
-		// Drops the points at which the slope does not change.
+		// Drops the points at which the slope does not change. A curve of fewer than two points has
+		// no slope; an empty one scores zero, as a service without functions does.
 		private static CertainPlfInfo unifySegments(CertainPlfInfo inputFn) {
+			if (inputFn.Size < 2)
+				return inputFn.Size == 0 ? TransientCertainPlf.ConstantZero : inputFn;
 			TransientCertainPlf t = new TransientCertainPlf();
 			t.addPoint(inputFn.getX(0), inputFn.getY(0));
 			double diffxy1 = inputFn.getY(1) - inputFn.getY(0);

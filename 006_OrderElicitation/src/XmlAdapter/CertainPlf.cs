@@ -17,8 +17,8 @@ namespace OrderElicitation.XmlAdapter
       // parse throw.
       for (int i=0; i < v1.Count; i++)
       {
-	double vv1 = Double.Parse(v1.Item(i).InnerText);
-	double vv2 = Double.Parse(v2.Item(i).InnerText);
+	double vv1 = Double.Parse(v1.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture);
+	double vv2 = Double.Parse(v2.Item(i).InnerText, System.Globalization.CultureInfo.InvariantCulture);
 	plfi.addPoint(vv1, vv2);
       }
       return plfi;

@@ -30,12 +30,13 @@ namespace OrderElicitation.XmlAdapter
     }
     
     /// <summary>
-    /// Copies the item's services into a list so Contains can test membership.
+    /// Copies the item's services into a list so Contains can test membership. An item no vendor
+    /// carries (null) offers none.
     /// </summary>
     private ArrayList getServicesForItem(ResourceItemInfo ri)
     {
       ArrayList result = new ArrayList();
-      for (int i=0; i < ri.ServicesCount; i++)
+      for (int i=0; ri != null && i < ri.ServicesCount; i++)
         result.Add(ri.serviceAt(i));
       return result;
     }
@@ -163,8 +164,7 @@ namespace OrderElicitation.XmlAdapter
             leaves.RemoveAt(i);
             leaves.AddRange(childTypes);
           } else {
-            // Every leaf is expected to have a resource item from the vendors; the services helper
-            // reads from it directly.
+            // A leaf without a resource item from the vendors offers no service and counts as a nay.
             ri = vi.getResourceItem(leaf);
             ArrayList services = getServicesForItem(ri);
             if (services.Contains(serviceType))
@@ -210,8 +210,9 @@ namespace OrderElicitation.XmlAdapter
       XmlNodeList oneTypeSps = itemTypeHierEl.SelectNodes(xpath);
       Hashtable inherited = getServicePredsForItemType(getParentType(itemType));
 
-      // result should not include an element "sometimes"
-      foreach(string serviceName in inherited.Keys)
+      // result should not include an element "sometimes"; the keys are copied, as the loop sets
+      // values
+      foreach(string serviceName in new ArrayList(inherited.Keys))
         {
           // A Sometimes inherited from an ancestor says nothing firm about this subtype, so it is
           // reset to Maybe for recount.
