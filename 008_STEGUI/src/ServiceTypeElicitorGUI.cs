@@ -445,13 +445,14 @@ namespace STEGUI
 					txtVendor.Location = new Point (100, placementBottom);
 					placementBottom += txtVendor.Height;
 					pnlControls.Controls.Add (txtVendor);
-					// Index 0 after populating means the stored text matched no enumerated value,
-					// so it is shown as a custom vendor.
+					// A stored text that matched no enumerated value was added after them by
+					// populateListItemAnswer; it is shown as a custom vendor instead.
 					if (thisAnswerNode.InnerText != "" &&
-						lstAnswer.SelectedIndex == 0)
+						lstAnswer.SelectedIndex > ((ArrayList) this.answerType [answerType]).Count)
 					{
 						//custom for sure
 						txtVendor.Text = thisAnswerNode.InnerText;
+						lstAnswer.Items.RemoveAt (lstAnswer.SelectedIndex);
 						lstAnswer.SelectedIndex = lstAnswer.Items.Count - 1;
 					}
 				} break;
@@ -553,8 +554,9 @@ namespace STEGUI
 		}
 
 		/// <summary>
-		/// Item 0 is always "Unanswered" and is selected when curAns matches nothing. If several
-		/// entries equal curAns, the last one is selected.
+		/// Item 0 is always "Unanswered" and is selected when curAns is empty. A non-empty curAns
+		/// that matches nothing is added last and selected. If several entries equal curAns, the
+		/// last one is selected.
 		/// </summary>
 		private void populateListItemAnswer (ListBox lstAnswer, string curAns, ArrayList answers)
 		{
@@ -574,6 +576,8 @@ namespace STEGUI
 					lstAnswer.SelectedIndex = curIndex;
 				}
 			}
+			if (curAns != "" && lstAnswer.SelectedIndex == 0)
+				lstAnswer.SelectedIndex = lstAnswer.Items.Add (curAns);
 		}
 
 		/// <summary>
@@ -597,6 +601,8 @@ namespace STEGUI
 					lstAnswer.SelectedIndex = curIndex;
 				}
 			}
+			if (curAns != "" && lstAnswer.SelectedIndex == 0)
+				lstAnswer.SelectedIndex = lstAnswer.Items.Add (curAns);
 		}
 
 		private void saveCurrentAnswer ()
@@ -642,16 +648,16 @@ namespace STEGUI
 					{
 						ListBox lstAnswer =
 							(ListBox) pnlControls.Controls [controlIndex];
-						// When the custom entry is chosen, this stores its own text until the text
-						// box, if filled, overrides it below.
+						// An enumerated vendor is stored as chosen; with Unanswered or the custom
+						// entry (the last) the text box gives the vendor, if filled.
 						thisAnswerNode.InnerText = 
-							lstAnswer.SelectedIndex == 0 ? "" : //either unanswered
-						// or label
+							lstAnswer.SelectedIndex == 0 || //either unanswered
+							lstAnswer.SelectedIndex == lstAnswer.Items.Count - 1 ? "" : // or custom
 							lstAnswer.SelectedItem.ToString();
 
 						TextBox txtVendor =
 							(TextBox) pnlControls.Controls [++controlIndex];
-						if (txtVendor.Text != "")
+						if (txtVendor.Text != "" && thisAnswerNode.InnerText == "")
 						{
 							thisAnswerNode.InnerText = txtVendor.Text;
 						}
@@ -734,6 +740,11 @@ namespace STEGUI
 								    thisAnswerNode.ChildNodes [0]);
                             }
                         }
+					} break;
+					default:
+					{
+						// An unsupported answer type has only its label on the panel.
+						controlIndex--;
 					} break;
 				}
 				// Steps past the control just read, so the next pass lands on the next label and
