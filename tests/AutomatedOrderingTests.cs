@@ -1,3 +1,4 @@
+using System.Threading;
 using QuoteService;
 using SpaceTime.DataModel;
 using SpaceTime.DataModel.VendorOrders;
@@ -31,12 +32,38 @@ namespace SpaceTime.Tests
 				Assert.Matches("^QuoteCancelServlet\\?.*vendorID=security&quoteID=security1008&", (string)quotes.Calls[4]);
 				Assert.Matches("^TestHarnessServlet\\?requestType=catering&.*&quantMeals=30&", (string)quotes.Calls[5]);
 
-				// the mail system hands on the vendor's mail with the link that confirms audioVisual2
+				// the mail system hands on the vendors' mails with the links that confirm audioVisual2
+				// and catering3; the notice comes once nothing is left unconfirmed
 				auto.AutomatedOrdering.EnableConfirming();
 				auto.AutomatedOrdering.EmailArrived("<mail>Please confirm: http://quotes.example:8080/myapp/webForms/AV/CMUAVQuote.jsp?eventSource=CMUAVAcceptQuote.jsp&amp;uniqueID=2</mail>");
 				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 7));
 				Assert.Matches("^QuoteAcceptedServlet\\?.*vendorID=AV1&quoteID=audioVisual2&uniqueID=2$", (string)quotes.Calls[6]);
-				Assert.True(auto.VendorOrdersConfirmed);
+				auto.AutomatedOrdering.EmailArrived("<mail>Please confirm: http://quotes.example:8080/myapp/webForms/Catering/MaximalQuote.jsp?eventSource=MaximalAcceptQuote.jsp&amp;uniqueID=3</mail>");
+				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 8));
+				Assert.Matches("^QuoteAcceptedServlet\\?.*vendorID=catering1&quoteID=catering3&uniqueID=3$", (string)quotes.Calls[7]);
+				Assert.True(WorldFolder.WaitFor(() => auto.VendorOrdersConfirmed));
+			}
+			finally
+			{
+				quotes.Stop();
+			}
+		}
+
+		[Fact]
+		public void RequestFailingOnTheNetworkGoesOutLater()
+		{
+			// the world's automated ordering is off; this one sends while the quote service is down
+			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			AutomatedOrdering ordering = new AutomatedOrdering(da, 200);
+			ordering.CancelOrder("security1008", "security");
+			Thread.Sleep(1000);
+			Assert.False(da.VendorOrdersConfirmed);
+			QuoteServer quotes = new QuoteServer(28080);
+			try
+			{
+				Assert.True(WorldFolder.WaitFor(() => quotes.Calls.Count == 1));
+				Assert.Matches("^QuoteCancelServlet\\?.*quoteID=security1008&", (string)quotes.Calls[0]);
+				Assert.True(WorldFolder.WaitFor(() => da.VendorOrdersConfirmed));
 			}
 			finally
 			{

@@ -126,24 +126,34 @@ namespace SpaceTime {
 			// When disabled (database info was incomplete), incoming requests are dropped, not
 			// queued.
 			if (enabled) {
-				// A request runs at once only when the timer has seen an empty queue since the
-				// last send and nothing is waiting; otherwise it queues, so requests keep FIFO
-				// order and at most one goes out per tick.
-				if (safeToGo && requestQueue.Count == 0) {
-					ProcessRequest(r);
-					// Blocks a second immediate send until the next tick finds the queue empty
-					// again.
-					safeToGo = false;
-				} else {
-					requestQueue.Enqueue(r);
+				// The timer thread sends from the same queue with the same WebClient.
+				lock (requestQueue) {
+					// A request runs at once only when the timer has seen an empty queue since the
+					// last send and nothing is waiting; otherwise it queues, so requests keep FIFO
+					// order and at most one goes out per tick.
+					if (safeToGo && requestQueue.Count == 0) {
+						// Blocks a second immediate send, the confirmation a security placement
+						// triggers included, until the next tick finds the queue empty again.
+						safeToGo = false;
+						requestQueue.Enqueue(r);
+						DequeueAndProcess();
+					} else {
+						requestQueue.Enqueue(r);
+					}
 				}
 			}
 		}
 
-		// dequeue the next thing in the queue and process it
+		// process the first thing in the queue and dequeue it once it went out
 		private void DequeueAndProcess() {
-			// Throws if the queue is empty; the timer only calls this after checking Count.
-			ProcessRequest(requestQueue.Dequeue() as Request);
+			// Throws if the queue is empty; callers check Count or enqueue first.
+			try {
+				ProcessRequest(requestQueue.Peek() as Request);
+				requestQueue.Dequeue();
+			} catch (WebException e) {
+				// A request that failed on the network stays first in the queue for the next tick.
+				Console.WriteLine("vendor request failed, sent again later: {0}", e.Message);
+			}
 		}
 
 		// call appropriate method depending on type of request
@@ -167,9 +177,11 @@ namespace SpaceTime {
 		private void IncrementCounter() {
 			// Placements and cancellations count up here; only confirmations and cancellations
 			// count down, so a placement is balanced by the confirmation it triggers.
-			++counter;
-			// update our count of the maximum concurrent queries at a given time
-			maxCounter = Math.Max(maxCounter, counter);
+			lock (requestQueue) {
+				++counter;
+				// update our count of the maximum concurrent queries at a given time
+				maxCounter = Math.Max(maxCounter, counter);
+			}
 		}
 		
 		// dec counter from entered values
@@ -340,6 +352,7 @@ namespace SpaceTime {
 			// The response page is read in full because the security quote ID is scraped from it.
 			TextReader tr = new StreamReader(webClient.OpenRead(url));
 			string content = tr.ReadToEnd();
+			tr.Close();
 
 			// if we're doing ordering, we're going to also send back a conf if it comes back positive
 			if (vendorID.Equals("security")) {
@@ -972,11 +985,13 @@ namespace SpaceTime {
 		private void TimerElapsed(object o, System.Timers.ElapsedEventArgs e) {
 			// An empty queue re-arms immediate sending; a non-empty one sends exactly one request
 			// and keeps immediate sending blocked.
-			if (requestQueue.Count == 0) {
-				safeToGo = true;
-			} else {
-				DequeueAndProcess();
-				safeToGo = false;
+			lock (requestQueue) {
+				if (requestQueue.Count == 0) {
+					safeToGo = true;
+				} else {
+					DequeueAndProcess();
+					safeToGo = false;
+				}
 			}
 		}
 	}
