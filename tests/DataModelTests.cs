@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Globalization;
+using System.Threading;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Runtime.Remoting;
@@ -170,6 +172,32 @@ namespace SpaceTime.Tests
 			{
 				server.Kill();
 				ChannelServices.UnregisterChannel(client);
+			}
+		}
+
+		[Fact]
+		public void NumbersReadAndComputedAlikeUnderACommaCulture()
+		{
+			string world = WorldFolder.Copy();
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(0.5, new ParametersImpl(world).movingPenaltyValue);
+				YUncertainPlfImpl y = new YUncertainPlfImpl(new ArrayList { 0.0, 3600.0 },
+					new ArrayList { new UncertaintyDistributionDataImpl("1.5"), new UncertaintyDistributionDataImpl("-2") });
+				Assert.Equal(1.5, y.ConvertToCertainPlf().GetY(0));
+				// y = x + 2 from 0 to 10; half the mass at 0, the function's first x, half at 2.5
+				CertainPlfImpl plf = new CertainPlfImpl(new ArrayList { 0.0, 2.0, 10.0, 12.0 });
+				UncertaintyDistributionData d = new UncertaintyDistributionDataImpl(new ArrayList {
+					new ItemImpl(0.5f, "0", "0", null), new ItemImpl(0.5f, "2.5", "2.5", null) });
+				Assert.Equal(3.25, plf.Mean(d), 6);
+				Assert.Equal(1.25, plf.StDev(d), 6);
+				Assert.Equal(-2, new CertainPlfImpl(new ArrayList { 0.0, -3.0, 3600.0, -2.0 }).GetMaxY());
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 	}

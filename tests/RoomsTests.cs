@@ -58,6 +58,15 @@ namespace SpaceTime.Tests
 			Assert.Equal(1773734400, available.GetX(4));
 			Assert.Equal(1, available.GetY(5));
 			Assert.Equal(1773741600, available.GetX(7));
+
+			// availability [1,3] [5,7] [8,11] [12,14] under a start preference at 1 from 1 to 11
+			ArrayList avail = new ArrayList();
+			foreach (double[] i in new double[][] { new double[] { 1, 3 }, new double[] { 5, 7 }, new double[] { 8, 11 }, new double[] { 12, 14 } })
+				avail.AddRange(new double[] { i[0], 0, i[0], 1, i[1], 1, i[1], 0 });
+			CertainPlf windows = PlfUtils.IntersectAvailabilities(new CertainPlfImpl(avail),
+				new CertainPlfImpl(new ArrayList { 1.0, 1.0, 3.0, 1.0, 4.0, 1.0, 6.0, 1.0, 9.0, 1.0, 11.0, 1.0 }));
+			Assert.Equal(new double[] { 1, 0, 1, 1, 0 }, new double[] { windows.GetYatX(2), windows.GetYatX(4),
+				windows.GetYatX(5.5), windows.GetYatX(10), windows.GetYatX(12.5) });
 		}
 
 		[Fact]
@@ -75,6 +84,13 @@ namespace SpaceTime.Tests
 			Assert.Same(cluster, da.GetNodeById("WilliamPennBallroom").Parent);
 			Assert.Same(da.GetNodeById("meetingroomCluster0"), da.GetNodeById("ParlorD").Parent);
 			Assert.Equal(4, da.GetRooms().Count());
+
+			// a last element like no other forms a cluster of its own
+			ArrayList clusters = Clusterizer.Cluster(new ArrayList { new ClusterElement("a", new FeatureVector(new ArrayList { 1.0 })),
+				new ClusterElement("b", new FeatureVector(new ArrayList { 2.0 })), new ClusterElement("c", new FeatureVector(new ArrayList { 1.0 })),
+				new ClusterElement("d", new FeatureVector(new ArrayList { 3.0 })) });
+			Assert.Equal(3, clusters.Count);
+			Assert.Equal("d", ((ClusterElement)((ArrayList)clusters[2])[0]).GetObject());
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 
 namespace SpaceTime.DataModel
 {
@@ -72,11 +73,11 @@ namespace SpaceTime.DataModel
         }
 
         /// <summary>
-        /// Starts from 0, so when every y is negative the result is 0, not the largest y.
+        /// Starts from the first y, so a function below 0 gives its largest y; an empty one gives 0.
         /// </summary>
         public override double GetMaxY()
         {
-            double max = 0;
+            double max = Size() > 0 ? GetY(0) : 0;
             for (int i = 0; i < Size(); i++)
                 max = System.Math.Max(GetY(i), max);
             return max;
@@ -176,23 +177,24 @@ namespace SpaceTime.DataModel
             double integralOft = 0;
             
             // Items must come in ascending order of interval, since the segment cursor only moves
-            // forward. Bounds are parsed at float precision.
+            // forward. Bounds are parsed at float precision, in the invariant culture.
             for (int i = 0; i < dist.Size(); i++)
             {
                 Item I = dist.GetItem(i);
-                double aj = float.Parse(I.Low);
-                double bj = float.Parse(I.High);
+                double aj = float.Parse(I.Low, CultureInfo.InvariantCulture);
+                double bj = float.Parse(I.High, CultureInfo.InvariantCulture);
                 double pj = I.Uncertainty;
                 bool boolLoop = true;
                 while (boolLoop)
                 {
                     double Yaj, Ybj, p;
-                    // A point mass takes the interpolated value at aj and its whole probability.
+                    // A point mass takes the interpolated value at aj and its whole probability;
+                    // a segment of zero width (a point mass at the first x) gives Y2.
                     if (aj == bj)
                     {
                         if (X1 <= aj && aj <= X2)
                         {
-                            Yaj = ((Y2 * (aj - X1)) + (Y1 * (X2 - aj))) / (X2 - X1);
+                            Yaj = X2 == X1 ? Y2 : ((Y2 * (aj - X1)) + (Y1 * (X2 - aj))) / (X2 - X1);
                             Ybj = Yaj;
                             p = pj;
                         }

@@ -22,12 +22,13 @@ namespace SpaceTime.DataModel
             if (objects == null)
                 return null;
 
+            // Used elements are marked in a copy, so the caller's list stays as it was.
+            objects = new ArrayList(objects);
             ArrayList result = new ArrayList();
             int n = objects.Count;
 
-            // Stops at n-1, so a last element left unclaimed is never put in a cluster. One
-            // element gives an empty result.
-            for (int i = 0; i < n - 1; i++)
+            // A last element left unclaimed forms a cluster of its own.
+            for (int i = 0; i < n; i++)
             {
                 if (objects[i] != null)
                 {

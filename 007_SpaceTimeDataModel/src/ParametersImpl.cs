@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Collections;
 using Ch.Elca.Iiop.Idl;
 
@@ -20,11 +21,11 @@ namespace SpaceTime.DataModel {
 
     /// <summary>
     /// A missing key makes GetParameter return null, and Parse then throws ArgumentNullException.
-    /// Malformed text throws FormatException. double.Parse uses the current culture's decimal
-    /// separator.
+    /// Malformed text throws FormatException. double.Parse reads a dot as the decimal separator,
+    /// whatever the current culture.
     /// </summary>
     public double movingPenaltyValue {
-      get {return double.Parse(GetParameter("movingPenalty"));
+      get {return double.Parse(GetParameter("movingPenalty"), CultureInfo.InvariantCulture);
   }
     }
 
@@ -65,11 +66,11 @@ namespace SpaceTime.DataModel {
     }
 
     public double minSearchUtil {
-      get { return double.Parse(GetParameter("minSearchUtility"));  }
+      get { return double.Parse(GetParameter("minSearchUtility"), CultureInfo.InvariantCulture);  }
     }
 
     public double highSearchUtil {
-      get { return double.Parse(GetParameter("highSearchUtility")); }
+      get { return double.Parse(GetParameter("highSearchUtility"), CultureInfo.InvariantCulture); }
     }
 
     public int fastQuestEvalNum {
@@ -77,15 +78,15 @@ namespace SpaceTime.DataModel {
     }
 
     public double fastImpTime {
-      get { return double.Parse(GetParameter("fastImproveTime")); }
+      get { return double.Parse(GetParameter("fastImproveTime"), CultureInfo.InvariantCulture); }
     }
 
     public double fastQuestEvalTime {
-      get { return double.Parse(GetParameter("fastQuestionEvalTime")); }
+      get { return double.Parse(GetParameter("fastQuestionEvalTime"), CultureInfo.InvariantCulture); }
     }
     
     public double fastUtilRatio {
-      get { return double.Parse(GetParameter("fastUtilityRatio")); }
+      get { return double.Parse(GetParameter("fastUtilityRatio"), CultureInfo.InvariantCulture); }
     }
 
     public int batchQuestEvalNum {
@@ -93,15 +94,15 @@ namespace SpaceTime.DataModel {
     }
 
     public double batchImpTime {
-      get { return double.Parse(GetParameter("batchImproveTime")); }
+      get { return double.Parse(GetParameter("batchImproveTime"), CultureInfo.InvariantCulture); }
     }
 
     public double batchQuestEvalTime {
-      get { return double.Parse(GetParameter("batchQuestionEvalTime")); }
+      get { return double.Parse(GetParameter("batchQuestionEvalTime"), CultureInfo.InvariantCulture); }
     }
     
     public double batchUtilRatio {
-      get { return double.Parse(GetParameter("batchUtilityRatio")); }
+      get { return double.Parse(GetParameter("batchUtilityRatio"), CultureInfo.InvariantCulture); }
     }
 
     public bool auxElicit {
@@ -109,7 +110,7 @@ namespace SpaceTime.DataModel {
     }
 
     public double minHeuristicUtil {
-      get { return double.Parse(GetParameter("minHeuristicUtility")); }
+      get { return double.Parse(GetParameter("minHeuristicUtility"), CultureInfo.InvariantCulture); }
     }
 
     public int noQuestions {
@@ -121,7 +122,7 @@ namespace SpaceTime.DataModel {
     }
 
     public double accEventScore {
-      get {return double.Parse(GetParameter("acceptableEventScore")); }
+      get {return double.Parse(GetParameter("acceptableEventScore"), CultureInfo.InvariantCulture); }
     }
 
     public int noAlternativeSchedules {
@@ -129,7 +130,7 @@ namespace SpaceTime.DataModel {
     }
 
     public double optTime {
-      get {return double.Parse(GetParameter("optTime")); }
+      get {return double.Parse(GetParameter("optTime"), CultureInfo.InvariantCulture); }
     }
 
     public int optSteps {
@@ -137,15 +138,15 @@ namespace SpaceTime.DataModel {
     }
 
     public double maximumScoreLoss {
-      get {return double.Parse(GetParameter("maxScoreLoss")); }
+      get {return double.Parse(GetParameter("maxScoreLoss"), CultureInfo.InvariantCulture); }
     }
 
     public double maximalEventLoss {
-      get {return double.Parse(GetParameter("eventLoss")); }
+      get {return double.Parse(GetParameter("eventLoss"), CultureInfo.InvariantCulture); }
     }
 
     public double minimalEventImprovement {
-      get { return double.Parse(GetParameter("minEventImprovement")); }
+      get { return double.Parse(GetParameter("minEventImprovement"), CultureInfo.InvariantCulture); }
     }
 
     public int startTimeGran {
@@ -161,7 +162,7 @@ namespace SpaceTime.DataModel {
     }
 
     public double partialOptTime {
-      get { return double.Parse(GetParameter("partialOptimizeTime")); }
+      get { return double.Parse(GetParameter("partialOptimizeTime"), CultureInfo.InvariantCulture); }
     }
 
     /// <summary>
@@ -194,19 +195,19 @@ namespace SpaceTime.DataModel {
     }
 
     public double maximalPrefLoss {
-      get { return double.Parse(GetParameter("maxPrefLoss")); }
+      get { return double.Parse(GetParameter("maxPrefLoss"), CultureInfo.InvariantCulture); }
     }
 
     public double maximalStartLoss {
-      get { return double.Parse(GetParameter("maxStartLoss")); }
+      get { return double.Parse(GetParameter("maxStartLoss"), CultureInfo.InvariantCulture); }
     }
 
     public double minUnlockGains {
-      get { return double.Parse(GetParameter("minUnlockGain")); }
+      get { return double.Parse(GetParameter("minUnlockGain"), CultureInfo.InvariantCulture); }
     }
 
     public double minimumEventGain {
-      get { return double.Parse(GetParameter("minEventGain")); }
+      get { return double.Parse(GetParameter("minEventGain"), CultureInfo.InvariantCulture); }
     }
 
     public int minScore {
@@ -218,11 +219,11 @@ namespace SpaceTime.DataModel {
     }
 
     public double fracAbsentValues {
-      get { return double.Parse(GetParameter("fracAbsentValues")); }
+      get { return double.Parse(GetParameter("fracAbsentValues"), CultureInfo.InvariantCulture); }
     }
 
     public double fracPresentValues {
-      get { return double.Parse(GetParameter("fracPresentValues")); }
+      get { return double.Parse(GetParameter("fracPresentValues"), CultureInfo.InvariantCulture); }
     }
 
     public bool vendorOptimizer {
@@ -286,7 +287,7 @@ namespace SpaceTime.DataModel {
     }
 
     public double minExpectedGain {
-      get { return double.Parse(GetParameter("minExpectedGain")); }
+      get { return double.Parse(GetParameter("minExpectedGain"), CultureInfo.InvariantCulture); }
     }
 
     public int numRoomRequests {
@@ -294,7 +295,7 @@ namespace SpaceTime.DataModel {
     }
 
     public double serviceScore {
-      get { return double.Parse(GetParameter("serviceScore")); }
+      get { return double.Parse(GetParameter("serviceScore"), CultureInfo.InvariantCulture); }
     }
 
     public int backupFreq {
@@ -306,7 +307,7 @@ namespace SpaceTime.DataModel {
     }
 
     public double weightInheritedValues {
-      get { return double.Parse(GetParameter("weightInheritedValues")); }
+      get { return double.Parse(GetParameter("weightInheritedValues"), CultureInfo.InvariantCulture); }
     }
 
     public int learnedHistoGranularity {
@@ -431,7 +432,7 @@ namespace SpaceTime.DataModel {
 	  if (!next.StartsWith(";;")) {
 	    // The name is everything before the first comma, untrimmed. The value is everything after
 	    // it, so values may themselves contain commas. A line without a comma makes Substring
-	    // throw, which ends loading at that line.
+	    // throw, which fails the loading.
 	    int comma = next.IndexOf(',');
 	    string paramName = next.Substring(0, comma);
 	    string value = next.Substring(comma+1);
@@ -446,9 +447,10 @@ namespace SpaceTime.DataModel {
 	}
       }
       catch(Exception e) {
-	// Errors are only logged. Parameters read before the failure remain in the table.
+	// Errors are logged and passed on, so no partly loaded parameters are used.
 	Console.Error.WriteLine("Error encountered while looking into " + filename);
 	Console.Error.WriteLine(e.StackTrace);
+	throw;
       }
     }
   }

@@ -23,6 +23,7 @@ namespace SpaceTime.DataModel
 	  Point l = (Point) o;
 	  if (l.x > x) return -1;
 	  if (l.x == x) {
+            if ((l.value == 1) == (value == 1)) return 0;
             if (l.value == 1) return -1;
 	    return 1;
 	  }
@@ -68,8 +69,8 @@ namespace SpaceTime.DataModel
 	}
       }
       
-      // Sorted by x; on ties CompareTo puts a point with value 1 (an opening) first, so touching
-      // intervals do not briefly close.
+      // Sorted by x; on ties CompareTo puts a point with value 1 (an opening) after the others,
+      // so where one curve's interval ends and the other's begins no zero-width window appears.
       changePoints.Sort();
 
       bool[] types = new bool[2];

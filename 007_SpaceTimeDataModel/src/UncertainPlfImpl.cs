@@ -22,12 +22,11 @@ namespace SpaceTime.DataModel {
         /// <param name="probs">The Probabilistic Uncertainty Distribution.</param>
         /// <param name="plfs">The different YUncertainPlf's.</param>
         public UncertainPlfImpl(ArrayList probs, ArrayList plfs) {
-            // A mismatch or an empty input is only logged; the code then continues. When probs is
-            // longer than plfs, the copy loop reads past the end of plfs.
+            // A mismatch or an empty input is refused.
             if (probs.Count != plfs.Count || probs.Count == 0) {
                 m__probs = null;
                 m__plfs = null;
-                Console.Error.WriteLine("Wrong arument passed to UncertainPlfImpl constructor");
+                throw new ArgumentException("Wrong arument passed to UncertainPlfImpl constructor");
             }
 
             // The probability at index i belongs to the PLF at index i, so the two arrays must

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using Ch.Elca.Iiop.Idl;
 
 namespace SpaceTime.DataModel
@@ -37,11 +38,10 @@ namespace SpaceTime.DataModel
             {
                 m__xPoints=null;
                 m__yPuds=null;
-		Console.Error.WriteLine
+		throw new ArgumentException
 		    ("Wrong arument passed to YUncertainPlfImpl constructor");
             }
-            // The arrays are still built even after the error above, so mismatched counts end in
-            // an index or cast exception inside the loop.
+            // The counts were checked above, so the loop reads within both lists.
             m__xPoints = new double[xPoints.Count];
             m__yPuds=new UncertaintyDistributionData[xPoints.Count];
             for(int i=0; i<xPoints.Count; i++)
@@ -93,8 +93,9 @@ namespace SpaceTime.DataModel
 	    for (int i=0; i<Size(); i++)
 	    {
 		double xVal = GetX(i);
-		// Double.Parse uses the current culture and throws on text that is not a number.
-		double yVal = Double.Parse(GetY(i).GetItem(0).Low);
+		// Double.Parse reads a dot as the decimal separator whatever the current culture, and
+		// throws on text that is not a number.
+		double yVal = Double.Parse(GetY(i).GetItem(0).Low, CultureInfo.InvariantCulture);
 		ctrlPts.Add(xVal);
 		ctrlPts.Add(yVal);
 	    }
