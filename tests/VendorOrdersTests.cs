@@ -134,6 +134,21 @@ namespace SpaceTime.Tests
 			Assert.Equal("ExecComm", o.EventId);
 			Assert.Equal(1773651600, o.StartTime);
 			Assert.Equal(3600, o.Duration);
+
+			// confirming fills an unknown (-1) cost or count from the price: per hour (a half hour
+			// of 1200 at 800 an hour is 3 microphones) and per item
+			Func<Order, Order> confirm = order => om.GetConfirmedOrder(((OrdersManagerImpl)om).AddConfirmedOrder(order));
+			Assert.Equal(5000, confirm(new OrderImpl("ExecComm", "av", 2, "av1", "computerProjector", -1, "ParlorD", 1773651600, 3600)).Cost);
+			Assert.Equal(3, confirm(new OrderImpl("ExecComm", "av", -1, "av1", "wirelessMic", 1200, "ParlorD", 1773651600, 1800)).Count);
+			Assert.Equal(30, confirm(new OrderImpl("ExecComm", "catering", -1, "catering1", "smallBuffetLunchRegular", 54000, "ParlorD", 1773651600, 3600)).Count);
+
+			// with the service unknown, two events left in Parlor D at the same hour give their start and duration
+			da.GetNodeById("PanelA1").GetEdge("assignTo").GetProperty("assignedStart").SetIntValue(1773651600);
+			Order open = confirm(new OrderImpl("unknown", "unknown", 2, "unknown", "unknown", -1, "ParlorD", -1, -1));
+			Run("SimpleRepair", "repairSimple", da, true, open.Id);
+			Assert.Equal("unknown", open.EventId);
+			Assert.Equal(1773651600, open.StartTime);
+			Assert.Equal(3600, open.Duration);
 		}
 
 		[Fact]
@@ -155,6 +170,34 @@ namespace SpaceTime.Tests
 			Order[] split = om.GetIdByExternalId("1012").Select(id => om.GetConfirmedOrder(id)).Where(o => o.EventId == "SponsorSocial").ToArray();
 			Assert.Equal(new[] { "drinksPastryRegular", "smallBuffetLunchRegular" }, split.Select(o => o.ItemId).OrderBy(i => i));
 			Assert.All(split, o => Assert.Equal(10800, o.Duration));
+
+			Func<string, string, int, int, string, string[], Multiorder> add = (ev, vendor, cost, dur, ext, units) =>
+			{
+				Multiorder mo = om.CreateMultiorder(ev, vendor, cost, "ParlorD", ev == "unknown" ? -1 : 1773651600, dur, ext, "");
+				for (int i = 0; i < units.Length; i += 3)
+					mo.AddUnit(new MultiorderUnitImpl(units[i], units[i + 1], int.Parse(units[i + 2])));
+				om.AddMultiorder(mo);
+				return mo;
+			};
+			Func<string, string[]> derived = ext => om.GetIdByExternalId(ext).Select(id => om.GetConfirmedOrder(id)).Select(o => o.ItemId + " " + o.Cost).OrderBy(d => d).ToArray();
+			// a unit's unknown item leaves the vendor to the other unit's item
+			Multiorder lunch = add("unknown", "unknown", -1, 3600, "2001", new[] { "catering", "unknown", "30", "catering", "smallBuffetLunchRegular", "30" });
+			Assert.Equal("catering1", lunch.VendorId);
+			Assert.Equal(new[] { "smallBuffetLunchRegular 54000", "unknown -1" }, derived("2001"));
+			// a half hour of 1200 at 800 an hour is 3 microphones
+			Assert.Equal(3, add("ExecComm", "av1", 1200, 1800, "2002", new[] { "av", "wirelessMic", "-1" }).GetUnitAt(0).ItemCount);
+			// a unit whose price the vendor does not know takes what is left of the total, even as the second unit
+			((VendorImpl)da.GetVendorsManager().GetVendor("catering1")).SetItemCost("drinksPastryRegular", "unknown");
+			add("ExecComm", "catering1", 60000, 3600, "2003", new[] { "catering", "smallBuffetLunchRegular", "30", "catering", "drinksPastryRegular", "30" });
+			Assert.Equal(new[] { "drinksPastryRegular 6000", "smallBuffetLunchRegular 54000" }, derived("2003"));
+
+			// with a unit's service unknown, two events left in Parlor D at the same hour give their start and duration
+			da.GetNodeById("PanelA1").GetEdge("assignTo").GetProperty("assignedStart").SetIntValue(1773651600);
+			Multiorder open = add("unknown", "av1", -1, -1, "2004", new[] { "unknown", "unknown", "2" });
+			Run("MultiToSimpleOrder", "repairMulti", da, true, open.Id);
+			Assert.Equal("unknown", open.EventId);
+			Assert.Equal(1773651600, open.StartTime);
+			Assert.Equal(3600, open.Duration);
 		}
 
 		[Fact]

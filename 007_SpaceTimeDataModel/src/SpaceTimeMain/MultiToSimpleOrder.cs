@@ -129,6 +129,8 @@ class MultiToSimpleOrder
                             for (int j = 0; j < mo.Size(); j++)
                             {
                                 string theService = mo.GetUnitAt(j).Service;
+                                if (theService.ToLower() == "unknown")
+                                    continue;
 
                                 // A zero "<service>Weight" on the event node rules the event out
                                 // for any unit's service. This filter runs only when more than one
@@ -204,7 +206,7 @@ class MultiToSimpleOrder
                                     startIdentical = false;
                             }
                             if (startIdentical)
-                                dur = mo.Duration = getEventDuration(dAdapt, events.GetAt(matchedRequests[0]).ToString());
+                                start = mo.StartTime = getEventStart(dAdapt, events.GetAt(matchedRequests[0]).ToString());
                         }
                     }
                 }
@@ -351,7 +353,7 @@ class MultiToSimpleOrder
                     isCorrectVendor[i] = true;
                 for (int i = 0; i < mo.Size(); i++)
                 {
-                    if (mo.GetUnitAt(i).ItemId != "")
+                    if (mo.GetUnitAt(i).ItemId.ToLower() != "unknown")
                     {
                         for (int j = 0; j < vIds.Length; j++)
                             if (vm.GetVendor(vIds[j]) != null)
@@ -491,7 +493,7 @@ class MultiToSimpleOrder
                                         if (quan >= 0)
                                             cost = mo.Cost = quan * costAsInt * dur / 3600;
                                     if (cost >= 0 && quan == -1 && costAsInt > 0 && dur > 0)
-                                        quan = mo.GetUnitAt(0).ItemCount = cost / costAsInt * 3600 / dur;
+                                        quan = mo.GetUnitAt(0).ItemCount = (int)((long)cost * 3600 / costAsInt / dur);
                                 }
                                 else
                                 {
@@ -625,7 +627,7 @@ class MultiToSimpleOrder
 						string item = om.GetMultiorder(mutOrders[i]).GetUnitAt(j).ItemId;
 						int numberOfItems = om.GetMultiorder(mutOrders[i]).GetUnitAt(j).ItemCount;
 
-						int costOfItemInt = 0;
+						int costOfItemInt = -1;
 						string costOfItemStr="";
 						if (vm.GetVendor(vendorId)!=null)
 						{
@@ -723,7 +725,7 @@ class MultiToSimpleOrder
 								string item = om.GetMultiorder(mutOrders[i]).GetUnitAt(j).ItemId;
 								int numberOfItems = om.GetMultiorder(mutOrders[i]).GetUnitAt(j).ItemCount;
 
-								int costOfItemInt = 0;
+								int costOfItemInt = -1;
 								string costOfItemStr="";
 								if (vm.GetVendor(vendorId)==null) costOfItemInt=0;
 								else {
@@ -809,9 +811,9 @@ class MultiToSimpleOrder
 								time = om.GetMultiorder(mutOrders[i]).StartTime;
 								duration = om.GetMultiorder(mutOrders[i]).Duration;
 								int costOfOrder = cost;
-								string servType = om.GetMultiorder(mutOrders[i]).GetUnitAt(0).Service;
-								string item = om.GetMultiorder(mutOrders[i]).GetUnitAt(0).ItemId;
-								int numberOfItems = om.GetMultiorder(mutOrders[i]).GetUnitAt(0).ItemCount; 
+								string servType = remainingOrders[0].Service;
+								string item = remainingOrders[0].ItemId;
+								int numberOfItems = remainingOrders[0].Count; 
 								OrderImpl order = new OrderImpl(eventId, servType, numberOfItems, vendorId, item, costOfOrder, roomId, time, duration, sourceId, source);
 								 
 								if (debugMode==1)

@@ -140,7 +140,7 @@ namespace SpaceTimeMain
             // steps see the current list.
             for(int j=0; j<eventsCount; j++) if (candsOfEvents[j]) indexOfCandsOfEvents[currentAmountCands++] = j;
             /*We should leave only events which worked on the correct service*/
-            if(currentAmountCands>1) {
+            if(currentAmountCands>1 && service.ToLower() != "unknown") {
               for(int contFwrd=0; contFwrd<currentAmountCands; contFwrd++) {
 
                 String neededService = service;
@@ -245,8 +245,8 @@ namespace SpaceTimeMain
           } //cycle 
 
          if(isSameStarts) { 
-           duration = getEventDuration (dAdapt, requests.GetAt(indexOfCandsOfEvents[0]).ToString());
-           conf.SetDuration(duration);
+           startTime = getEventStart (dAdapt, requests.GetAt(indexOfCandsOfEvents[0]).ToString());
+           conf.SetStartTime(startTime);
          }
             }
 
@@ -448,7 +448,7 @@ namespace SpaceTimeMain
         if(vMan.GetResourceItem(itemId).CostType == 0) 
           if (duration >= 0) {
 
-            if(cost == 0 && count >0) {
+            if(cost == -1 && count >0) {
               
               cost = count * numCost * duration / 3600;
               conf.SetCost(cost);
@@ -457,9 +457,9 @@ namespace SpaceTimeMain
             
           if(cost>=0 && count==-1 && numCost > 0 && duration > 0) {
            
-                // Integer division truncates: cost 150, rate 50, duration 5400 gives 3 * 3600 /
-                // 5400 = 2.
-                count = (cost / numCost) * 3600 / duration;
+                // Divides last, so a part-hour booking counts right: cost 75, rate 50, duration
+                // 1800 gives 75 * 3600 / 50 / 1800 = 3.
+                count = (int)((long)cost * 3600 / numCost / duration);
                 conf.SetCount(count);
 
               }     
@@ -478,7 +478,7 @@ namespace SpaceTimeMain
               cost = count*numCost;  
               conf.SetCost(cost);
             }
-            if (cost >= 0 && count == 0 && numCost > 0) {
+            if (cost >= 0 && count == -1 && numCost > 0) {
               count = cost / numCost;
               conf.SetCount(count);
             }
