@@ -76,5 +76,72 @@ namespace SpaceTime.Tests
 			Assert.Equal(1000000, da.BumpingPenaltyFunction.GetX(1));
 			Assert.Equal(5, da.BumpingPenaltyFunctionPriority);
 		}
+
+		[Fact]
+		public void EffectsThatCannotBeComputedAreSkippedAndLeaveValuesInPlace()
+		{
+			// seats() gives no number; granularity 0 lets no uncertain value into a v1 tag
+			string world = WorldFolder.Copy();
+			WorldFolder.Edit(world + "/db/RuleFunctions.cs", "public static int max2(", "public static string seats(string a) { return \"many\"; }\n    public static int max2(");
+			WorldFolder.Edit(world + "/db/params.txt", "defaultRuleGranularity,5", "defaultRuleGranularity,0");
+			WorldFolder.Edit(world + "/db/worldstate.stp", "<p type=\"crisisBudget\">500000</p>",
+				"<p type=\"crisisBudget\"><pud><piece prob=\".5\" low=\"400000\" high=\"500000\"/><piece prob=\".5\" low=\"500000\" high=\"600000\"/></pud></p>");
+			SpaceTimeDataAdapterImpl da = SpaceTimeDataAdapterImpl.LoadStatic(world + "/db/worldstate.stp", world);
+			XmlDocument rules = new XmlDocument();
+			rules.LoadXml("<rules><rule id='base' type='room'><p type='priority'>2</p><p type='variables'><x name='TheaterCapacity'/></p>" +
+				"<p type='defaults'><x type='maxCapacity'><computation id='c1'>TheaterCapacity</computation><value>c1</value></x></p></rule>" +
+				"<rule id='partly' type='room'><p type='priority'>6</p><p type='variables'><x name='estimatedAttendance'/><x name='TheaterCapacity'/></p><p type='defaults'>" +
+				"<x type='maxCapacity'><computation id='c1'>estimatedAttendance</computation><value>c1</value></x>" +
+				"<x type='projectors'><computation id='c2'>TheaterCapacity</computation></x>" +
+				"<x type='ClassroomCapacity'><computation id='c3'><function name='seats'><arg name='TheaterCapacity'/></function></computation><value>c3</value></x>" +
+				"<x type='currentRoomCost'><computation id='c4'><v1>100</v1><v2>TheaterCapacity</v2></computation><value>c4</value></x></p></rule>" +
+				"<rule id='pudInV1' type='room'><p type='priority'>7</p><p type='variables'><x name='ClassroomCapacity'/></p><p type='defaults'><x type='resourceLimit'>" +
+				"<computation id='c1'>ClassroomCapacity</computation><value><plf><v1>c1</v1><v2>1</v2></plf></value></x></p></rule>" +
+				"<rule id='pudBump' type='bump'><p type='priority'>7</p><p type='variables'><x name='crisisBudget'/></p><p type='defaults'><x type='bumpingPenalty'>" +
+				"<computation id='c1'>crisisBudget</computation><value><plf><v1>c1</v1><v2>-5</v2></plf></value></x></p></rule>" +
+				"<rule id='noBump' type='bump'><p type='priority'>6</p><p type='variables'><x name='estimatedAttendance'/></p><p type='defaults'><x type='bumpingPenalty'>" +
+				"<computation id='c1'>estimatedAttendance</computation><value><plf><v1>c1</v1><v2>-5</v2></plf></value></x></p></rule>" +
+				"<rule id='flatBump' type='bump'><p type='priority'>3</p><p type='defaults'><x type='bumpingPenalty'><value><plf><v1>0</v1><v2>-1</v2></plf></value></x></p></rule></rules>");
+			SpaceTimeMain.DefaultRuleApplication dra = Engine(da, world);
+
+			Assert.True(dra.applyRoomRules(da, rules.DocumentElement, new ArrayList { "GrandBallroom" }));
+			SpaceTimeNode room = da.GetNodeById("GrandBallroom");
+			Assert.Equal(500, room.GetProperty("maxCapacity").IntValue);
+			Assert.Equal(2, room.GetProperty("projectors").IntValue);
+			Assert.Equal(2, room.GetProperty("ClassroomCapacity").GetUncertaintyData().Size());
+			Assert.Equal(50000, room.GetProperty("currentRoomCost").MoneyValue);
+
+			// the rules that fail give way to the next lower one
+			Assert.True(dra.applyBumpingRules(da, rules.DocumentElement, 0));
+			Assert.Equal(3, da.BumpingPenaltyFunctionPriority);
+			Assert.Equal(-1, da.BumpingPenaltyFunction.GetY(0));
+		}
+
+		[Fact]
+		public void PreconditionsReadEveryPieceAndResultsOfOneUncertainPieceAreStored()
+		{
+			string world = WorldFolder.Copy();
+			WorldFolder.Edit(world + "/db/worldstate.stp", "<p type=\"ClassroomCapacity\">180</p>",
+				"<p type=\"ClassroomCapacity\"><pud><piece prob=\"1\" low=\"150\" high=\"200\"/></pud></p>");
+			WorldFolder.Edit(world + "/db/worldstate.stp", "<p type=\"capacityType\">classroom</p>",
+				"<p type=\"capacityType\"><pud><piece prob=\".5\" nominal=\"classroom\"/><piece prob=\".5\" nominal=\"banquet\"/></pud></p>");
+			SpaceTimeDataAdapterImpl da = SpaceTimeDataAdapterImpl.LoadStatic(world + "/db/worldstate.stp", world);
+			XmlDocument rules = new XmlDocument();
+			rules.LoadXml("<rules><rule id='seats' type='room'><p type='priority'>3</p><p type='property' property='TheaterCapacity'>known</p>" +
+				"<p type='property' property='TheaterCapacity'><range type='numeric'><x low='100' high='1000'/></range></p><p type='variables'><x name='ClassroomCapacity'/></p>" +
+				"<p type='defaults'><x type='maxCapacity'><computation id='c1'>ClassroomCapacity</computation><value>c1</value></x></p></rule>" +
+				"<rule id='seated' type='event'><p type='priority'>3</p><p type='property' property='capacityType'><range type='nominal'><x>classroom</x><x>theater</x></range></p>" +
+				"<p type='variables'><x name='estimatedAttendance'/></p><p type='defaults'><x type='minCapacity'><computation id='c1'>estimatedAttendance</computation><value>c1</value></x></p></rule></rules>");
+			SpaceTimeMain.DefaultRuleApplication dra = Engine(da, world);
+
+			Assert.True(dra.applyRoomRules(da, rules.DocumentElement, new ArrayList { "WilliamPennBallroom" }));
+			UncertaintyDistributionData max = da.GetNodeById("WilliamPennBallroom").GetProperty("maxCapacity").GetUncertaintyData();
+			Assert.Equal("150-200", max.GetItem(0).Low + "-" + max.GetItem(0).High);
+
+			// a banquet is not among the seatings the rule asks for
+			Assert.True(dra.applyEventRules(da, rules.DocumentElement, new ArrayList { "ExecComm", "PanelA1" }));
+			Assert.Null(da.GetNodeById("ExecComm").GetProperty("minCapacity"));
+			Assert.Equal(30, da.GetNodeById("PanelA1").GetProperty("minCapacity").IntValue);
+		}
 	}
 }

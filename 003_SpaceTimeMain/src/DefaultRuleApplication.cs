@@ -211,9 +211,12 @@ namespace SpaceTimeMain
                         // The function priority takes the place of an existing property priority.
                         // The effect is computed only when the rule's priority is above
                         // functionPriority.
-                        result = (string) computeRuleEffect(defaults, currPriority, new ArrayList(new object[] { functionPriority }),
-                            validVarsOnlyForRule, specifiedVarsOnlyForRule, ruleType)[0];
-                        if (result != null)
+                        // A null list means the rule's effects were dropped; "" means the effect
+                        // could not be computed. Either way the walk goes on to the next rule.
+                        ArrayList results = computeRuleEffect(defaults, currPriority, new ArrayList(new object[] { functionPriority }),
+                            validVarsOnlyForRule, specifiedVarsOnlyForRule, ruleType);
+                        result = results == null ? null : (string) results[0];
+                        if (result != null && !result.Equals(""))
                         {
                             // The walk goes down from the highest priority, so the first rule to
                             // succeed is the one applied.
@@ -374,15 +377,19 @@ namespace SpaceTimeMain
 
                                 ArrayList results = computeRuleEffect(defaults, currPriority, currPriorities,
                                     validVarsOnlyForRule, specifiedVarsOnlyForRule, ruleType);
+                                // null means every effect of this rule was dropped.
+                                if (results == null)
+                                    continue;
 
                                 int order = -1;
                                 foreach (String result in results)
                                 {
                                     ++order;
 
-                                    // null results were skipped by priority. Writing any non-null
-                                    // result, even "", counts as a change and forces another pass.
-                                    if (result != null)
+                                    // null results were skipped by priority, and "" results could
+                                    // not be computed; neither is written. Writing any other result
+                                    // counts as a change and forces another pass.
+                                    if (result != null && !result.Equals(""))
                                     {
                                         numValid = 0;
                                         checkIfNodeIsValid = true;
@@ -690,7 +697,8 @@ namespace SpaceTimeMain
                             debugPrint("Error: There was an error getting the value for a property.");
                             ruleIsApplicable = false;
                         }
-                        else
+                        // A second precondition on the same property keeps the first value.
+                        else if (!validVariablesInput.ContainsKey(propertyName))
                             validVariablesInput.Add(propertyName, currentPropertyValue);
                     }
 
@@ -930,9 +938,8 @@ namespace SpaceTimeMain
                     continue;
                 }
 
-                // The cast assumes a value tag was seen. With no value tag the entry is still null
-                // and the cast-and-Equals call throws.
-                if (((String)finalResults[propIndex]).Equals(""))
+                // With no value tag the entry is still null; that is a missing value too.
+                if (valueNode == null || ((String)finalResults[propIndex]).Equals(""))
                 {
                     debugPrint("Error: The value for a property in an effect was missing or empty.");
                     finalResults[propIndex] = "";
@@ -969,7 +976,9 @@ namespace SpaceTimeMain
                                 replaced = true;
                             }
                         }
-                        else if (valueNode.FirstChild.NodeType.Equals(XmlNodeType.Text))
+                        // A one-piece PUD whose low and high differ is substituted below like
+                        // any other PUD.
+                        if (!replaced && valueNode.FirstChild.NodeType.Equals(XmlNodeType.Text))
                             finalResults[propIndex] = ((String)finalResults[propIndex]).Replace(varName, value);
                         else if (!replaced)
                         {
@@ -1216,10 +1225,9 @@ namespace SpaceTimeMain
                         }
                         catch (Exception e)
                         {
-                            // The returned text begins with "unknown" but has the message
-                            // appended. Callers that compare the whole string to "unknown" will
-                            // not treat it as unknown.
-                            return "unknown" + e.Message;
+                            // A result that is neither a number nor a PUD counts as unknown.
+                            debugPrint("A function result was not a number or a PUD: " + e.Message);
+                            return "unknown";
                         }
                     }
 
@@ -1603,9 +1611,8 @@ namespace SpaceTimeMain
         }
 
         /// <summary>
-        /// Returns true as soon as any one piece's nominal value is in the list. The flag is never
-        /// reset, so a later piece that does not match leaves the result true. A piece with no
-        /// nominal value returns false at once, even if an earlier piece matched.
+        /// Returns true only when every piece's nominal value is in the list. A piece with no
+        /// nominal value, or one whose value is not in the list, returns false at once.
         /// </summary>
         private bool nominalRangeMatch(UncertaintyDistributionData pudInput, int numPiecesInput,
             ArrayList intervalValuesInput)
@@ -1627,6 +1634,7 @@ namespace SpaceTimeMain
                 {
                     String pieceVal = piece.Nominal.ToLower();
 
+                    pudContainedInRange = false;
                     for (int j = 0; j < intervalValuesInput.Count; j++)
                     {
                         if (pieceVal.Equals((String)intervalValuesInput[j]))
@@ -1635,6 +1643,8 @@ namespace SpaceTimeMain
                             break;
                         }
                     }
+                    if (!pudContainedInRange)
+                        return false;
                 }
             }
             return pudContainedInRange;
