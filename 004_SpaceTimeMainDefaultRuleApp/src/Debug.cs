@@ -53,9 +53,8 @@ namespace SpaceTimeMain.DefaultRuleApp
 
 		public static void Close() 
 		{
-			// Debug mode is checked rather than the writer, so a writer set while debug mode is
-			// off is never closed here.
-			if (debugMode)
+			// The writer is closed whenever one is set, whether or not debug mode is on.
+			if (debuggingLog != null)
 				debuggingLog.Close();
 		}
 	}

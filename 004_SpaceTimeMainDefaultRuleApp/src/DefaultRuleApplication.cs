@@ -254,12 +254,14 @@ namespace SpaceTimeMain.DefaultRuleApp
 		public void loadGrassObject(SpaceTimeDataAdapter worldStateDataInput)
 		{
 			SpaceTimeNode node = worldStateDataInput.GetNodeById("grass");
-			grass = new WorldObject(ref node,"grass");
-			objects.Add(grass);
 			// loadWorldObjects calls loadGrassObject again, and the key check keeps the second
-			// call from throwing on a duplicate Hashtable key.
+			// call from adding a second grass object to the list or the map.
 			if(!objectMap.ContainsKey(node))
+			{
+				grass = new WorldObject(ref node,"grass");
+				objects.Add(grass);
 				objectMap.Add(node, grass);
+			}
 		}
 
 		public void loadWorldObjects(SpaceTimeDataAdapter worldStateDataInput)
@@ -753,7 +755,10 @@ namespace SpaceTimeMain.DefaultRuleApp
 						// Same ownership test as the known-effect path: learned distributions are
 						// never written into a property owned by another node.
 						if(cProp == null || !cProp.OwnerNode.Name.Equals(worldObject.getNode().Name))
+						{
 							cProp = worldStateDataInput.CreateProperty(name);
+							worldObject.getNode().AddProperty(cProp);
+						}
 			
 						cProp.SetUncertaintyData(modifiedPropertyUdd);
 						cProp.Priority = appPriority;
@@ -828,8 +833,10 @@ namespace SpaceTimeMain.DefaultRuleApp
 							// Raised before the property is created or written, so the change
 							// notifications from AddProperty and setRuleEffect are ignored by
 							// WorldStateNodeChanged and applyRules. It is lowered again after the
-							// write.
+							// write, also when the write throws.
 							ignoreChanges = true; 
+							try
+							{
 
 								string name = modifiedPropertyName;
                         SpaceTimeProperty cProp = worldObject.getNode().GetProperty(name);
@@ -849,13 +856,17 @@ namespace SpaceTimeMain.DefaultRuleApp
 						// against a rule at 5 but is replaced by a rule at 6.
 						if((appPriority > cProp.Priority) || ((cProp.IsDefault) &&(appPriority == cProp.Priority)))
 						{
-							((WorldRule) rule).setRuleEffect(copiedValues, cProp);
+							defaultVal.setRuleEffect(copiedValues, cProp);
 							cProp.Priority = appPriority;
 							cProp.IsDefault = true;
 
 
 						}
-						ignoreChanges = false; 
+							}
+							finally
+							{
+								ignoreChanges = false; 
+							}
 						}
 					}
 
@@ -1070,12 +1081,17 @@ namespace SpaceTimeMain.DefaultRuleApp
 			objectCount++;
 			
 			// On every call except the one where the static counter, shared by all instances,
-			// equals 84, this returns true without doing anything.
+			// equals 84, this returns true without doing anything. The world objects are loaded
+			// and the rules attached only if no rule application has done so already.
 			if(objectCount != 84)
 				return true;
 			
-			loadWorldObjects(worldData);
-			initRules();
+			if(!init)
+			{
+				loadWorldObjects(worldData);
+				initRules();
+				init = true;
+			}
 
 			IEnumerator list = objects.GetEnumerator();
 

@@ -69,12 +69,11 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 		/// </summary>
 		public string getVariable(Hashtable variables, String propertyName)
 		{
-			// A missing variable gives the text "333" rather than an exception, so the function
-			// still runs.
+			// A missing variable throws, so the function never runs on a made-up argument.
 			if(!variables.ContainsKey(propertyName))
 			{
 				Console.Error.WriteLine("BARF333: " + propertyName);
-				return "333";
+				throw new Exception("Variable " + propertyName + " of function " + functionName + " has no value.");
 			}
 			IValue value = (IValue)variables[propertyName];
 			if(value is UncomputedValue)
@@ -95,15 +94,17 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 				args.Add(((String)getVariable(variables, arg)).ToString());
 			}
 			Object obj = rule.getOwner().ExecuteFunction(functionName, true, args.ToArray());
-			// Only double and int results are wrapped by type; any other result type becomes
-			// DoubleValue 111.0.
+			// Double and int results are wrapped by type, float, long and decimal results become
+			// a DoubleValue, and any other result, such as a string, is kept as a constant Value.
 			if(obj.GetType().Equals(typeof(double)))
 			{
 				return new DoubleValue((double)obj);
 			} else if(obj.GetType().Equals(typeof(int))) {
 				return new IntValue((int)obj);
+			} else if(obj is float || obj is long || obj is decimal) {
+				return new DoubleValue(Convert.ToDouble(obj));
 			} else {
-				return new DoubleValue(111.0);
+				return new Value(obj);
 			}
 		}
 	}

@@ -91,7 +91,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 				{
 					try
 					{
-						temp2 = double.Parse (node.InnerText);
+						temp2 = double.Parse (node.InnerText, System.Globalization.CultureInfo.InvariantCulture);
 						v2 = new DoubleValue (temp2);		//Constant double node?
 						// A point is added only when its v2 arrives, so a trailing v1 without a v2
 						// is dropped.

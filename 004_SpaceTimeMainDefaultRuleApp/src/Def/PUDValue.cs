@@ -123,7 +123,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 					{
 						// Text that is not a number is treated as a computation id and looked up
 						// in the defaults.
-						probValueDouble = double.Parse (pieceNode.Attributes.GetNamedItem ("prob").Value);
+						probValueDouble = double.Parse (pieceNode.Attributes.GetNamedItem ("prob").Value, System.Globalization.CultureInfo.InvariantCulture);
 						probValue = new DoubleValue (probValueDouble);
 					}
 					catch (Exception e)

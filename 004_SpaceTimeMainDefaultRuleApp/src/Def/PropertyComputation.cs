@@ -57,13 +57,13 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 		}
 
 		/// <summary>
-		/// A missing property gives DoubleValue 111.111 instead of an exception.
+		/// A missing property throws rather than giving a made-up value.
 		/// </summary>
 		public IValue evaluate(Hashtable variables)
 		{
 			if(!variables.ContainsKey(propertyName))
 			{
-				return new DoubleValue(111.111);
+				throw new Exception("Variable " + propertyName + " of computation " + id + " has no value.");
 			}
 			return (IValue)variables[propertyName];
 		}

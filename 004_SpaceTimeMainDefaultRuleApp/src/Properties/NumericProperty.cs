@@ -141,8 +141,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Properties
 			{
 				Item item = pudInput.GetItem(i);
 
-				double pieceLow = double.Parse(item.Low);
-				double pieceHigh = double.Parse(item.High);
+				double pieceLow = double.Parse(item.Low, System.Globalization.CultureInfo.InvariantCulture);
+				double pieceHigh = double.Parse(item.High, System.Globalization.CultureInfo.InvariantCulture);
 
 				bool acceptedPiece = false;
 				bool doAgain = true;
@@ -169,12 +169,19 @@ namespace SpaceTimeMain.DefaultRuleApp.Properties
 						else
 						{
 							// A partly overlapping piece is clipped and the intervals are scanned
-							// again; e.g. piece 3..8 against 0..5 becomes 5..8 on the next pass.
-							doAgain = true;
-							if (pieceLow >= intervalLow && pieceLow <= intervalHigh)
+							// again; e.g. piece 3..8 against 0..5 becomes 5..8 on the next pass. A
+							// piece that only touches the interval, or reaches past it on both sides,
+							// is left as it is and asks for no further pass.
+							if (pieceLow >= intervalLow && pieceLow < intervalHigh)
+							{
 								pieceLow = intervalHigh;
-							else if (pieceHigh <= intervalHigh && pieceHigh >= intervalLow)
+								doAgain = true;
+							}
+							else if (pieceHigh <= intervalHigh && pieceHigh > intervalLow)
+							{
 								pieceHigh = intervalLow;
+								doAgain = true;
+							}
 						}
 					}
 				}
@@ -201,8 +208,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Properties
 					if (n.Name.Equals("interval"))
 					{
 						intervals.Add(new NumericProperty.Interval
-							(double.Parse(n.Attributes.GetNamedItem("low").Value), 
-							double.Parse(n.Attributes.GetNamedItem("high").Value)));
+							(double.Parse(n.Attributes.GetNamedItem("low").Value, System.Globalization.CultureInfo.InvariantCulture), 
+							double.Parse(n.Attributes.GetNamedItem("high").Value, System.Globalization.CultureInfo.InvariantCulture)));
 					}
 				}
 				catch (Exception)

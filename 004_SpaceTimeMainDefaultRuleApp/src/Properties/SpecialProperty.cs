@@ -60,16 +60,15 @@ namespace SpaceTimeMain.DefaultRuleApp.Properties
 					return false;
 				}
 			} else {
-				// Here the property is dereferenced without a null test, so a missing property
-				// throws NullReferenceException.
+				// A missing property never matches a literal range.
 				SpaceTimeProperty inputProperty = currNode.GetProperty(getName());
+				if (!isInputParametersValid(inputProperty))
+					return false;
+
 				UncertaintyDistributionData inputRefined = inputProperty.GetUncertaintyData();
 				
 				// A property with uncertainty data never matches a literal range.
 				if (inputRefined != null)
-					return false;
-				
-				if (!isInputParametersValid(inputProperty))
 					return false;
 
 				if (!range.Equals(inputProperty.ToString()))

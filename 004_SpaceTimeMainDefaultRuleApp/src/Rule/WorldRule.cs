@@ -480,9 +480,10 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
             {
               Debug.WriteLine("{0}\nStack Trace:\n{1}", e.Message, e.StackTrace);
             }
-            // A null, empty or "unknown" sub-result abandons the remaining computations of this
-            // default. Exceptions from evaluation end up here as an empty result.
-            if (subResult == null || subResult.ToLower().Equals("unknown") || subResult.Equals("")) {
+            // A null, empty or "unknown" sub-result, including "unknown" followed by a message,
+            // abandons the remaining computations of this default. Exceptions from evaluation end
+            // up here as an empty result.
+            if (subResult == null || subResult.ToLower().StartsWith("unknown") || subResult.Equals("")) {
               problemComputingOneOfTheEffects = true;
               break;
             }
@@ -536,7 +537,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
               XmlNode valueChild=(XmlNode) theValue.DocumentElement.FirstChild;
               // A result with a single piece of probability 1 whose low and high bounds are equal
               // is a constant. It is substituted directly into the template and never enters the
-              // product.
+              // product. Any other result, a single piece with differing bounds included, goes on
+              // to the substitutions below.
               if (((XmlNode) valueChild.Attributes["prob"]).Value.Equals("1")) {
                 if (valueChild.Attributes["low"] != null && valueChild.Attributes["high"] != null &&
                   ((XmlNode) valueChild.Attributes["low"]).Value.Equals(
@@ -546,7 +548,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
                   returnValue = returnValue.Replace(key, valueStr);
                   gotRidOfIt = true;
                 }
-              } else if (valueNode.FirstChild.NodeType.Equals(XmlNodeType.Text))
+              }
+              if (!gotRidOfIt && valueNode.FirstChild.NodeType.Equals(XmlNodeType.Text))
                 returnValue = returnValue.Replace(key, valueStr);
               else if (!gotRidOfIt)
               {
@@ -787,8 +790,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
             }
             catch (Exception e)
             {
-               // The returned text starts with "unknown" but is followed by the message. Callers
-               // that compare with "unknown" exactly will not match it.
+               // The returned text starts with "unknown" and is followed by the message; the caller
+               // takes any text starting with "unknown" as unknown.
                return "unknown" + e.Message;
             }
           }
@@ -816,7 +819,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
               double v1Double= -1;
               // A numeric v1 is used as a literal. Any other v1 text is looked up as a variable in
               // the chosen room.
-              if (!Double.TryParse(child.InnerText, System.Globalization.NumberStyles.Number, null, out v1Double))
+              if (!Double.TryParse(child.InnerText, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out v1Double))
               {
                  String v1Variable = child.InnerText;
 
