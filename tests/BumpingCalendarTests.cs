@@ -28,7 +28,7 @@ namespace SpaceTime.Tests
 			XmlDocument doc = new XmlDocument();
 			doc.Load(world + "/temp/slots.xml");
 			// GrandBallroom's first entry starts where ConferenceA's does
-			Assert.Equal("<slotlist><room id=\"ConferenceA\"><slot prob=\"0.5\" sCost=\"300\" fCost=\"300\" start=\"1773648000\" duration=\"1800\" /></room>" +
+			Assert.Equal("<slotlist><room id=\"ConferenceA\"><slot prob=\"0.5\" sCost=\"230\" fCost=\"230\" start=\"1773648000\" duration=\"1800\" /></room>" +
 				"<room id=\"GrandBallroom\"><slot prob=\"0.2\" sCost=\"1250\" fCost=\"1250\" start=\"1773648000\" duration=\"3600\" />" +
 				"<slot prob=\"0.4\" sCost=\"1525\" fCost=\"1525\" start=\"1773658800\" duration=\"3600\" /></room></slotlist>",
 				doc.DocumentElement.OuterXml);

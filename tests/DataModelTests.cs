@@ -104,6 +104,7 @@ namespace SpaceTime.Tests
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
 			((VendorImpl)da.GetVendorsManager().GetVendor("av1")).SetItemCost("computerProjector", "7777");
 			((VendorsManagerImpl)da.GetVendorsManager()).ItemsHierarchy.supportsService("avItem", "catering", ServiceSupport.No);
+			((VendorsManagerImpl)da.GetVendorsManager()).ItemsHierarchy.supportsService("computerProjector", "security", ServiceSupport.No);
 			da.GetNodeById("ExecComm").GetProperty("estimatedAttendance").SetIntValue(19);
 			Assert.True(WorldFolder.WaitFor(() => File.Exists(world + "/save/worldstate.stp") && !da.BackupRequired));
 			lock (da) { }	// the backup is written under the adapter's lock
@@ -112,6 +113,7 @@ namespace SpaceTime.Tests
 			Assert.Equal("7777", restored.GetVendorsManager().GetVendor("av1").GetItemCost("computerProjector"));
 			Assert.Equal(ServiceSupport.No, ((VendorsManagerImpl)restored.GetVendorsManager()).ItemsHierarchy.supportsService("avItem", "catering"));
 			Assert.Equal(ServiceSupport.Yes, ((VendorsManagerImpl)restored.GetVendorsManager()).ItemsHierarchy.supportsService("avItem", "av"));
+			Assert.Equal(ServiceSupport.No, ((VendorsManagerImpl)restored.GetVendorsManager()).ItemsHierarchy.supportsService("computerProjector", "security"));
 			Assert.Equal(19, restored.GetNodeById("ExecComm").GetProperty("estimatedAttendance").IntValue);
 			Assert.Equal(3, restored.GetNodeById("Plenary1").GetProperty("startPref").GetCertainPlf().Size());
 			Assert.Equal(da.GetOrdersManager().GetAllConfirmedOrderIds().Length, restored.GetOrdersManager().GetAllConfirmedOrderIds().Length);

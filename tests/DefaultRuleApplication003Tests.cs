@@ -39,6 +39,12 @@ namespace SpaceTime.Tests
 
 			Assert.True(dra.applyEventRules(da, Rules(), new ArrayList { "ExecComm" }));
 			Assert.Equal(18, da.GetNodeById("ExecComm").GetProperty("minCapacity").IntValue);
+
+			// a rule with no priority fills a missing value once
+			XmlDocument spare = new XmlDocument();
+			spare.LoadXml("<rules><rule id='spare' type='room'><p type='defaults'><x type='maxCapacity'><value>40</value></x></p></rule></rules>");
+			Assert.True(dra.applyRoomRules(da, spare.DocumentElement, new ArrayList { "ConferenceA" }));
+			Assert.Equal(40, da.GetNodeById("ConferenceA").GetProperty("maxCapacity").IntValue);
 		}
 
 		[Fact]
@@ -115,6 +121,11 @@ namespace SpaceTime.Tests
 			Assert.True(dra.applyBumpingRules(da, rules.DocumentElement, 0));
 			Assert.Equal(3, da.BumpingPenaltyFunctionPriority);
 			Assert.Equal(-1, da.BumpingPenaltyFunction.GetY(0));
+
+			// at a finer granularity the uncertain effect is a <pud>, which is no function either
+			((ParametersImpl)da.GetParameters()).SetParameter("defaultRuleGranularity", "5");
+			Assert.True(Engine(da, world).applyBumpingRules(da, rules.DocumentElement, 0));
+			Assert.Equal(3, da.BumpingPenaltyFunctionPriority);
 		}
 
 		[Fact]

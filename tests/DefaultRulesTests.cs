@@ -104,11 +104,19 @@ namespace SpaceTime.Tests
 			WorldFolder.Edit(world + "/db/event.rul", "</rules>",
 				"<rule id=\"buffet\"><p type=\"priority\">4</p><p type=\"property\" property=\"estimatedAttendance\">known</p>" +
 				"<p type=\"property\" property=\"catering\">buffet</p><p type=\"variables\"><var name=\"estimatedAttendance\"/></p>" +
+				"<p type=\"defaults\"><default type=\"cateringWeight\"><computation id=\"w\">estimatedAttendance</computation><value>w</value></default></p></rule>" +
+				"<rule id=\"seated\"><p type=\"priority\">4</p><p type=\"property\" property=\"capacityType\"><range type=\"nominal\"><value>classroom</value></range></p>" +
+				"<p type=\"variables\"><var name=\"estimatedAttendance\"/></p>" +
 				"<p type=\"defaults\"><default type=\"cateringWeight\"><computation id=\"w\">estimatedAttendance</computation><value>w</value></default></p></rule></rules>");
+			// and a nominal range on the seating, which the theater events meet only in a tenth
+			WorldFolder.Edit(world + "/db/worldstate.stp", "<p type=\"capacityType\">theater</p>",
+				"<p type=\"capacityType\"><pud><piece prob=\"0.1\" nominal=\"classroom\"/><piece prob=\"0.9\" nominal=\"theater\"/></pud></p>");
 			SpaceTimeDataAdapterImpl da = WorldFolder.Load(world);
 			SpaceTimeNode ev = da.GetNodeById("ExecComm");
 			ev.GetProperty("estimatedAttendance").SetIntValue(45);
 			Assert.Equal(50, ev.GetProperty("minCapacity").IntValue);
+			da.GetNodeById("PanelA1").GetProperty("estimatedAttendance").SetIntValue(33);
+			Assert.Equal(0, da.GetNodeById("PanelA1").GetProperty("cateringWeight").IntValue);
 
 			// a function argument that names no variable of the rule
 			File.WriteAllText(world + "/temp/seats.rul", "<rules><rule id=\"projectorSeats\"><p type=\"priority\">9</p>" +

@@ -112,6 +112,10 @@ namespace SpaceTime.Tests
 			Assert.NotNull(vm.GetVendorByStrippedName("Night Watch"));
 			Assert.Contains("uniformed", vm.GetItemsForService("av"));
 			Assert.Contains("plainClothes", vm.GetItemsForService("av"));
+			// an answer on service support alone is backed up too
+			da.BackupRequired = false;
+			new VendorsManagerAdapter(da).supportsService("guard", "catering", YesNoMaybeSometimesUnknown.No);
+			Assert.True(da.BackupRequired);
 		}
 
 		[Fact]

@@ -49,6 +49,14 @@ namespace SpaceTime.Tests
 			typeof(SpaceTimeDataAdapterImpl).Assembly.GetType("SpaceTimeMain." + type).GetMethod(method).Invoke(null, args);
 		}
 
+		/// <summary>The world with Plenary 1 not yet placed in a room.</summary>
+		static SpaceTimeDataAdapterImpl LoadWithUnplacedEvent()
+		{
+			string world = WorldFolder.Copy();
+			WorldFolder.Edit(world + "/db/worldstate.stp", "<edge to=\"GrandBallroom\" type=\"assignTo\"><p type=\"assignedStart\">1773651600</p><p type=\"assignedDuration\">7200</p></edge>", "");
+			return WorldFolder.Load(world);
+		}
+
 		[Fact]
 		public void ReviewWindowListsChangesFromServerAndAcceptsAll()
 		{
@@ -119,7 +127,7 @@ namespace SpaceTime.Tests
 		[Fact]
 		public void ConfirmedOrderIsRepairedAndCountedThenCompletedFromTheWorld()
 		{
-			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			SpaceTimeDataAdapterImpl da = LoadWithUnplacedEvent();
 			OrdersManager om = da.GetOrdersManager();
 			Order o = Confirmed(om, "1011");
 			// confirming filled the vendor (the only one selling the item) and the cost (30 x 1800)
@@ -154,7 +162,7 @@ namespace SpaceTime.Tests
 		[Fact]
 		public void MultiorderIsRepairedAndSplitIntoDerivedOrders()
 		{
-			SpaceTimeDataAdapterImpl da = WorldFolder.Load(WorldFolder.Copy());
+			SpaceTimeDataAdapterImpl da = LoadWithUnplacedEvent();
 			OrdersManagerImpl om = (OrdersManagerImpl)da.GetOrdersManager();
 			Multiorder m = om.GetMultiorder(om.GetAllMultiorderIds().Single());
 			Assert.Equal("catering1", m.VendorId);
@@ -224,10 +232,11 @@ namespace SpaceTime.Tests
 			om.RemoveConfirmedOrderByExternalId("1008");
 			Assert.Equal(vendors - cost, grass.GetProperty("currentVendorsCost").MoneyValue);
 			Assert.Equal(total - cost, grass.GetProperty("totalCurrentCost").MoneyValue);
-			// confirming all with no pending orders leaves no confirmed order to pay for
+			// confirming all with no pending orders leaves no confirmed order or multiorder to pay for
 			om.ClearOrders();
 			om.ConfirmAllOrders();
 			Assert.Equal(0, grass.GetProperty("currentVendorsCost").MoneyValue);
+			Assert.Empty(om.GetAllMultiorderIds());
 		}
 
 		[Fact]

@@ -81,7 +81,7 @@ namespace SpaceTime
 					ce.roomID = roomID;
 					// Cost is stored as an integer scaled by 100 and truncated, so "1.239" becomes
 					// 123.
-					ce.bumpCost = (int)(double.Parse(entry["c"].InnerText) * 100);
+					ce.bumpCost = (int)((decimal)double.Parse(entry["c"].InnerText) * 100);
 					ce.bumpProb = double.Parse(entry["p"].InnerText);
 					// Any other status text leaves the status at Available, the enum's default.
 					switch(entry["s"].InnerText)

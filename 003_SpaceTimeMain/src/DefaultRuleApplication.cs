@@ -212,11 +212,12 @@ namespace SpaceTimeMain
                         // The effect is computed only when the rule's priority is above
                         // functionPriority.
                         // A null list means the rule's effects were dropped; "" means the effect
-                        // could not be computed. Either way the walk goes on to the next rule.
+                        // could not be computed, and an uncertain effect cannot become the
+                        // function. Either way the walk goes on to the next rule.
                         ArrayList results = computeRuleEffect(defaults, currPriority, new ArrayList(new object[] { functionPriority }),
                             validVarsOnlyForRule, specifiedVarsOnlyForRule, ruleType);
                         result = results == null ? null : (string) results[0];
-                        if (result != null && !result.Equals(""))
+                        if (result != null && !result.Equals("") && result.IndexOf("<pud>") == -1)
                         {
                             // The walk goes down from the highest priority, so the first rule to
                             // succeed is the one applied.
@@ -858,10 +859,9 @@ namespace SpaceTimeMain
                 propIndex++;
 
                 // An existing property with priority >= appPriority is kept, and this effect is
-                // skipped. The UnknownPropPriority marker and negative priorities never block, so
-                // unknown or missing properties are always filled. -1000 is used for properties
-                // that do not exist.
-                if (!(currPriorities[propIndex] is UnknownPropPriority) && (int)currPriorities[propIndex] >= 0 && (int)currPriorities[propIndex] >= appPriority)
+                // skipped. The UnknownPropPriority marker and -1000, used for properties that do
+                // not exist, never block, so unknown or missing properties are always filled.
+                if (!(currPriorities[propIndex] is UnknownPropPriority) && (int)currPriorities[propIndex] != -1000 && (int)currPriorities[propIndex] >= appPriority)
                     continue;
                 else if (currPriorities[propIndex] is UnknownPropPriority)
                     debugPrint("This property is unknown.");

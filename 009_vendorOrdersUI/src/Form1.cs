@@ -561,10 +561,9 @@ namespace vendorOrdersUI {
 			System.Drawing.Color headlineBackColor = System.Drawing.Color.FromArgb(188, 202, 255);
 			System.Drawing.Color descriptionBackColor = System.Drawing.Color.FromArgb(204, 204, 204);
 
-			// The root element is assumed to be the second child of the document, after the XML
-			// declaration. Each of its children is treated as one question, with the text in its
-			// first child.
-			System.Xml.XmlNodeList nl = xd.ChildNodes[1].ChildNodes;
+			// Each q child of the root element is one question, with the text in its first child.
+			// The answer types before the questions are not shown.
+			System.Xml.XmlNodeList nl = xd.DocumentElement.SelectNodes("q");
 			foreach(System.Xml.XmlNode xnl in nl) {
 				// Create a label for the title of this question.
 				System.Xml.XmlNode description = xnl.FirstChild;

@@ -70,8 +70,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Properties
 
 
 		/// <summary>
-		/// Gives true once any piece names an allowed value, but a piece with no nominal stops the
-		/// check with false.
+		/// Gives true only when every piece names an allowed value. A piece with no nominal, or
+		/// one whose value is not allowed, stops the check with false.
 		/// </summary>
 		private bool nominalRangeMatch(UncertaintyDistributionData pudInput, int numPiecesInput, ArrayList intervalValuesInput)
 		{
@@ -88,6 +88,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Properties
 
 				string valueFromPud = (item.Nominal).ToLower();
 
+				result = false;
 				for(int j=0; j < intervalValuesInput.Count ; j++)
 				{
 					if( valueFromPud.ToLower().Equals( ((string)intervalValuesInput[j]).ToLower()) )
@@ -96,6 +97,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Properties
 						break;
 					}
 				}
+				if (!result)
+					return false;
 			}
 
 			return result;			

@@ -391,6 +391,8 @@ namespace OrderElicitation.DataModelAdapter
             var internalVal = (ServiceSupport)Enum.Parse(typeof(ServiceSupport),
                     val.ToString(), true);
             ItemsHierarchy.supportsService(itemType, serviceType, internalVal);
+            // The answer is saved with the next backup, as the other answers are.
+            ((VendorsManagerImpl)vm).NotifyChange();
 
             // A Yes answer is pushed down the hierarchy recursively, so every leaf item under the
             // type records the service. No, Unknown and Sometimes are stored only on the type

@@ -873,8 +873,8 @@ class MultiToSimpleOrder
     }
 
 	/// <summary>
-	/// An "assignTo" edge is preferred over "fixTo". If the event has neither, the dereference
-	/// throws.
+	/// An "assignTo" edge is preferred over "fixTo". An event with neither reads as "unknown", and
+	/// its start and duration as -1.
 	/// </summary>
 	private static string getEventRoom(SpaceTimeDataAdapterImpl dAdapt, string eventName)
 	{
@@ -883,6 +883,7 @@ class MultiToSimpleOrder
         {
 			ed = dAdapt.GetNodeById(eventName).GetEdge("fixTo");
         }
+        if (ed == null) return "unknown";
         string ret=ed.Target;
 
 		return ret;
@@ -895,6 +896,7 @@ class MultiToSimpleOrder
         {
 			ed = dAdapt.GetNodeById(eventName).GetEdge("fixTo");
 		}
+        if (ed == null) return -1;
         // An assigned start takes precedence over a fixed one. If neither property exists, the
         // read throws.
         SpaceTimeProperty pr=ed.GetProperty("assignedStart");
@@ -911,6 +913,7 @@ class MultiToSimpleOrder
 	    {
 			ed = dAdapt.GetNodeById(eventName).GetEdge("fixTo");
 		}
+        if (ed == null) return -1;
         // Assigned duration takes precedence over fixed duration, which is the same order used for
         // the start.
         SpaceTimeProperty pr = ed.GetProperty("assignedDuration");

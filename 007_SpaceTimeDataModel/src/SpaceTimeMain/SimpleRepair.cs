@@ -489,22 +489,26 @@ namespace SpaceTimeMain
     }//main
 
     /// <summary>
-    /// Prefers the assignTo edge, falling back to fixTo; a null target reads as unknown.
+    /// Prefers the assignTo edge, falling back to fixTo; an event with neither, or a null
+    /// target, reads as unknown.
     /// </summary>
     private static String getEventRoom(SpaceTimeDataAdapterImpl dAdapt, String eventName) {
       SpaceTimeEdge edge = dAdapt.GetNodeById(eventName).GetEdge("assignTo");
       if (edge == null) edge = dAdapt.GetNodeById(eventName).GetEdge("fixTo");
+      if (edge == null) return "unknown";
       String target = edge.Target;
       if (target != null) return target;
       else return "unknown";
     }
 
     /// <summary>
-    /// Reads assignedStart, falling back to fixedStart on the same edge.
+    /// Reads assignedStart, falling back to fixedStart on the same edge; -1 for an event with
+    /// no edge.
     /// </summary>
     private static long getEventStart(SpaceTimeDataAdapterImpl dAdapt, String eventName) {
       SpaceTimeEdge edge = dAdapt.GetNodeById(eventName).GetEdge("assignTo");
       if (edge == null) edge = dAdapt.GetNodeById(eventName).GetEdge("fixTo");
+      if (edge == null) return -1;
       SpaceTimeProperty p = edge.GetProperty("assignedStart");
       if (p == null) p = edge.GetProperty("fixedStart");
       long start = p.IntValue;
@@ -512,11 +516,13 @@ namespace SpaceTimeMain
     }
 
     /// <summary>
-    /// Reads assignedDuration, falling back to fixedDuration on the same edge.
+    /// Reads assignedDuration, falling back to fixedDuration on the same edge; -1 for an event
+    /// with no edge.
     /// </summary>
     private static int getEventDuration(SpaceTimeDataAdapterImpl dAdapt, String eventName) {
       SpaceTimeEdge edge = dAdapt.GetNodeById(eventName).GetEdge("assignTo");
       if (edge == null) edge = dAdapt.GetNodeById(eventName).GetEdge("fixTo");
+      if (edge == null) return -1;
       SpaceTimeProperty p = edge.GetProperty("assignedDuration");
       if (p == null) p = edge.GetProperty("fixedDuration");
       int eventDuration = p.IntValue;

@@ -128,6 +128,7 @@ namespace SpaceTime.DataModel.VendorOrders {
 
     public void ClearConfirmedOrders() {
       _confirmedOrders.Clear();
+      _multiorders.Clear();
       OrdersDataChanged();
       UpdateCurrentVendorsCost();
       ((SpaceTimeDataAdapterImpl) _dAdapt).UpdateCurrentTotalCost();

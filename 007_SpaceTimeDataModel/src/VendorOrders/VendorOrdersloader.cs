@@ -389,6 +389,9 @@ namespace SpaceTime.DataModel.VendorOrders
 					// an empty parent if the attribute is absent.
 					parent = node.GetAttribute(XMLATTR_ISA);
 					((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).hierarchy.Add(id, parent);
+					foreach(XmlElement pred in node.GetElementsByTagName(XMLELEM_SERVICE_PRED))
+						((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).supportsService(id, pred.GetAttribute(XMLATTR_SERVICE_TYPE),
+							(ServiceSupport)Enum.Parse(typeof(ServiceSupport), pred.InnerText.Trim()));
 				}
 				// Reached only if every section parsed; any exception above leaves the vendor list
 				// marked not loaded, even if some vendors were already added.
@@ -447,6 +450,17 @@ namespace SpaceTime.DataModel.VendorOrders
 				// Any cost type other than COSTTYPE_ITEMHOUR is written as "item".
 				string costType = (it.CostType==COSTTYPE_ITEMHOUR? ITEMHOUR: ITEM);
 				SetChildNode(item, XMLELEM_COST_TYPE, costType);
+				// Answers given for the item itself are kept as servicePred elements, as for the
+				// item types below.
+				ItemTypeHierarchy hier = (ItemTypeHierarchy)((VendorsManagerImpl)vm).ItemsHierarchy;
+				foreach(string service in hier.allServices)
+					if(hier.services.ContainsKey(id+"_"+service))
+					{
+						XmlElement exc = doc.CreateElement(XMLELEM_SERVICE_PRED);
+						exc.SetAttribute(XMLATTR_SERVICE_TYPE, service);
+						exc.AppendChild(doc.CreateTextNode(hier.services[id+"_"+service].ToString()));
+						item.AppendChild(exc);
+					}
 				items.AppendChild(item);
 			}
 			vendorsAndItems.AppendChild(items);
