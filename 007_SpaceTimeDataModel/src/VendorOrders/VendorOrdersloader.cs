@@ -349,9 +349,7 @@ namespace SpaceTime.DataModel.VendorOrders
 							((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).rootType = itemType;
 						else
 							((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).hierarchy.Add(itemType, parent);
-						foreach(XmlElement pred in child.GetElementsByTagName(XMLELEM_SERVICE_PRED))
-							((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).supportsService(itemType, pred.GetAttribute(XMLATTR_SERVICE_TYPE),
-								(ServiceSupport)Enum.Parse(typeof(ServiceSupport), pred.InnerText.Trim()));
+						LoadServicePreds(child, itemType);
 					}
 
 				// Unlike the vendor loop, this cast requires every child of itemsList to be an
@@ -389,9 +387,7 @@ namespace SpaceTime.DataModel.VendorOrders
 					// an empty parent if the attribute is absent.
 					parent = node.GetAttribute(XMLATTR_ISA);
 					((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).hierarchy.Add(id, parent);
-					foreach(XmlElement pred in node.GetElementsByTagName(XMLELEM_SERVICE_PRED))
-						((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).supportsService(id, pred.GetAttribute(XMLATTR_SERVICE_TYPE),
-							(ServiceSupport)Enum.Parse(typeof(ServiceSupport), pred.InnerText.Trim()));
+					LoadServicePreds(node, id);
 				}
 				// Reached only if every section parsed; any exception above leaves the vendor list
 				// marked not loaded, even if some vendors were already added.
@@ -455,12 +451,7 @@ namespace SpaceTime.DataModel.VendorOrders
 				ItemTypeHierarchy hier = (ItemTypeHierarchy)((VendorsManagerImpl)vm).ItemsHierarchy;
 				foreach(string service in hier.allServices)
 					if(hier.services.ContainsKey(id+"_"+service))
-					{
-						XmlElement exc = doc.CreateElement(XMLELEM_SERVICE_PRED);
-						exc.SetAttribute(XMLATTR_SERVICE_TYPE, service);
-						exc.AppendChild(doc.CreateTextNode(hier.services[id+"_"+service].ToString()));
-						item.AppendChild(exc);
-					}
+						AddServicePred(item, service, (ServiceSupport)hier.services[id+"_"+service]);
 				items.AppendChild(item);
 			}
 			vendorsAndItems.AppendChild(items);
@@ -492,13 +483,7 @@ namespace SpaceTime.DataModel.VendorOrders
 						// Only definite answers are stored; Maybe is what the absence of a
 						// servicePred element means.
 						if(support!=ServiceSupport.Maybe)
-						{
-							XmlElement exc = doc.CreateElement(XMLELEM_SERVICE_PRED);
-							exc.SetAttribute(XMLATTR_SERVICE_TYPE, service);
-							// The enum name is written as the element text.
-							exc.AppendChild(doc.CreateTextNode(support.ToString()));
-							itemType.AppendChild(exc);
-						}
+							AddServicePred(itemType, service, support);
 					}
 				}
 			}
@@ -934,6 +919,27 @@ namespace SpaceTime.DataModel.VendorOrders
 		/// A null value writes no element, so the loader's null default for that field is what
 		/// comes back.
 		/// </summary>
+		/// <summary>
+		/// Reads the servicePred children of an item type or item into the hierarchy.
+		/// </summary>
+		private void LoadServicePreds(XmlElement node, string id)
+		{
+			foreach(XmlElement pred in node.GetElementsByTagName(XMLELEM_SERVICE_PRED))
+				((ItemTypeHierarchy)_vendorsManager.ItemsHierarchy).supportsService(id, pred.GetAttribute(XMLATTR_SERVICE_TYPE),
+					(ServiceSupport)Enum.Parse(typeof(ServiceSupport), pred.InnerText.Trim()));
+		}
+
+		/// <summary>
+		/// Writes one service answer; the enum name is written as the element text.
+		/// </summary>
+		private static void AddServicePred(XmlElement node, string service, ServiceSupport support)
+		{
+			XmlElement exc = node.OwnerDocument.CreateElement(XMLELEM_SERVICE_PRED);
+			exc.SetAttribute(XMLATTR_SERVICE_TYPE, service);
+			exc.AppendChild(node.OwnerDocument.CreateTextNode(support.ToString()));
+			node.AppendChild(exc);
+		}
+
 		private static void SetChildNode(XmlElement node, string name, string val)
 		{
 			if(val!=null)
