@@ -1,1 +1,1 @@
-../../004_SpaceTimeMainDefaultRuleApp/src/SpaceTimeMain/RuleFunctions.cs
+../../src/SpaceTimeMain/RuleFunctions.cs
