@@ -259,7 +259,7 @@ namespace SpaceTimeMain
 
 			XmlNodeList nodes	= worldState.ChildNodes;
 			ArrayList nodesNames	= new ArrayList();
-			ArrayList nodesName2	= new ArrayList();
+			ArrayList parentNames	= new ArrayList();
 			nodesNames.Add("room");
 
 
@@ -281,25 +281,25 @@ namespace SpaceTimeMain
 							if(nodesNames.Contains(goesTo) && (xne.Attributes["type"]==null || xne.Attributes["type"].Value.ToLower()=="isa"))
 							{
 								nodesNames.Add(name);
-								nodesName2.Add(goesTo);
+								parentNames.Add(goesTo);
 							}
 						}
 					}
 				}
 			}
 
-			Hashtable tempHash = new Hashtable();
+			Hashtable roomIndex = new Hashtable();
 			Room r;
 			// Index 0 is the "room" seed itself. Leaf types (never the target of an isa edge)
-			// become rooms; nodesName2 is offset by one from nodesNames, so nodesName2[i-1] is the
+			// become rooms; parentNames is offset by one from nodesNames, so parentNames[i-1] is the
 			// type node i points to.
 			for(int i=1;i<nodesNames.Count;i++)
-				if(!nodesName2.Contains(nodesNames[i]))
+				if(!parentNames.Contains(nodesNames[i]))
 				{
 					r = new Room();
 					r.id = (string) nodesNames[i];
-					tempHash.Add(r.id,rooms.Count);
-					r.type = (string) nodesName2[i-1];
+					roomIndex.Add(r.id,rooms.Count);
+					r.type = (string) parentNames[i-1];
 					r.property = new ArrayList();
 					rooms.Add(r);
 				}
@@ -311,9 +311,9 @@ namespace SpaceTimeMain
 				if(xn.Name=="node")
 				{
 					string id = xn.Attributes["id"].Value;
-					if(tempHash.Contains(id))
+					if(roomIndex.Contains(id))
 					{
-						r = (Room) rooms[(int)tempHash[id]];
+						r = (Room) rooms[(int)roomIndex[id]];
 						XmlNodeList props = xn.ChildNodes;
 
 						foreach(XmlNode xnp in props)
