@@ -41,12 +41,12 @@ namespace SpaceTime
 				AddAttribute(doc, room, "id", key);
 				lastStart = -1;
 				// Iterate on entries (sorted by begin date)
-				long[] keys_bis = new long[r.entries.Count];
-				r.entries.Keys.CopyTo(keys_bis, 0);
-				Array.Sort(keys_bis);
-				foreach(long key_bis in keys_bis)
+				long[] stepStarts = new long[r.entries.Count];
+				r.entries.Keys.CopyTo(stepStarts, 0);
+				Array.Sort(stepStarts);
+				foreach(long stepStart in stepStarts)
 				{
-					CalendarEntry ce = r.entries[key_bis] as CalendarEntry;
+					CalendarEntry ce = r.entries[stepStart] as CalendarEntry;
 					// Consecutive keys of one entry share its tsStart, so comparing with the last
 					// written start emits each requestable entry once.
 					if (ce.status == BCStatus.Requestable && ce.tsStart != lastStart) // duplicate entries
