@@ -1564,12 +1564,12 @@ namespace SpaceTimeMain
                 Item piece = pudInput.GetItem(i);
                 double piecelow = double.Parse(piece.Low);
                 double piecehigh = double.Parse(piece.High);
-                bool pieceDoesNotFitInInterval = false;
+                bool pieceFitsInInterval = false;
                 bool breakOut = true;
 
                 // breakOut starts true so that the first scan runs. A scan that clipped something
                 // sets it again, so the clipped piece is checked against every interval once more.
-                while (!pieceDoesNotFitInInterval && breakOut != false)
+                while (!pieceFitsInInterval && breakOut != false)
                 {
                     breakOut = false;
 
@@ -1585,7 +1585,7 @@ namespace SpaceTimeMain
                         // Check to see if it fits exactly
                         if (piecelow >= interval1 && piecehigh <= interval2)
                         {
-                            pieceDoesNotFitInInterval = true;
+                            pieceFitsInInterval = true;
                             break;
                         }
 
@@ -1604,7 +1604,7 @@ namespace SpaceTimeMain
                     }
                 }
 
-                if (!pieceDoesNotFitInInterval)
+                if (!pieceFitsInInterval)
                     return false;
             }
             return true;
