@@ -1262,7 +1262,7 @@ namespace SpaceTimeMain
                             double x;
                             if (!Double.TryParse(currChild.InnerText, NumberStyles.Any, null, out x))
                             {
-                                String varName2 = currChild.InnerText;
+                                String varName = currChild.InnerText;
                                 Hashtable allValidVariables = firstValidVariables;
                                 ArrayList allSpecifiedVariables = firstSpecifiedVariables;
 
@@ -1283,14 +1283,14 @@ namespace SpaceTimeMain
                                             "the room attribute in a v2 tag was not a valid value.");
                                 }
 
-                                if (allSpecifiedVariables.Count > 0 && !allSpecifiedVariables.Contains(varName2))
-                                    throw new Exception("Badly formed computation: variable specified in a v2 tag was not in the list of allowed variables.  Variable name: " + varName2);
+                                if (allSpecifiedVariables.Count > 0 && !allSpecifiedVariables.Contains(varName))
+                                    throw new Exception("Badly formed computation: variable specified in a v2 tag was not in the list of allowed variables.  Variable name: " + varName);
 
-                                if (allValidVariables[varName2] == null || allValidVariables[varName2].ToString().ToLower().Trim().Equals("unknown"))
+                                if (allValidVariables[varName] == null || allValidVariables[varName].ToString().ToLower().Trim().Equals("unknown"))
                                 {
                                     return "unknown";
                                 }
-                                currentResult = new Numeric_PUDW.RealPUDW((String)allValidVariables[varName2]);
+                                currentResult = new Numeric_PUDW.RealPUDW((String)allValidVariables[varName]);
                             }
                             else
                             {
@@ -1372,14 +1372,14 @@ namespace SpaceTimeMain
             ICodeCompiler cmp = cp.CreateCompiler();
 
             //Create parameters for the compiler
-            CompilerParameters cp1 = new CompilerParameters();
-            cp1.GenerateExecutable = false;
-            cp1.GenerateInMemory = true;
+            CompilerParameters compilerParams = new CompilerParameters();
+            compilerParams.GenerateExecutable = false;
+            compilerParams.GenerateInMemory = true;
             // The functions may call the library's own helpers (SpaceTime.Utilities).
-            cp1.ReferencedAssemblies.Add(typeof(SpaceTime.Utilities.MathUtilities).Assembly.Location);
+            compilerParams.ReferencedAssemblies.Add(typeof(SpaceTime.Utilities.MathUtilities).Assembly.Location);
 
             // Do the compilation
-            CompilerResults cr = cmp.CompileAssemblyFromFile(cp1, fileNameInput);
+            CompilerResults cr = cmp.CompileAssemblyFromFile(compilerParams, fileNameInput);
 
             if (cr.Errors.HasErrors)
             {
@@ -1429,20 +1429,20 @@ namespace SpaceTimeMain
 
             Object returnVal = null;
             //Create the Instance
-            Object obj = null;
+            Object instance = null;
 
             Type type = null;
             if (isStatic)
                 type = m_functionAssembly.GetType(m_functionNamespace + "." + m_functionClassName);
             else
             {
-                obj = m_functionAssembly.CreateInstance(m_functionNamespace + "." + m_functionClassName);
-                type = obj.GetType();
+                instance = m_functionAssembly.CreateInstance(m_functionNamespace + "." + m_functionClassName);
+                type = instance.GetType();
             }
 
             //Execute Method and return its result to caller
             MethodInfo method = type.GetMethod(functionName);
-            returnVal = method.Invoke(obj, args);
+            returnVal = method.Invoke(instance, args);
 
             return returnVal;
         }
