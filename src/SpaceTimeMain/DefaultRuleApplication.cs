@@ -436,9 +436,8 @@ namespace SpaceTimeMain
             // Wraps the computed value in a p element. default="true" and the rule's priority are
             // included so that the loader builds a property that later priority comparisons can
             // see.
-            String tempValue = valueXml;
             valueXml = "<p type=\"" + modifiedPropertyName + "\" default=\"true\" "
-                + "priority=\"" + appPriority + "\">" + tempValue + "</p>";
+                + "priority=\"" + appPriority + "\">" + valueXml + "</p>";
 
             debugPrint("  setting a property value for {0}. value XML:", currNode.Name);
             debugPrint("  {0}", valueXml);
@@ -1814,9 +1813,7 @@ namespace SpaceTimeMain
             else if (property == null)
                 return "unknown";
 
-            String result = ((SpaceTimePropertyImpl)property).ToString();
-
-            return result;
+            return ((SpaceTimePropertyImpl)property).ToString();
         }
 
         /// <summary>
