@@ -256,7 +256,7 @@ namespace SpaceTimeMain
                         else if (assignedFirstTag)
                         {
                             x2tag = Double.Parse(currPoint.InnerText);
-                            ((CertainPlf)plf).AddPoint(x1tag, x2tag);
+                            plf.AddPoint(x1tag, x2tag);
                             assignedFirstTag = false;
                         }
                     }
@@ -908,13 +908,13 @@ namespace SpaceTimeMain
                         }
 
                         // Add stuff to the lists
-                        computations.Add((String)currChild.Attributes["id"].Value, results);
+                        computations.Add(currChild.Attributes["id"].Value, results);
 
                         // Once the rule restricts its variables, each computation id is added to
                         // the allowed list. This lets later computations reference earlier ones by
                         // name.
                         if (specifiedVariables.Count > 0 && !specifiedVariables.Contains(currChild.Attributes["id"].Value))
-                            specifiedVariables.Add((String)currChild.Attributes["id"].Value);
+                            specifiedVariables.Add(currChild.Attributes["id"].Value);
 
                         // A computation whose id is already a variable is not stored again.
                         // Hashtable.Add would throw on the duplicate key.
@@ -960,17 +960,17 @@ namespace SpaceTimeMain
                     {
                         XmlDocument doc = new XmlDocument();
                         doc.LoadXml(value);
-                        XmlNode child = ((XmlNode)doc.DocumentElement).FirstChild;
+                        XmlNode child = doc.DocumentElement.FirstChild;
 
                         // A result with one piece of probability 1 and low equal to high is a
                         // certain number. It is written in directly as plain text instead of as a
                         // PUD.
-                        if (((XmlNode)child.Attributes["prob"]).Value.Equals("1"))
+                        if (child.Attributes["prob"].Value.Equals("1"))
                         {
                             if (child.Attributes["low"] != null && child.Attributes["high"] != null
-                                && ((XmlNode)child.Attributes["low"]).Value.Equals(((XmlNode)child.Attributes["high"]).Value))
+                                && child.Attributes["low"].Value.Equals(child.Attributes["high"].Value))
                             {
-                                value = ((XmlNode)child.Attributes["low"]).Value;
+                                value = child.Attributes["low"].Value;
                                 finalResults[propIndex] = ((String)finalResults[propIndex]).Replace(varName, value);
                                 replaced = true;
                             }
@@ -1067,7 +1067,7 @@ namespace SpaceTimeMain
                 // and "secondroom" are accepted, in any letter case.
                 if (computation.Attributes["room"] != null)
                 {
-                    if (((XmlNode)computation.Attributes["room"]).Value.ToLower().Equals("secondroom"))
+                    if (computation.Attributes["room"].Value.ToLower().Equals("secondroom"))
                     {
                         if (secondValidVariables == null || secondSpecifiedVariables == null)
                             throw new Exception("Error evaluating computation: " +
@@ -1077,7 +1077,7 @@ namespace SpaceTimeMain
                         allValidVariables = secondValidVariables;
                         allSpecifiedVariables = secondSpecifiedVariables;
                     }
-                    else if (!((XmlNode)computation.Attributes["room"]).Value.ToLower().Equals("firstroom"))
+                    else if (!computation.Attributes["room"].Value.ToLower().Equals("firstroom"))
                         throw new Exception("Error evaluating computation: " +
                             "the room attribute in a computation tag was not a valid value.");
 
@@ -1126,11 +1126,11 @@ namespace SpaceTimeMain
                     XmlNode function = firstChild;
 
                     if (function.Attributes["name"] == null
-                        || ((XmlNode)function.Attributes["name"]).Value.Equals(""))
+                        || function.Attributes["name"].Value.Equals(""))
                         throw new Exception("Badly formed computation: A function tag did " +
                             "not have the name of the function specified or the name was blank.");
 
-                    String functionName = ((XmlNode)function.Attributes["name"]).Value;
+                    String functionName = function.Attributes["name"].Value;
                     int nPUD = 0;
                     ArrayList functionValues = new ArrayList();
 
@@ -1145,9 +1145,9 @@ namespace SpaceTimeMain
                         if (!currArg.Name.Equals("arg"))
                             throw new Exception("Badly formed computation: Expected arg tag in a function but got another tag instead.");
 
-                        if (currArg.Attributes["name"] != null && !((XmlNode)currArg.Attributes["name"]).Value.Equals(""))
+                        if (currArg.Attributes["name"] != null && !currArg.Attributes["name"].Value.Equals(""))
                         {
-                            String argName = ((XmlNode)currArg.Attributes["name"]).Value;
+                            String argName = currArg.Attributes["name"].Value;
                             Hashtable allValidVariables = firstValidVariables;
                             ArrayList allSpecifiedVariables = firstSpecifiedVariables;
 
@@ -1163,9 +1163,9 @@ namespace SpaceTimeMain
 
                             functionValues.Add(allValidVariables[argName]);
                         }
-                        else if (currArg.Attributes["value"] != null && !((XmlNode)currArg.Attributes["value"]).Value.Equals(""))
+                        else if (currArg.Attributes["value"] != null && !currArg.Attributes["value"].Value.Equals(""))
                         {
-                            functionValues.Add(((XmlNode)currArg.Attributes["value"]).Value);
+                            functionValues.Add(currArg.Attributes["value"].Value);
                         }
                         else
                             throw new Exception("Badly formed computation: An argument for a " +
@@ -1267,7 +1267,7 @@ namespace SpaceTimeMain
 
                                 if (currChild.Attributes["room"] != null)
                                 {
-                                    if (((XmlNode)currChild.Attributes["room"]).Value.ToLower().Equals("secondroom"))
+                                    if (currChild.Attributes["room"].Value.ToLower().Equals("secondroom"))
                                     {
                                         if (secondValidVariables == null || secondSpecifiedVariables == null)
                                             throw new Exception("Error evaluating computation: " +
@@ -1277,7 +1277,7 @@ namespace SpaceTimeMain
                                         allValidVariables = secondValidVariables;
                                         allSpecifiedVariables = secondSpecifiedVariables;
                                     }
-                                    else if (!((XmlNode)currChild.Attributes["room"]).Value.ToLower().Equals("firstroom"))
+                                    else if (!currChild.Attributes["room"].Value.ToLower().Equals("firstroom"))
                                         throw new Exception("Error evaluating computation: " +
                                             "the room attribute in a v2 tag was not a valid value.");
                                 }
@@ -1305,7 +1305,7 @@ namespace SpaceTimeMain
 
                             if (currChild.Attributes["room"] != null)
                             {
-                                if (((XmlNode)currChild.Attributes["room"]).Value.ToLower().Equals("secondroom"))
+                                if (currChild.Attributes["room"].Value.ToLower().Equals("secondroom"))
                                 {
                                     if (secondValidVariables == null || secondSpecifiedVariables == null)
                                         throw new Exception("Error evaluating computation: " +
@@ -1315,7 +1315,7 @@ namespace SpaceTimeMain
                                     allValidVariables = secondValidVariables;
                                     allSpecifiedVariables = secondSpecifiedVariables;
                                 }
-                                else if (!((XmlNode)currChild.Attributes["room"]).Value.ToLower().Equals("firstroom"))
+                                else if (!currChild.Attributes["room"].Value.ToLower().Equals("firstroom"))
                                     throw new Exception("Error evaluating computation: " +
                                         "the room attribute in a v2 tag was not a valid value.");
                             }
@@ -1504,8 +1504,8 @@ namespace SpaceTimeMain
 
                 if (rangeTypeInput.Equals("numeric"))
                 {
-                    double low = double.Parse(((XmlNode)rangeVal.Attributes["low"]).Value);
-                    double high = double.Parse(((XmlNode)rangeVal.Attributes["high"]).Value);
+                    double low = double.Parse(rangeVal.Attributes["low"].Value);
+                    double high = double.Parse(rangeVal.Attributes["high"].Value);
 
                     if (low > high)
                     {
@@ -1795,7 +1795,7 @@ namespace SpaceTimeMain
                     return false;
 
                 String desiredPropertyValue = rule.InnerText.ToLower().Trim();
-                String ruleValue = ((SpaceTimeProperty)property).ToString().ToLower().Trim();
+                String ruleValue = property.ToString().ToLower().Trim();
                 if (desiredPropertyValue.Equals(ruleValue))
                     return true;
                 else
