@@ -91,20 +91,20 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 			ArrayList args = new ArrayList();
 			foreach(String arg in arguments)
 			{
-				args.Add(((String)getVariable(variables, arg)).ToString());
+				args.Add(getVariable(variables, arg).ToString());
 			}
-			Object obj = rule.getOwner().ExecuteFunction(functionName, true, args.ToArray());
+			Object result = rule.getOwner().ExecuteFunction(functionName, true, args.ToArray());
 			// Double and int results are wrapped by type, float, long and decimal results become
 			// a DoubleValue, and any other result, such as a string, is kept as a constant Value.
-			if(obj.GetType().Equals(typeof(double)))
+			if(result.GetType().Equals(typeof(double)))
 			{
-				return new DoubleValue((double)obj);
-			} else if(obj.GetType().Equals(typeof(int))) {
-				return new IntValue((int)obj);
-			} else if(obj is float || obj is long || obj is decimal) {
-				return new DoubleValue(Convert.ToDouble(obj));
+				return new DoubleValue((double)result);
+			} else if(result.GetType().Equals(typeof(int))) {
+				return new IntValue((int)result);
+			} else if(result is float || result is long || result is decimal) {
+				return new DoubleValue(Convert.ToDouble(result));
 			} else {
-				return new Value(obj);
+				return new Value(result);
 			}
 		}
 	}
