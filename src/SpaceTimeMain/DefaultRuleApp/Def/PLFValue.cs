@@ -65,8 +65,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 		{
 			IValue v1 = null;
 			IValue v2 = null;
-			int temp = 0;
-			double temp2 = 0.0;
+			int v1Int = 0;
+			double v2Double = 0.0;
 			bool v1isSet = false;
 			foreach (XmlNode node in plfNodeList)
 			{
@@ -77,8 +77,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 					{
 						// A non-integer v1 is treated as a computation id and resolved later
 						// through the defaults.
-						temp = Int32.Parse (node.InnerText);
-						v1 = new IntValue (temp);
+						v1Int = Int32.Parse (node.InnerText);
+						v1 = new IntValue (v1Int);
 					}
 					catch (Exception e)
 					{
@@ -91,8 +91,8 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 				{
 					try
 					{
-						temp2 = double.Parse (node.InnerText, System.Globalization.CultureInfo.InvariantCulture);
-						v2 = new DoubleValue (temp2);		//Constant double node?
+						v2Double = double.Parse (node.InnerText, System.Globalization.CultureInfo.InvariantCulture);
+						v2 = new DoubleValue (v2Double);		//Constant double node?
 						// A point is added only when its v2 arrives, so a trailing v1 without a v2
 						// is dropped.
 						plfValue.getPairs().Add(new PLFPairValue (v1, v2));
@@ -152,14 +152,14 @@ namespace SpaceTimeMain.DefaultRuleApp.Def
 				PLFPairValue pair = (PLFPairValue)enu.Current;
 				try
 				{
-					double _part1 = 0;
+					double x = 0;
 					// The x value may be an int or a double; any other type keeps 0.
-					if(pair.getFirst() is IntValue) _part1 = ((IntValue)pair.getFirst()).getValue();
-					else if(pair.getFirst() is DoubleValue) _part1 = ((DoubleValue)pair.getFirst()).getValue();
+					if(pair.getFirst() is IntValue) x = ((IntValue)pair.getFirst()).getValue();
+					else if(pair.getFirst() is DoubleValue) x = ((DoubleValue)pair.getFirst()).getValue();
 					// The y value must already be a DoubleValue; any other point is logged and
 					// left out of the function.
-					double _part2 = ((DoubleValue)pair.getSecond()).getValue();
-					newPlf.AddPoint(_part1,_part2);
+					double y = ((DoubleValue)pair.getSecond()).getValue();
+					newPlf.AddPoint(x,y);
 				}catch(Exception except)
 				{
 					Console.Error.WriteLine("POINT: "+except);
