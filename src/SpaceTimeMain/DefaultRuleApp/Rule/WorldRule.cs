@@ -313,12 +313,12 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
       XmlNodeList pis = ruleEl.SelectNodes(".//processing-instruction()[local-name() = 'deprecated']");
       foreach (XmlProcessingInstruction pi in pis) {
         // Version of the assembly
-        Version assembly = rule.GetType().Assembly.GetName().Version;
+        Version assemblyVersion = rule.GetType().Assembly.GetName().Version;
         // Version given in the processing instruction.
-        Version date = new Version(pi.Value);
+        Version deprecatedVersion = new Version(pi.Value);
         // The rule is deprecated when the processing instruction's version is not newer than this
         // assembly's version. A malformed version string throws.
-        if (date.CompareTo(assembly) <= 0) {
+        if (deprecatedVersion.CompareTo(assemblyVersion) <= 0) {
           System.Console.Error.WriteLine("DEPRECATED: " + this.getName());
           this.deprecated = true;
         }
@@ -748,7 +748,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
           // More PUD arguments therefore give a coarser discretization per argument.
           int k = computeK(defaultRuleApplication.getMaxPUDPerPLF(), numPudArguments);
 
-          String something = null;
+          String functionResult = null;
 
           try {
             functionCartesian(args, argsBuilt, constants, probs, 0, 1.0, k, functionName);
@@ -756,23 +756,23 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
             // A single outcome is returned as a bare constant. Several outcomes are packed into a
             // discrete PUD, one point piece per outcome, and then normalized.
             if (numValues == 1)
-              something = constants[0].ToString();
+              functionResult = constants[0].ToString();
             else {
-                something = "<pud>";
+                functionResult = "<pud>";
                 for (int i=0; i < numValues; i++)
-                   something = something + @"<piece prob=""" + probs[i] + @""" low=""" + constants[i] + @""" high=""" + constants[i] + @""" />";
-                something = something + @"</pud>";
+                   functionResult = functionResult + @"<piece prob=""" + probs[i] + @""" low=""" + constants[i] + @""" high=""" + constants[i] + @""" />";
+                functionResult = functionResult + @"</pud>";
                 // Pieces are built with low equal to high, so each outcome is a point value.
                 // Normalize rescales the probabilities after the per-tuple products.
-                IntegerPUDW something2 = new IntegerPUDW(something);
-                something2.Normalize();
-                something = something2.toXml().InnerXml;
+                IntegerPUDW resultPud = new IntegerPUDW(functionResult);
+                resultPud.Normalize();
+                functionResult = resultPud.toXml().InnerXml;
             }
           } catch (Exception e) {
              Debug.WriteLine("An exception has occurred: " + e.Message + "\n" + e.StackTrace);
              return "unknown";
           }
-          if (something == null)
+          if (functionResult == null)
             return "unknown";
           // Convert the result of the function into a pud.
 
@@ -780,13 +780,13 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
           RealPUDW theRealPudW;
           // The function result is converted back to a PUD so every computation returns the same
           // XML form to computeRuleEffect.
-          if(double.TryParse(something.ToString().Trim(), System.Globalization.NumberStyles.Number, null, out theDouble))
+          if(double.TryParse(functionResult.ToString().Trim(), System.Globalization.NumberStyles.Number, null, out theDouble))
              theRealPudW = new RealPUDW(theDouble);
           else
           {
              try
             {
-               theRealPudW = new RealPUDW(something);
+               theRealPudW = new RealPUDW(functionResult);
             }
             catch (Exception e)
             {
