@@ -198,18 +198,18 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
         Debug.WriteLine(defs.getType());
         XmlNodeList computationsList = defaults.SelectNodes("computation");
         foreach (XmlNode n in computationsList) {
-          XmlNode func = (XmlNode) n.SelectSingleNode("function");
+          XmlNode func = n.SelectSingleNode("function");
           if (func != null) {
-            FunctionComputation fc = new FunctionComputation((string) n.SelectSingleNode("@id").Value,
-              (string) func.SelectSingleNode("@name").Value, n, rule);
+            FunctionComputation fc = new FunctionComputation(n.SelectSingleNode("@id").Value,
+              func.SelectSingleNode("@name").Value, n, rule);
             XmlNodeList nodelist = func.SelectNodes("arg");
             foreach (XmlNode nl in nodelist)
               fc.getArguments().Add(nl.SelectSingleNode("@name").Value);
             defs.getComputations().Add(fc);
             Debug.WriteLine("Function");
           } else {
-            PropertyComputation pc = new PropertyComputation((string) n.SelectSingleNode("@id").Value,
-              (string) n.InnerText, n);
+            PropertyComputation pc = new PropertyComputation(n.SelectSingleNode("@id").Value,
+              n.InnerText, n);
             defs.getComputations().Add(pc);
             Debug.WriteLine("Property");
           }
@@ -258,15 +258,15 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
     public void extractProperties(XmlElement ruleEl, WorldObject grass) {
       // Switch version of if statements below.
       Hashtable hash = new Hashtable(20, .5F);
-      hash.Add("priority", (int) 0);
-      hash.Add("variables", (int) 1);
-      hash.Add("conferenceVariables", (int) 2);
-      hash.Add("constants", (int) 3);
-      hash.Add("property", (int) 4);
-      hash.Add("conferenceProperty", (int) 5);
-      hash.Add("type", (int) 6);
-      hash.Add("eventType", (int) 7);
-      hash.Add("defaults", (int) 8);
+      hash.Add("priority", 0);
+      hash.Add("variables", 1);
+      hash.Add("conferenceVariables", 2);
+      hash.Add("constants", 3);
+      hash.Add("property", 4);
+      hash.Add("conferenceProperty", 5);
+      hash.Add("type", 6);
+      hash.Add("eventType", 7);
+      hash.Add("defaults", 8);
 
       //Extract rule properties
       XmlNodeList attributes = ruleEl.SelectNodes("p");
@@ -487,20 +487,20 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
               problemComputingOneOfTheEffects = true;
               break;
             }
-            computations.Add(((XmlNode) child.Attributes["id"]).Value, subResult);
+            computations.Add(child.Attributes["id"].Value, subResult);
             // Computation ids are added to a non-empty allow-list so later computations may refer
             // to earlier results. An empty list stays empty, meaning no restriction.
-            if (specifiedVariables.Count > 0 && !specifiedVariables.Contains(((XmlNode) child.Attributes["id"]).Value))
+            if (specifiedVariables.Count > 0 && !specifiedVariables.Contains(child.Attributes["id"].Value))
             {
-              specifiedVariables.Add(((XmlNode) child.Attributes["id"]).Value);
+              specifiedVariables.Add(child.Attributes["id"].Value);
             }
             // An existing entry with the same id is kept and the new result is not added. Later
             // computations see the earlier value under that name.
-            if (validVariables[((XmlNode) child.Attributes["id"]).Value] != null){
+            if (validVariables[child.Attributes["id"].Value] != null){
               Debug.WriteLine("Error: A variable or previous computation has the same name as the current computation being evaluated.");
             }
             else {
-              validVariables.Add(((XmlNode) child.Attributes["id"]).Value, subResult);
+              validVariables.Add(child.Attributes["id"].Value, subResult);
             }
           } else if (child.Name.ToLower().Equals("value")) {
             valueNode = child;
@@ -534,17 +534,17 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
             try {
               XmlDocument theValue = new XmlDocument();
               theValue.LoadXml(valueStr);
-              XmlNode valueChild=(XmlNode) theValue.DocumentElement.FirstChild;
+              XmlNode valueChild=theValue.DocumentElement.FirstChild;
               // A result with a single piece of probability 1 whose low and high bounds are equal
               // is a constant. It is substituted directly into the template and never enters the
               // product. Any other result, a single piece with differing bounds included, goes on
               // to the substitutions below.
-              if (((XmlNode) valueChild.Attributes["prob"]).Value.Equals("1")) {
+              if (valueChild.Attributes["prob"].Value.Equals("1")) {
                 if (valueChild.Attributes["low"] != null && valueChild.Attributes["high"] != null &&
-                  ((XmlNode) valueChild.Attributes["low"]).Value.Equals(
-                    ((XmlNode) valueChild.Attributes["high"]).Value)) {
+                  valueChild.Attributes["low"].Value.Equals(
+                    valueChild.Attributes["high"].Value)) {
                   // Replace variable with constant.  Simple substitution.
-                  valueStr = ((XmlNode) valueChild.Attributes["low"]).Value;
+                  valueStr = valueChild.Attributes["low"].Value;
                   returnValue = returnValue.Replace(key, valueStr);
                   gotRidOfIt = true;
                 }
@@ -639,7 +639,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
         // The room attribute is optional and defaults to the first room. Only "firstroom" and
         // "secondroom", compared without case, are accepted.
         if (computation.Attributes["room"] != null)
-          if (((XmlNode)computation.Attributes["room"]).Value.ToLower().Equals("secondroom"))
+          if (computation.Attributes["room"].Value.ToLower().Equals("secondroom"))
           {
              if (secondValidVariables == null || secondSpecifiedVariables == null)
              {
@@ -649,7 +649,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
              currentValidVariables = secondValidVariables;
              currentSpecifiedVariables = secondSpecifiedVariables;
           }
-          else if (!((XmlNode)computation.Attributes["room"]).Value.ToLower().Equals("firstroom"))
+          else if (!computation.Attributes["room"].Value.ToLower().Equals("firstroom"))
           {
              throw new Exception("Error evaluating computation: the room attribute in a computation tag was not a valid value.");
           }
@@ -693,11 +693,11 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
           /******** COMPUTE THE FUNCTION HERE ********/
           XmlNode function = theChild;
           //Check that the function has a name
-          if (function.Attributes["name"] == null || ((XmlNode)function.Attributes["name"]).Value.Equals("")) {
+          if (function.Attributes["name"] == null || function.Attributes["name"].Value.Equals("")) {
             throw new Exception("Badly formed computation: A function tag did not have the name of the function specified or the name was blank.");
           }
           //The name of the function to be computed
-          String functionName = ((XmlNode)function.Attributes["name"]).Value;
+          String functionName = function.Attributes["name"].Value;
           //The number of arguments we care about which are pud arguments
           int numPudArguments = 0; //count of number of puds in function
           ArrayList argsBuilt = new ArrayList();
@@ -710,12 +710,12 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
               if (!(arg.Name.Equals("arg"))) {
                 throw new Exception("Badly formed computation: Expected arg tag in a function but got another tag instead.");
               }
-              if (arg.Attributes["name"] != null && !((XmlNode)arg.Attributes["name"]).Value.Equals("")) {
+              if (arg.Attributes["name"] != null && !arg.Attributes["name"].Value.Equals("")) {
                 //This branch ensures that there is a name.  In this case the name is a variable so
                 //we need to lookup the value of the variable
 
                 //Check to make sure the variable was allowed.
-                String argName = ((XmlNode) arg.Attributes["name"]).Value;
+                String argName = arg.Attributes["name"].Value;
                 Hashtable currentValidVariables = firstValidVariables;
                 ArrayList currentSpecifiedVariables = firstSpecifiedVariables;
                 if (currentSpecifiedVariables.Count > 0 && !currentSpecifiedVariables.Contains(argName))
@@ -733,15 +733,15 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
                 if (((String)currentValidVariables[argName]).ToLower().IndexOf("pud") != -1 )
                    numPudArguments++;
                 argsBuilt.Add(currentValidVariables[argName]);  
-              } else if (arg.Attributes["value"] != null && !((XmlNode)arg.Attributes["value"]).Value.Equals("")) {
+              } else if (arg.Attributes["value"] != null && !arg.Attributes["value"].Value.Equals("")) {
                 //This check is to make sure there is a value specified for the argument
-                argsBuilt.Add(((XmlNode)arg.Attributes["value"]).Value);
+                argsBuilt.Add(arg.Attributes["value"].Value);
               } else {
                 throw new Exception("Badly formed computation: An argument for a function did not have a name specified or the name was blank.");
               }
            }
           //Have to make some copies as the computation overwrites the args.
-          ArrayList args = (ArrayList) ((ArrayList) argsBuilt.Clone());
+          ArrayList args = (ArrayList) argsBuilt.Clone();
           ArrayList constants = new ArrayList();
           ArrayList probs = new ArrayList();
           // k is recomputed for every function from the PLF limit and the count of PUD arguments.
@@ -780,7 +780,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
           RealPUDW theRealPudW;
           // The function result is converted back to a PUD so every computation returns the same
           // XML form to computeRuleEffect.
-          if(double.TryParse(functionResult.ToString().Trim(), System.Globalization.NumberStyles.Number, null, out theDouble))
+          if(double.TryParse(functionResult.Trim(), System.Globalization.NumberStyles.Number, null, out theDouble))
              theRealPudW = new RealPUDW(theDouble);
           else
           {
@@ -826,7 +826,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
                  Hashtable currentValidVariables = firstValidVariables;
                  ArrayList currentSpecifiedVariables = firstSpecifiedVariables;
                  if (child.Attributes["room"] != null)
-                    if (((XmlNode)child.Attributes["room"]).Value.ToLower().Equals("secondroom"))
+                    if (child.Attributes["room"].Value.ToLower().Equals("secondroom"))
                     {
                        if (secondValidVariables == null || secondSpecifiedVariables == null)
                        {
@@ -836,7 +836,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
                        currentValidVariables = secondValidVariables;
                        currentSpecifiedVariables = secondSpecifiedVariables;
                     }
-                    else if (!((XmlNode)child.Attributes["room"]).Value.ToLower().Equals("firstroom"))
+                    else if (!child.Attributes["room"].Value.ToLower().Equals("firstroom"))
                     {
                        throw new Exception("Error evaluating computation: the room attribute in a v2 tag was not a valid value.");
                     }
@@ -867,7 +867,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
               Hashtable currentValidVariables = firstValidVariables;
               ArrayList currentSpecifiedVariables = firstSpecifiedVariables;
               if (child.Attributes["room"] != null)
-                 if (((XmlNode)child.Attributes["room"]).Value.ToLower().Equals("secondroom"))
+                 if (child.Attributes["room"].Value.ToLower().Equals("secondroom"))
                  {
                     if (secondValidVariables == null || secondSpecifiedVariables == null)
                     {
@@ -877,7 +877,7 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule {
                     currentValidVariables = secondValidVariables;
                     currentSpecifiedVariables = secondSpecifiedVariables;
                  }
-                 else if (!((XmlNode)child.Attributes["room"]).Value.ToLower().Equals("firstroom"))
+                 else if (!child.Attributes["room"].Value.ToLower().Equals("firstroom"))
                  {
                     throw new Exception("Error evaluating computation: the room attribute in a v2 tag was not a valid value.");
                  }
