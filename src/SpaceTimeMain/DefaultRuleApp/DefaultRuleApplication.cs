@@ -167,11 +167,11 @@ namespace SpaceTimeMain.DefaultRuleApp
 			
 			// Replays every rule that is already applicable to the new listener before adding it,
 			// so it does not miss starts that happened before it registered.
-			IEnumerator apples = objectMap.Values.GetEnumerator();
+			IEnumerator worldObjects = objectMap.Values.GetEnumerator();
 
-			while(apples.MoveNext())
+			while(worldObjects.MoveNext())
 			{
-				WorldObject wo = (WorldObject) apples.Current;
+				WorldObject wo = (WorldObject) worldObjects.Current;
 
 				foreach(IRule rule in wo.ApplicabilityTable.Keys)
 				{
@@ -1061,9 +1061,9 @@ namespace SpaceTimeMain.DefaultRuleApp
 				// AmbiguousMatchException. A name that is not found leaves mi null.
 				System.Reflection.MethodInfo mi = member.GetMethod(functionName);
 				
-				string arrr = "";
+				string argText = "";
 				foreach(Object arg in args)
-					arrr += arg.ToString() + ", ";
+					argText += arg.ToString() + ", ";
 
 				o = mi.Invoke(instancemember,args);
 			}
