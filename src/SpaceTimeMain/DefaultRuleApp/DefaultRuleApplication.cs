@@ -787,23 +787,23 @@ namespace SpaceTimeMain.DefaultRuleApp
 							copiedValues.Add(item.getVariableName(), new Value(item.Value));
 						else
 						{
-							if(devar.DataType == 0)
+							if(devar.DataType == SpaceTimePropertyImpl.DATATYPE_INT)
 							{
-								if(devar.StoredDataType == 4)
+								if(devar.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 								{
 									// For this stored type, the minimum of the uncertainty
 									// distribution stands in as the variable's value.
-									eudd = (UncertaintyDistributionData) devar.GetUncertaintyData();
+									eudd = devar.GetUncertaintyData();
 									copiedValues.Add(item.getVariableName(), new DoubleValue((double) eudd.GetMin()));
 								}
 								else
 									copiedValues.Add(item.getVariableName(), new IntValue(devar.IntValue));
 							}
 
-							if(devar.DataType == 6)
+							if(devar.DataType == SpaceTimePropertyImpl.DATATYPE_MONEY)
 								copiedValues.Add(item.getVariableName(), new IntValue(devar.MoneyValue));
 
-							if(devar.DataType == 2)
+							if(devar.DataType == SpaceTimePropertyImpl.DATATYPE_STRING)
 								copiedValues.Add(item.getVariableName(), new Value(devar.StringValue));
 						}
 				
