@@ -929,12 +929,10 @@ namespace SpaceTimeMain.DefaultRuleApp
 
 		private void SetPropertyValue(string valueXml, string modifiedPropertyName,SpaceTimeNode currNode, SpaceTimeDataAdapter worldData, int appPriority)
 		{
-			string tmp = valueXml;
-
 			// Wraps the computed fragment in a p element that carries the node, property name,
 			// default flag and priority, the form LoadProperty reads. For example, priority 3 on
 			// property "cap" gives p nodeName="…" type="cap" default="true" priority="3".
-			valueXml = "<p nodeName=\""+currNode.Name+"\" type=\""+modifiedPropertyName+"\" default=\"true\" priority=\""+appPriority+"\">"+tmp+"</p>";
+			valueXml = "<p nodeName=\""+currNode.Name+"\" type=\""+modifiedPropertyName+"\" default=\"true\" priority=\""+appPriority+"\">"+valueXml+"</p>";
 
 			XmlDocument valDoc = new XmlDocument();
 			valDoc.XmlResolver = null;

@@ -49,10 +49,9 @@ namespace SpaceTimeMain.DefaultRuleApp.Rule
 		///</summary>
 		private void SetPropertyValue(string valueXml, string modifiedPropertyName, SpaceTimeNode currNode, SpaceTimeDataAdapter worldData, int appPriority)
 		{
-			string rootValueXml = valueXml;
 			// Wraps the value in a p element marked as a default with its priority, e.g. type "x",
 			// priority 2 and "5" give <p type="x" default="true" priority="2">5</p>.
-			valueXml = "<p type=\"" + modifiedPropertyName + "\" default=\"true\" priority=\"" + appPriority + "\">" + rootValueXml + "</p>";
+			valueXml = "<p type=\"" + modifiedPropertyName + "\" default=\"true\" priority=\"" + appPriority + "\">" + valueXml + "</p>";
 			
 			XmlDocument valueToSet = new XmlDocument();
 			valueToSet.LoadXml (valueXml);
