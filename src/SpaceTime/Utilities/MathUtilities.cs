@@ -15,7 +15,7 @@ namespace SpaceTime.Utilities
 		/// </summary>
 		public static int min(params string[] args)
 		{
-			if(args.Length == 1) return Int32.Parse(((string[])(args))[0]);
+			if(args.Length == 1) return Int32.Parse(args[0]);
 			bool first = false;
 			int result = int.MaxValue;
 			int i;
@@ -44,7 +44,7 @@ namespace SpaceTime.Utilities
 		/// </summary>
 		public static int max(params string[] args)
 		{
-			if(args.Length == 1) return Int32.Parse(((string[])(args))[0]);
+			if(args.Length == 1) return Int32.Parse(args[0]);
 			bool first = false;
 			int result = int.MinValue;
 			int i;
