@@ -11,10 +11,10 @@ namespace SpaceTimeMain.DefaultRuleApp
 		private static bool debugMode=false;
 		private static StreamWriter debuggingLog;
 
-		public static void setDebugMode(bool debugMode1) { debugMode = debugMode1; }
+		public static void setDebugMode(bool on) { debugMode = on; }
 		public static bool getDebugMode() { return (debugMode); }
 
-		public static void setDebuggingLog(StreamWriter debuggingLog1) { debuggingLog=debuggingLog1; }
+		public static void setDebuggingLog(StreamWriter log) { debuggingLog=log; }
 
 		public static StreamWriter getDebuggingLog() { return debuggingLog; }
 
