@@ -665,10 +665,10 @@ namespace SpaceTimeMain.DefaultRuleApp
 				init = true;
 			}
 
-			WorldObject obj = (WorldObject) objectMap[node];
+			WorldObject worldObject = (WorldObject) objectMap[node];
 
-			if(obj != null)
-				applyRules(obj,worldStateDataInput);
+			if(worldObject != null)
+				applyRules(worldObject,worldStateDataInput);
 		}
 		public void applyRules(WorldObject worldObject, SpaceTimeDataAdapter worldStateDataInput)
 		{
