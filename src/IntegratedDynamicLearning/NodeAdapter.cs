@@ -54,18 +54,18 @@ namespace IntegratedDynamicLearning {
       }
 
       if(pv == null) return null;
-      if(pv.StoredDataType == 2) {
+      if(pv.StoredDataType == PropertyValueImpl.STOREDDATA_STRING) {
         if(pv.StringValue == "unknown") {
           return DynamicLearning.UnknownPUD.Instance;
         } else if(pv.StringValue == "absent") {
           return DynamicLearning.AbsentPUD.Instance;
         }
       }
-      else if(pv.StoredDataType == 4) {
+      else if(pv.StoredDataType == PropertyValueImpl.STOREDDATA_PUD) {
         return parseArrayPUDFromUDD(propName, pv.UncertaintyData);
-      } else if(pv.StoredDataType == 0) {
+      } else if(pv.StoredDataType == PropertyValueImpl.STOREDDATA_INT) {
         return DynamicLearning.ArrayPUD.createDeltaFunction(pv.IntValue);
-      } else if(pv.StoredDataType == 7) {
+      } else if(pv.StoredDataType == PropertyValueImpl.STOREDDATA_MONEY) {
         return DynamicLearning.ArrayPUD.createDeltaFunction(pv.MoneyValue);
       }
       return null;
