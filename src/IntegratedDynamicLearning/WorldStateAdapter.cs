@@ -31,7 +31,7 @@ namespace IntegratedDynamicLearning {
                 n.STNode.AddProperty(p);
               }
               try {
-                ((DynamicLearning.DynamicLearning)idl).getLearnedPUD(n.NodeName, propName);
+                idl.getLearnedPUD(n.NodeName, propName);
                 UncertaintyDistributionData udd = idl.getLearnedPUD(n.STNode, propName);
                 p.SetUncertaintyData(udd);
 
@@ -49,7 +49,7 @@ namespace IntegratedDynamicLearning {
             XmlRuleEffect xre = (XmlRuleEffect)re;
             XmlElement el = xre.defElem;
             el.RemoveAll();
-            DynamicLearning.PUD udd = ((DynamicLearning.DynamicLearning)idl).getLearnedPUD(xre.NodeName,
+            DynamicLearning.PUD udd = idl.getLearnedPUD(xre.NodeName,
                 xre.PropName);
             el.AppendChild(el.OwnerDocument.ImportNode(udd.toXml(false),true));
             el.SetAttribute("type",xre.PropName);
