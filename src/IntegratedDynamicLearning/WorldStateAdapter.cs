@@ -49,9 +49,9 @@ namespace IntegratedDynamicLearning {
             XmlRuleEffect xre = (XmlRuleEffect)re;
             XmlElement el = xre.defElem;
             el.RemoveAll();
-            DynamicLearning.PUD udd = idl.getLearnedPUD(xre.NodeName,
+            DynamicLearning.PUD learned = idl.getLearnedPUD(xre.NodeName,
                 xre.PropName);
-            el.AppendChild(el.OwnerDocument.ImportNode(udd.toXml(false),true));
+            el.AppendChild(el.OwnerDocument.ImportNode(learned.toXml(false),true));
             el.SetAttribute("type",xre.PropName);
             ruleCount++;
           }
