@@ -138,11 +138,11 @@ namespace OrderElicitation
 							// this resource's quantity against buying none, as no item offers the
 							// bundle yet.
 							double firstQuantity = (quantityIndex * pStarForResource);
-							double xwzgCost = vi.CostFunction.getYatX(firstQuantity);
-							double areqhqhCost = 0;
+							double valueAtFirstQuantity = vi.CostFunction.getYatX(firstQuantity);
+							double secondQuantity = 0;
 							double thirdQuantity = frontierPoint;
-							double aefgCost = vi.CostFunction.getYatX(areqhqhCost);
-							double valueForThisService = xwzgCost - aefgCost;
+							double valueAtSecondQuantity = vi.CostFunction.getYatX(secondQuantity);
+							double valueForThisService = valueAtFirstQuantity - valueAtSecondQuantity;
 							scoreTable[xq] = System.Math.Max(currentScore, valueForThisService);
 						}
 					}
