@@ -65,7 +65,7 @@ namespace OrderElicitation
 			ArrayList qualifiedItems = new ArrayList();
 			// The cast requires vi to be an ItemTypeInfo; any other VendorsInfo throws
 			// InvalidCastException.
-			ItemTypeInfo myIII = (ItemTypeInfo) vi;
+			ItemTypeInfo myII = (ItemTypeInfo) vi;
 			
 			// For each service, get the highest p^* and store the pair in a map.
 			
@@ -107,16 +107,16 @@ namespace OrderElicitation
 					{
 						double pStarForResource = vi.getLowestCost(resourceItem);
 						string indItemType = resourceItem;
-						string actualItemType = myIII.getParentType(resourceItem);
+						string actualItemType = myII.getParentType(resourceItem);
 						// Climb while the parent's support is still Maybe, so the question asks
 						// about the most general undecided type below the root. One answer can
 						// then cover many resource items.
-						while (!(actualItemType).Equals(myIII.RootItemType) && myIII.supportsService(actualItemType, name) == YesNoMaybeSometimesUnknown.Maybe)
+						while (!(actualItemType).Equals(myII.RootItemType) && myII.supportsService(actualItemType, name) == YesNoMaybeSometimesUnknown.Maybe)
 						{
 							indItemType = actualItemType;
-							actualItemType = myIII.getParentType(indItemType);
+							actualItemType = myII.getParentType(indItemType);
 						}
-						if (myIII.supportsService(indItemType, name) == YesNoMaybeSometimesUnknown.Maybe)
+						if (myII.supportsService(indItemType, name) == YesNoMaybeSometimesUnknown.Maybe)
 						{
 							// Generate the question.
 							XmlElement xq = generateServiceQuestion(name, indItemType, rval);
@@ -167,20 +167,20 @@ namespace OrderElicitation
 					// Consider all of the items in the resource space
 					foreach (string resourceItem in resourceItems)
 					{
-						YesNoMaybeSometimesUnknown typeForItem = myIII.supportsService(resourceItem, name);
+						YesNoMaybeSometimesUnknown typeForItem = myII.supportsService(resourceItem, name);
 						// If it the item has type MAYBE ...
 						if (typeForItem == YesNoMaybeSometimesUnknown.Maybe)
 						{
 							double pStarForResource = vi.getLowestCost(resourceItem);
 							string itemType = resourceItem;
-							string parentType = myIII.getParentType(resourceItem);
-							while (!(parentType).Equals(myIII.RootItemType) && myIII.supportsService(parentType, name) == YesNoMaybeSometimesUnknown.Maybe)
+							string parentType = myII.getParentType(resourceItem);
+							while (!(parentType).Equals(myII.RootItemType) && myII.supportsService(parentType, name) == YesNoMaybeSometimesUnknown.Maybe)
 							{
 								itemType = parentType;
-								parentType = myIII.getParentType(itemType);
+								parentType = myII.getParentType(itemType);
 							}
 							// Generate the question.
-							if (myIII.supportsService(itemType, name) == YesNoMaybeSometimesUnknown.Maybe)
+							if (myII.supportsService(itemType, name) == YesNoMaybeSometimesUnknown.Maybe)
 							{
 								XmlElement xq;
 								xq = generateServiceQuestion(name, itemType, rval);
@@ -214,7 +214,7 @@ namespace OrderElicitation
 						
 			// The list is keyed by score, so questions with equal scores share one list and the
 			// keys stay in ascending order.
-			SortedList orderedBySigHashInfo = new SortedList();
+			SortedList questionsByScore = new SortedList();
 						
 			System.Collections.IEnumerator xqe = ((System.Collections.IEnumerable) scoreTable.Keys).GetEnumerator();
 			for (int i = 0; i < scoreTable.Count; i++)
@@ -222,11 +222,11 @@ namespace OrderElicitation
 				xqe.MoveNext();
 				XmlElement xq = (XmlElement) xqe.Current;
 				double score = (double) scoreTable[xq];
-				ArrayList xqs = (ArrayList) orderedBySigHashInfo[score];
+				ArrayList xqs = (ArrayList) questionsByScore[score];
 				if (xqs == null)
 				{
 					xqs = new System.Collections.ArrayList();
-					orderedBySigHashInfo[score] = xqs;
+					questionsByScore[score] = xqs;
 				}
 				xqs.Add(xq);
 			}
@@ -236,10 +236,10 @@ namespace OrderElicitation
 			int currentQuestionCount = 0;
 			// Walk from the highest score down. A questionCount of zero or less returns a document
 			// with no questions.
-			for (int i = orderedBySigHashInfo.Count - 1; i >= 0 && currentQuestionCount < questionCount; i--)
+			for (int i = questionsByScore.Count - 1; i >= 0 && currentQuestionCount < questionCount; i--)
 			{
-				double d = (double) orderedBySigHashInfo.GetKey(i);
-				ArrayList list = (ArrayList) orderedBySigHashInfo[d];
+				double d = (double) questionsByScore.GetKey(i);
+				ArrayList list = (ArrayList) questionsByScore[d];
 				// Prune the list if necessary.
 				while (currentQuestionCount + list.Count > questionCount)
 				{
