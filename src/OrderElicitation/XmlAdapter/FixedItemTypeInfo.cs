@@ -137,22 +137,22 @@ namespace OrderElicitation.XmlAdapter
 
       // A service absent from the predicates is treated as Maybe and so falls into the leaf count.
       Hashtable svcPreds = getServicePredsForItemType(type);
-      YesNoMaybeSometimesUnknown ang;
+      YesNoMaybeSometimesUnknown answer;
       if (svcPreds.Contains(serviceType))
-          ang = (YesNoMaybeSometimesUnknown)svcPreds[serviceType];
+          answer = (YesNoMaybeSometimesUnknown)svcPreds[serviceType];
       else 
-          ang = YesNoMaybeSometimesUnknown.Maybe;
+          answer = YesNoMaybeSometimesUnknown.Maybe;
 
-      // ANG is Maybe: we need to calculate something 
+      // answer is Maybe: we need to calculate something 
       // --> do more work
 
-      if (ang == YesNoMaybeSometimesUnknown.Maybe) 
+      if (answer == YesNoMaybeSometimesUnknown.Maybe) 
       {
         // Breadth walk: a node with children is replaced by them, and i stays put so the first
-        // child is checked next. Leaves advance i and count as gans or nays. Example: 'laptop'
+        // child is checked next. Leaves advance i and count as yeas or nays. Example: 'laptop'
         // expands to pcLaptop and appleLaptop; if only one has the service, the result is
         // Sometimes.
-        int gans = 0, nays = 0;
+        int yeas = 0, nays = 0;
         ArrayList leaves = new ArrayList();
         leaves.Add(itemType);
         for (int i=0; i < leaves.Count; )
@@ -168,28 +168,28 @@ namespace OrderElicitation.XmlAdapter
             ri = vi.getResourceItem(leaf);
             ArrayList services = getServicesForItem(ri);
             if (services.Contains(serviceType))
-              gans++;
+              yeas++;
             else
               nays++;
             i++;
           }
         }
         
-        bool someGans = gans > 0;
+        bool someYeas = yeas > 0;
         bool someNays = nays > 0;
         
         // With no leaves at all both counts stay zero and the answer remains Maybe.
-        if (someGans && someNays)
-          ang = YesNoMaybeSometimesUnknown.Sometimes;
-        else if (someGans) 
-          ang = YesNoMaybeSometimesUnknown.Yes;
+        if (someYeas && someNays)
+          answer = YesNoMaybeSometimesUnknown.Sometimes;
+        else if (someYeas) 
+          answer = YesNoMaybeSometimesUnknown.Yes;
         else if (someNays) 
-          ang = YesNoMaybeSometimesUnknown.No;
+          answer = YesNoMaybeSometimesUnknown.No;
 
-      } // if (ang == maybe)
-      svcPredCache[key] = ang;
+      } // if (answer == maybe)
+      svcPredCache[key] = answer;
 
-      return ang;
+      return answer;
     } // supportsService()
 
     public void supportsService(string itemType, string serviceType, 
