@@ -205,10 +205,10 @@ namespace OrderElicitation
 				double maxPenalty = double.MinValue;
 
 				// The last X should be the greatest.
-				int air = (int)scoreFn.getX(scoreFn.Size-1);
+				int maxQty = (int)scoreFn.getX(scoreFn.Size-1);
 
 				if (costFn != null)
-				for (int aqtyAdded = 0; aqtyAdded < air; aqtyAdded++)
+				for (int aqtyAdded = 0; aqtyAdded < maxQty; aqtyAdded++)
 				{
 					double score = scoreFn.getYatX(aqtyAdded);
 					double extraCost = costFn.getYatX(aqtyAdded);
@@ -255,18 +255,18 @@ namespace OrderElicitation
 			}
 			
 			// Now, ask "specific" questions:
-			string[] vids = vi.getResourceItemIds();
+			string[] iids = vi.getResourceItemIds();
 			string[] venids = vi.getVendorIds();
 
 			// Sorting keeps the question order the same from run to run.
-			Array.Sort(vids);
+			Array.Sort(iids);
 			Array.Sort(venids);
 			
 			foreach (string vid in venids) {
 				ArrayList indefiniteItems = new ArrayList();
 				ArrayList unknownItems = new ArrayList();
 
-				foreach (string iid in vids) {
+				foreach (string iid in iids) {
 					// Costs are compared case-insensitively here but exactly in
 					// addServiceQuestions.
 					if (vi.getCost(vid, iid).ToLower() ==
@@ -277,9 +277,9 @@ namespace OrderElicitation
 						// Ask about it if that item is interesting, though.
 						ResourceItemInfo iri = (ResourceItemInfo)
 							vi.getResourceItem(iid);
-						int scvcCount = iri.ServicesCount;
+						int svcCount = iri.ServicesCount;
 
-						for (int i = 0; i<scvcCount; i++) {
+						for (int i = 0; i<svcCount; i++) {
 							// An unknown price is asked about only if the item serves at least one
 							// service that has a unified function.
 							if (unifiedFns.ContainsKey(
@@ -477,9 +477,9 @@ namespace OrderElicitation
 		/// restarts the interval.
 		/// </summary>
 		private static string toc() {
-			DateTime cno = DateTime.Now;
-			string res = (cno - intervalStart).ToString();
-			intervalStart = cno;
+			DateTime now = DateTime.Now;
+			string res = (now - intervalStart).ToString();
+			intervalStart = now;
 			return res;
 		}
 		
