@@ -275,7 +275,7 @@ namespace OrderElicitation
 					if (vi.getCost(vid, iid).ToLower() ==
 						"unknown") {
 						// Ask about it if that item is interesting, though.
-						ResourceItemInfo iri = (ResourceItemInfo)
+						ResourceItemInfo iri =
 							vi.getResourceItem(iid);
 						int svcCount = iri.ServicesCount;
 
