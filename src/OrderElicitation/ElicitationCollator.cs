@@ -112,9 +112,8 @@ namespace OrderElicitation
                 /* Take the highest scoring elicitor's question and move
                  * it to the collated output document.  Adjust counts
                  * accordingly. */
-                OrderElicitor bestEicitor = highestElicitor;
-                XmlNodeList bestQuestionNodes = (XmlNodeList)docOrderPairs[bestEicitor];
-                var bestQuestion = (XmlElement)bestQuestionNodes.Item(bestQuestionNodes.Count - (int)numQuestions[bestEicitor]);
+                XmlNodeList bestQuestionNodes = (XmlNodeList)docOrderPairs[highestElicitor];
+                var bestQuestion = (XmlElement)bestQuestionNodes.Item(bestQuestionNodes.Count - (int)numQuestions[highestElicitor]);
                 // ImportNode copies the question. The source documents are left unchanged, which
                 // keeps the indexes stable.
                 d.DocumentElement.AppendChild(d.ImportNode(bestQuestion, true));
