@@ -44,29 +44,29 @@ namespace OrderElicitation
 						rt.Add(svc, rfcs[0]);
 						break;
 					default:
-						ArrayList costSegs = new ArrayList();
-						ArrayList costlens = new ArrayList();
+						ArrayList scoreSegs = new ArrayList();
+						ArrayList scoreLens = new ArrayList();
 						for (int i = 0; i < rfcs.Count; i++) {
 							ResourceFunctionInfo rfi = (ResourceFunctionInfo)rfcs[i];
-							CertainPlfInfo cost = rfi.ScorePlf;
+							CertainPlfInfo score = rfi.ScorePlf;
 							// Keeps only the points where the score rises above all earlier ones,
 							// making each curve non-decreasing over 0 to its last X.
 							TransientCertainPlf increasingScore = new TransientCertainPlf();
-							double costVal = double.MinValue;
-							int costMax = (int)cost.getX(cost.Size-1);
-							costlens.Insert(i, costMax);
-							for (int j = 0; j <= costMax; j++) {
-								double next = cost.getYatX(j);
-								if (costVal<next) {
-									costVal = next;
+							double scoreVal = double.MinValue;
+							int scoreLen = (int)score.getX(score.Size-1);
+							scoreLens.Insert(i, scoreLen);
+							for (int j = 0; j <= scoreLen; j++) {
+								double next = score.getYatX(j);
+								if (scoreVal<next) {
+									scoreVal = next;
 									increasingScore.addPoint(j, next);
 								}
 							}
-							costSegs.Add(replaceScoreFn(rfi, increasingScore));
+							scoreSegs.Add(replaceScoreFn(rfi, increasingScore));
 						}
 						
 						bool fil = false;
-						ArrayList segs = new ArrayList(costSegs.Count);
+						ArrayList segs = new ArrayList(scoreSegs.Count);
 						fillWithZeros(segs);
 						TransientCertainPlf segsValue = new TransientCertainPlf();
 						double lastX = 0;
@@ -78,13 +78,13 @@ namespace OrderElicitation
 							double prevSegApproxValue = double.MinValue;
 							int ixInSeg = -1;
 							fil = true;
-							for(int i = 0; i<costSegs.Count; i++) {
+							for(int i = 0; i<scoreSegs.Count; i++) {
 								CertainPlfInfo c = ((ResourceFunctionInfo)
-									costSegs[i]).ScorePlf;
+									scoreSegs[i]).ScorePlf;
 								int ix = (int)segs[i];
 								// A curve is used up once its index reaches its last X; when all
 								// are, the loop ends.
-								if(ix >= (int)costlens[i]) continue;
+								if(ix >= (int)scoreLens[i]) continue;
 								fil = false;
 								double delta = c.getYatX(ix + 1) -
 									c.getYatX(ix);
