@@ -332,9 +332,9 @@ namespace SpaceTime.DataModel
                 ct.ave = 0;
                 ct.min = 0;
                 // XML-stored costs are not used, so the room counts as having no rate.
-                if (prop.StoredDataType == 2) // Data stored in XML
+                if (prop.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_STRING) // Data stored in XML
                     return null;
-                else if (prop.StoredDataType == 4) // UncrtaintyDistribution
+                else if (prop.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD) // UncrtaintyDistribution
                 {
                     UncertaintyDistributionDataImpl data = (UncertaintyDistributionDataImpl)prop.GetUncertaintyData();
                     // Average and min are cut to ints before use.

@@ -116,13 +116,13 @@ namespace SpaceTime.DataModel
                     {                            
                         // An int counts as a range with min equal to max. Each property adds two
                         // coordinates, min and max.
-                        case 0:
+                        case SpaceTimePropertyImpl.STOREDDATA_INT:
                             min = max = p.IntValue;
                             break;
-                        case 7: // money
+                        case SpaceTimePropertyImpl.STOREDDATA_MONEY:
                             min = max = p.MoneyValue;
                             break;
-                        case 4: // PUD
+                        case SpaceTimePropertyImpl.STOREDDATA_PUD:
                             min = p.GetUncertaintyData().GetMin();
                             max = p.GetUncertaintyData().GetMax();
                             break;                            

@@ -86,7 +86,7 @@ public class SpaceTimeEdgeImpl : MarshalByRefObject, SpaceTimeEdge, IIdlEntity
   	property.OwnerNode = _ownerNode;
   	SpaceTimePropertyImpl prop = (SpaceTimePropertyImpl)property;
   	// Owner type 2 marks an edge property; nodes use 1 for local properties.
-  	prop.OwnerType = 2;
+  	prop.OwnerType = SpaceTimePropertyImpl.OWNER_EDGE;
   	prop.OwnerEdgeType = _edgeType;
     _properties.Add(property);
   }

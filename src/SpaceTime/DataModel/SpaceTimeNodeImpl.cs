@@ -146,7 +146,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		if (uLevelProp != null)
 		{
 			// Data type 4 carries a range; its minimum is used, truncated to int.
-			if (uLevelProp.StoredDataType == 4)
+			if (uLevelProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 				uLevelCap = (int) (uLevelProp.GetUncertaintyData()).GetMin();
 			else
 				uLevelCap = uLevelProp.IntValue;
@@ -157,7 +157,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		int oShapeCap = 0;
 		if (oShapeProp != null)
 		{
-			if (oShapeProp.StoredDataType == 4)
+			if (oShapeProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 				oShapeCap = (int) (oShapeProp.GetUncertaintyData()).GetMin();
 			else
 				oShapeCap = oShapeProp.IntValue;
@@ -168,7 +168,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		int scCap = 0;
 		if (scProp != null)
 		{
-			if (scProp.StoredDataType == 4)
+			if (scProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 				scCap = (int) (scProp.GetUncertaintyData()).GetMin();
 			else
 				scCap = scProp.IntValue;
@@ -179,7 +179,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		int trCap = 0;
 		if (trProp != null)
 		{
-			if (trProp.StoredDataType == 4)
+			if (trProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 				trCap = (int) (trProp.GetUncertaintyData()).GetMin();
 			else
 				trCap = trProp.IntValue;
@@ -190,7 +190,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		int reCap = 0;
 		if (reProp != null)
 		{
-			if (reProp.StoredDataType == 4)
+			if (reProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 				reCap = (int) (reProp.GetUncertaintyData()).GetMin();
 			else
 				reCap = reProp.IntValue;
@@ -201,7 +201,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		int banCap = 0;
 		if (banProp != null)
 		{
-			if (banProp.StoredDataType == 4)
+			if (banProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 				banCap = (int) (banProp.GetUncertaintyData()).GetMin();
 			else
 				banCap = banProp.IntValue;
@@ -212,7 +212,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		int conCap = 0;
 		if (conProp != null)
 		{
-			if (conProp.StoredDataType == 4)
+			if (conProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
 				conCap = (int) (conProp.GetUncertaintyData()).GetMin();
 			else
 				conCap = conProp.IntValue;
@@ -824,7 +824,7 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		SuppressUpdate();
 		_properties.Add(property);
 		property.OwnerNode = this;
-		((SpaceTimePropertyImpl)property).OwnerType = 1;
+		((SpaceTimePropertyImpl)property).OwnerType = SpaceTimePropertyImpl.OWNER_NODE;
 		bool optHintChange = !((SpaceTimePropertyImpl)property).IsDerived;
 		NotifyChange(PROPERTY_ADDED, property.PropertyType, optHintChange);
 		// Only non-default, non-derived properties trigger default rules, avoiding rules reacting

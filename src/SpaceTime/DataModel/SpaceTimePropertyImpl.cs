@@ -128,10 +128,10 @@ namespace SpaceTime.DataModel {
                     // non-static; edge-owned properties always report under the edge type with
                     // code 3 instead of the property name.
                     bool isStaticProp = !isDerived && !type.Equals("shownInGui");
-                    ((SpaceTimeNodeImpl)ownerNode).NotifyChange(6, type, 
+                    ((SpaceTimeNodeImpl)ownerNode).NotifyChange(SpaceTimeNodeImpl.PROPERTY_MODIFIED, type, 
                                                                isStaticProp);
                 } else {
-                    ((SpaceTimeNodeImpl)ownerNode).NotifyChange(3,
+                    ((SpaceTimeNodeImpl)ownerNode).NotifyChange(SpaceTimeNodeImpl.EDGE_MODIFIED,
                                                                 edgeType, false);
                 }
             }
