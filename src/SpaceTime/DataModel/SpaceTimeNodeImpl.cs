@@ -141,28 +141,28 @@ public class SpaceTimeNodeImpl : MarshalByRefObject, SpaceTimeNode, IIdlEntity
 		// yields 0.
 		int maxCap = 0;
 
-		SpaceTimeProperty uLevelProp = GetProperty("ClassroomCapacity");
-		int uLevelCap = 0;
-		if (uLevelProp != null)
+		SpaceTimeProperty classroomProp = GetProperty("ClassroomCapacity");
+		int classroomCap = 0;
+		if (classroomProp != null)
 		{
 			// Data type 4 carries a range; its minimum is used, truncated to int.
-			if (uLevelProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
-				uLevelCap = (int) (uLevelProp.GetUncertaintyData()).GetMin();
+			if (classroomProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
+				classroomCap = (int) (classroomProp.GetUncertaintyData()).GetMin();
 			else
-				uLevelCap = uLevelProp.IntValue;
+				classroomCap = classroomProp.IntValue;
 		}
-		maxCap = Math.Max(maxCap, uLevelCap);
+		maxCap = Math.Max(maxCap, classroomCap);
 
-		SpaceTimeProperty oShapeProp = GetProperty("UShapeCapacity");
-		int oShapeCap = 0;
-		if (oShapeProp != null)
+		SpaceTimeProperty uShapeProp = GetProperty("UShapeCapacity");
+		int uShapeCap = 0;
+		if (uShapeProp != null)
 		{
-			if (oShapeProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
-				oShapeCap = (int) (oShapeProp.GetUncertaintyData()).GetMin();
+			if (uShapeProp.StoredDataType == SpaceTimePropertyImpl.STOREDDATA_PUD)
+				uShapeCap = (int) (uShapeProp.GetUncertaintyData()).GetMin();
 			else
-				oShapeCap = oShapeProp.IntValue;
+				uShapeCap = uShapeProp.IntValue;
 		}
-		maxCap = Math.Max(maxCap, oShapeCap);
+		maxCap = Math.Max(maxCap, uShapeCap);
 
 		SpaceTimeProperty scProp = GetProperty("SquareCapacity");
 		int scCap = 0;
