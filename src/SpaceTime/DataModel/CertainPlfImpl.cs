@@ -64,12 +64,12 @@ namespace SpaceTime.DataModel
 
         public override double GetX(int index) 
         {
-            return (double)m__data[index * 2];
+            return m__data[index * 2];
         }
         
         public override double GetY(int index) 
         {
-            return (double)m__data[index * 2 + 1];
+            return m__data[index * 2 + 1];
         }
 
         /// <summary>

@@ -268,8 +268,8 @@ namespace SpaceTime.DataModel
                         SetCostProperty(roomNode, cost, PROP_CURRENT_ROOM_COST);
                     }
                     // Example: ave 60/h and delta 1800 s adds 30.
-                    _totalCost += (((double)r.phCost.ave) / 3600) * (double)delta;
-                    _minimalTotalCost += (((double)r.phCost.min) / 3600) * (double)delta;
+                    _totalCost += (r.phCost.ave / 3600) * (double)delta;
+                    _minimalTotalCost += (r.phCost.min / 3600) * (double)delta;
                     SpaceTimeNode conf = _da.GetNodeById(CONFERENCE_NODE);
                     SetCostProperty(conf, _totalCost, PROP_CURRENT_ROOMS_COST);
                     ((SpaceTimeDataAdapterImpl)_da).UpdateCurrentTotalCost();
@@ -289,7 +289,7 @@ namespace SpaceTime.DataModel
                 ((SpaceTimePropertyImpl)prop).IsDerived = true;
 
                 if (cost.GetType().Equals(typeof(UncertaintyDistributionDataImpl)))
-                    prop.SetUncertaintyData((UncertaintyDistributionData)(UncertaintyDistributionDataImpl)cost);
+                    prop.SetUncertaintyData((UncertaintyDistributionDataImpl)cost);
                 else if (cost.GetType().Equals(typeof(int)))
                     prop.SetMoneyValue((int)cost);
                 else if (cost.GetType().Equals(typeof(double)))
@@ -309,7 +309,7 @@ namespace SpaceTime.DataModel
             SpaceTimeProperty prop = node.GetAdapter().CreateProperty(propName);
 
             if (cost.GetType().Equals(typeof(UncertaintyDistributionDataImpl)))
-                prop.SetUncertaintyData((UncertaintyDistributionData)(UncertaintyDistributionDataImpl)cost);
+                prop.SetUncertaintyData((UncertaintyDistributionDataImpl)cost);
             else if (cost.GetType().Equals(typeof(int)))
                 prop.SetMoneyValue((int)cost);
             else if (cost.GetType().Equals(typeof(double)))
