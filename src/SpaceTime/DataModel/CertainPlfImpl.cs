@@ -129,8 +129,8 @@ namespace SpaceTime.DataModel
             else 
             {
                 int n = (n2 + n1) / 2;
-                double x11 = GetX(n);
-                if (x < x11) 
+                double xn = GetX(n);
+                if (x < xn) 
                 {
                     return GetYatX(x, n1, n);
                 } 
