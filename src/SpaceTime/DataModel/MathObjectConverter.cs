@@ -98,8 +98,8 @@ namespace SpaceTime.DataModel
             UncertainPLFunctionW upc = new UncertainPLFunctionW();
             for(int i = 0; i < plf.Size(); i++)
             {
-                YUncertainPlf cic = plf.GetItem(i);
-                yUncertainPLFunctionW cplf = MathObjectConverter.Convert(cic);
+                YUncertainPlf yPlf = plf.GetItem(i);
+                yUncertainPLFunctionW cplf = MathObjectConverter.Convert(yPlf);
                 double prob = plf.GetItemProb(i);
                 upc.AddPLF(cplf, prob);
             }
