@@ -3,10 +3,8 @@ namespace SpaceTime.DataModel;
 
 using Ch.Elca.Iiop.Idl;
 
-using s = System;
 
 using ArrayList = System.Collections.ArrayList;
-using Integer = System.Int32;
 
 
 /**
