@@ -159,14 +159,14 @@ namespace SpaceTime.DataModel.VendorOrders
             // With a null id, new UIDs are drawn until one is not already a vendor key.
             if (id == null)
             {
-                bool uniqueIDNotFound = false;
-                while (!uniqueIDNotFound)
+                bool uniqueIDFound = false;
+                while (!uniqueIDFound)
                 {
                     string uniqueID = UIDFactory.GetInstance().NewUID().ToString();
                     if (!_vendors.ContainsKey(uniqueID))
                     {
                         id = uniqueID;
-                        uniqueIDNotFound = true;
+                        uniqueIDFound = true;
                     }
                 }
             }
@@ -412,10 +412,8 @@ namespace SpaceTime.DataModel.VendorOrders
             originalName = originalName.ToLower();
 
 	    string strippedName = "";
-	    char c;
-	    foreach (char c_loop in originalName)
+	    foreach (char c in originalName)
             {
-                c = c_loop;
 		if ((c >= 'a' && c <= 'z') || (c >= '0' && c <= '9'))
 		    strippedName += c;
 	    }
