@@ -815,7 +815,7 @@ namespace SpaceTime.DataModel.VendorOrders
 							if(xml.Attributes.GetNamedItem(XMLATTR_UTILITY)!=null) utility = Double.Parse(xml.Attributes.GetNamedItem(XMLATTR_UTILITY).Value);
 							// A placement has no old order and a cancellation has no new order;
 							// the null side tells the kinds apart.
-							_ordersManager.AddPlacement(new OrderChangeImpl((OrdersManager)_ordersManager, utility, null, b));
+							_ordersManager.AddPlacement(new OrderChangeImpl(_ordersManager, utility, null, b));
 						}
 					if(dos!=null)
 						foreach(XmlNode xml in dos.ChildNodes)
@@ -823,7 +823,7 @@ namespace SpaceTime.DataModel.VendorOrders
 							OrderBase b = LoadOrderBase(xml);
 							double utility = 0;
 							if(xml.Attributes.GetNamedItem(XMLATTR_UTILITY)!=null) utility = Double.Parse(xml.Attributes.GetNamedItem(XMLATTR_UTILITY).Value);
-							_ordersManager.AddCancellation(new OrderChangeImpl((OrdersManager)_ordersManager, utility, b, null));
+							_ordersManager.AddCancellation(new OrderChangeImpl(_ordersManager, utility, b, null));
 						}
 					if(mod!=null)
 						foreach(XmlNode xml in mod.ChildNodes)
@@ -834,7 +834,7 @@ namespace SpaceTime.DataModel.VendorOrders
 							OrderBase b = LoadOrderBase(xml.SelectSingleNode(XMLELEM_NEWORDER));
 							double utility = 0;
 							if(xml.Attributes.GetNamedItem(XMLATTR_UTILITY)!=null) utility = Double.Parse(xml.Attributes.GetNamedItem(XMLATTR_UTILITY).Value);
-							_ordersManager.AddModification(new OrderChangeImpl((OrdersManager)_ordersManager, utility, a, b));
+							_ordersManager.AddModification(new OrderChangeImpl(_ordersManager, utility, a, b));
 						}
 				}
 				_loadStatus[ORDER_CHANGES] = true;
@@ -916,10 +916,6 @@ namespace SpaceTime.DataModel.VendorOrders
 			node.SetAttribute(name, val);
 		}
 		/// <summary>
-		/// A null value writes no element, so the loader's null default for that field is what
-		/// comes back.
-		/// </summary>
-		/// <summary>
 		/// Reads the servicePred children of an item type or item into the hierarchy.
 		/// </summary>
 		private void LoadServicePreds(XmlElement node, string id)
@@ -940,6 +936,10 @@ namespace SpaceTime.DataModel.VendorOrders
 			node.AppendChild(exc);
 		}
 
+		/// <summary>
+		/// A null value writes no element, so the loader's null default for that field is what
+		/// comes back.
+		/// </summary>
 		private static void SetChildNode(XmlElement node, string name, string val)
 		{
 			if(val!=null)
