@@ -144,11 +144,11 @@ namespace SpaceTimeMain
               for(int contFwrd=0; contFwrd<currentAmountCands; contFwrd++) {
 
                 String neededService = service;
-                SpaceTimeProperty p = ((SpaceTimeDataAdapterImpl)dAdapt).GetNodeById(events.GetAt(indexOfCandsOfEvents[contFwrd]).ToString()).GetProperty(neededService + "Weight"); 
-                  int mm = p.IntValue;
+                SpaceTimeProperty p = dAdapt.GetNodeById(events.GetAt(indexOfCandsOfEvents[contFwrd]).ToString()).GetProperty(neededService + "Weight"); 
+                  int weight = p.IntValue;
                 // An event whose weight for the order's service is 0 did not use that service and
                 // is dropped.
-                if (mm == 0) candsOfEvents[indexOfCandsOfEvents[contFwrd]]=false;
+                if (weight == 0) candsOfEvents[indexOfCandsOfEvents[contFwrd]]=false;
               }
               currentAmountCands = 0;
               for(int j=0; j<eventsCount; j++) if (candsOfEvents[j]) indexOfCandsOfEvents[currentAmountCands++] = j;
@@ -288,7 +288,7 @@ namespace SpaceTimeMain
           }
           else if (vendorId.ToLower() != "unknown" && vMan.GetVendor(vendorId) != null) {
 
-            SpaceTime.DataModel.VendorOrders.Tuple[] tupleArr = (SpaceTime.DataModel.VendorOrders.Tuple[])vMan.GetVendor(vendorId).AllItemsAndCosts();
+            SpaceTime.DataModel.VendorOrders.Tuple[] tupleArr = vMan.GetVendor(vendorId).AllItemsAndCosts();
             
             int tupleArrLength = tupleArr.Length;
             int itemCount=0;
@@ -319,10 +319,8 @@ namespace SpaceTimeMain
 
                   String curService; 
                   curService = vMan.GetResourceItem(itemsForVendor[i]).ServiceAt(k);
-                  String key;
-                  key = curService;
                 
-                  SpaceTimeProperty p = ((SpaceTimeDataAdapterImpl)dAdapt).GetNodeById(evId).GetProperty(key + "Weight"); 
+                  SpaceTimeProperty p = dAdapt.GetNodeById(evId).GetProperty(curService + "Weight"); 
                   int score = p.IntValue;
 
                   if(score == 0) hasScore[k] = false;
@@ -340,8 +338,7 @@ namespace SpaceTimeMain
                      }
                      if (amountNonZeroScores == 1)
                        {
-                         System.String ss = vMan.GetResourceItem(itemsForVendor[i]).ServiceAt(lastNonZeroServiceIndex);
-                         service = ss;
+                         service = vMan.GetResourceItem(itemsForVendor[i]).ServiceAt(lastNonZeroServiceIndex);
                          conf.SetService(service);
                        }
                 }//for                  
@@ -357,26 +354,26 @@ namespace SpaceTimeMain
              && vendorId.ToLower() != "unknown")
             {
 
-              int count1 = 0;
+              int tupleCount = 0;
               if (vMan.GetVendor(vendorId)!=null) {
 
-                SpaceTime.DataModel.VendorOrders.Tuple[] tupleArr1 = (SpaceTime.DataModel.VendorOrders.Tuple[])vMan.GetVendor(vendorId).AllItemsAndCosts();
+                SpaceTime.DataModel.VendorOrders.Tuple[] tupleArr1 = vMan.GetVendor(vendorId).AllItemsAndCosts();
             
-                count1 = tupleArr1.Length;
-                bool[] supportThisService = new bool[count1];
-                int count2=0;
-                for(int j=0; j<count1; j++) {
+                tupleCount = tupleArr1.Length;
+                bool[] supportThisService = new bool[tupleCount];
+                int supportingCount=0;
+                for(int j=0; j<tupleCount; j++) {
                   int servicesNumber = vMan.GetResourceItem(tupleArr1[j].itemId).ServicesCount();
                   supportThisService[j]=false;
                   for(int k=0; k<servicesNumber; k++) {
                     if (vMan.GetResourceItem(tupleArr1[j].itemId).ServiceAt(k) == service) supportThisService[j]=true;
                   }
-                  if(supportThisService[j]) count2++;
+                  if(supportThisService[j]) supportingCount++;
                 }//for
 
-                if (count2 == 1) {
+                if (supportingCount == 1) {
                   int index=-1;
-                  for(int j=0; j<count1; j++) if(supportThisService[j]==true) index = j;
+                  for(int j=0; j<tupleCount; j++) if(supportThisService[j]==true) index = j;
                   if(index>=0) { 
                     itemId = tupleArr1[index].itemId; 
                     conf.SetItemId(itemId);
