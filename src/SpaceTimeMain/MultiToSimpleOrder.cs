@@ -60,7 +60,7 @@ class MultiToSimpleOrder
 
 		int rCount = moIds.Length;
 		int eCount = requests.Count();
-        int moCount=0;
+        int matchedCount=0;
         // Allocated once and reused for every multiorder. Only the first count entries of
         // matchedRequests are valid after each refill.
         int[] matchedRequests = new int[eCount];
@@ -115,16 +115,16 @@ class MultiToSimpleOrder
                         }
                     }
 
-                    moCount = 0;
+                    matchedCount = 0;
                     for (int j = 0; j < eCount; j++)
                     {
                         if (isMatching[j])
-                            matchedRequests[moCount++] = j;
+                            matchedRequests[matchedCount++] = j;
                     }
                     // checken of al deze events bij gaan kunnen met deze units...
-                    if (moCount > 1)
+                    if (matchedCount > 1)
                     {
-                        for (int i = 0; i < moCount; i++)
+                        for (int i = 0; i < matchedCount; i++)
                         {
                             for (int j = 0; j < mo.Size(); j++)
                             {
@@ -138,19 +138,19 @@ class MultiToSimpleOrder
                                 SpaceTimeProperty pr = ((dAdapt.GetNodeById(requests.GetAt(matchedRequests[i]).ToString()).GetProperty(theService + "Weight")));
                                 int serv_p = pr.IntValue;
                                 if (serv_p == 0)
-                                    isMatching[(int)(matchedRequests[i])] = false;
+                                    isMatching[matchedRequests[i]] = false;
                             }
                         }
-                        moCount = 0;
+                        matchedCount = 0;
                         for (int j = 0; j < eCount; j++)
                         {
                             if (isMatching[j])
-                                matchedRequests[moCount++] = j;
+                                matchedRequests[matchedCount++] = j;
                         }
 
                     }
 
-                    if (moCount == 1)
+                    if (matchedCount == 1)
                     {
                         // The event is fixed only when exactly one candidate survives; zero or
                         // several leave it "unknown".
@@ -166,16 +166,16 @@ class MultiToSimpleOrder
                 // holds this order's candidates.
                 if (isCurrentWorld)
                 {
-                    moCount = 0;
+                    matchedCount = 0;
                     for (int j = 0; j < eCount; j++)
                     {
                         if (isMatching[j])
-                            matchedRequests[moCount++] = j;
+                            matchedRequests[matchedCount++] = j;
                     }
 
                     bool durIdentical = true;
                     bool startIdentical = true;
-                    if (moCount > 0)
+                    if (matchedCount > 0)
                     {
                         string localRoom = getEventRoom(dAdapt, events.GetAt(matchedRequests[0]).ToString());
                         if (localRoom != "grass")
@@ -189,7 +189,7 @@ class MultiToSimpleOrder
                                 startIdentical = false;
                             // The order takes the shared duration only when every remaining
                             // candidate has the same room and duration as the first.
-                            for (int i = 1; durIdentical && i < moCount; i++)
+                            for (int i = 1; durIdentical && i < matchedCount; i++)
                             {
                                 if (localRoom != getEventRoom(dAdapt, events.GetAt(matchedRequests[i]).ToString()))
                                     durIdentical = false;
@@ -198,7 +198,7 @@ class MultiToSimpleOrder
                             }
                             if (durIdentical)
                                 dur = mo.Duration = getEventDuration(dAdapt, events.GetAt(matchedRequests[0]).ToString());
-                            for (int i = 1; startIdentical && i < moCount; i++)
+                            for (int i = 1; startIdentical && i < matchedCount; i++)
                             {
                                 if (localStart != getEventStart(dAdapt, events.GetAt(matchedRequests[i]).ToString()))
                                     startIdentical = false;
@@ -249,7 +249,7 @@ class MultiToSimpleOrder
                         // the service has not been set, but try to find it in the presentation
                         if (venId.ToLower() != "unknwon" && vm.GetVendor(venId) != null)
                         {
-                            SpaceTime.DataModel.VendorOrders.Tuple[] venItems = (SpaceTime.DataModel.VendorOrders.Tuple[])vm.GetVendor(venId).AllItemsAndCosts();
+                            SpaceTime.DataModel.VendorOrders.Tuple[] venItems = vm.GetVendor(venId).AllItemsAndCosts();
                             int venItemCall = venItems.Length;
                             int venItemCount = 0;
                             string[] venItemNames = new string[venItemCall];
@@ -315,7 +315,7 @@ class MultiToSimpleOrder
                         int noOfItems = 0;
                         if (vm.GetVendor(venId) != null)
                         {
-                            SpaceTime.DataModel.VendorOrders.Tuple[] venItems = (SpaceTime.DataModel.VendorOrders.Tuple[])vm.GetVendor(venId).AllItemsAndCosts();
+                            SpaceTime.DataModel.VendorOrders.Tuple[] venItems = vm.GetVendor(venId).AllItemsAndCosts();
                             noOfItems = venItems.Length;
                             bool[] isCorrect = new bool[noOfItems];
                             int found = 0;
