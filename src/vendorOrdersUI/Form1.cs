@@ -334,7 +334,7 @@ namespace vendorOrdersUI {
 			for(int i = 0; i < orderMan.CancellationsCount(); i++) {
 				OrderChange oc = orderMan.CancellationAt(i);
 				OrderImpl newOrder = new OrderImpl();
-				Order o = (Order)oc.GetOldOrder();
+				Order o = oc.GetOldOrder();
 				if(o == null) continue;
 				// StartTime is seconds since 1970-01-01. For example, 90061 gives 1/2/1970 at
 				// 1:01. The date string has no zero padding.
@@ -361,8 +361,8 @@ namespace vendorOrdersUI {
 			for(int i = 0; i < orderMan.ModificationsCount(); i++) {
 				try {
 					OrderChange oc = orderMan.ModificationAt(i);
-					Order oldOrder = (Order)oc.GetOldOrder();
-					Order newOrder = (Order)oc.GetNewOrder();
+					Order oldOrder = oc.GetOldOrder();
+					Order newOrder = oc.GetNewOrder();
 					if(oldOrder == null || newOrder == null) continue;
 					// In a modification, the date, room, count, cost and URL come from the new
 					// order. The event and item come from the old order. The vendor is taken from
@@ -394,7 +394,7 @@ namespace vendorOrdersUI {
 			for(int i = 0; i < orderMan.PlacementsCount(); i++) {
 				try {
 					OrderChange oc = orderMan.PlacementAt(i);
-					Order newOrder = (Order)oc.GetNewOrder();
+					Order newOrder = oc.GetNewOrder();
 					if(newOrder == null) continue;
 					DateTime theDate = (new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).AddSeconds(newOrder.StartTime);
 					string eventName = "Unknown";
